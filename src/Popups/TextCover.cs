@@ -1,0 +1,22 @@
+namespace Veltafen.Client.HandTalk.Popups
+{
+	using UnityEngine;
+	using Managers;
+	using UIs;
+
+	/// <summary>
+	/// Full-screen text cover that shows a message next to the user's character sprite.
+	/// </summary>
+	public class TextCover : AbstractPopup
+	{
+		public UILabel Text;
+		public UISprite Chracter;
+
+		public void Show(string text)
+		{
+			this.Text.Text = text;
+			this.Chracter.Sprite = UserInfoControl.GetCharacterSpriteName();
+			base.Show();
+		}
+	}
+}
