@@ -281,14 +281,14 @@ namespace Veltafen.Client.HandTalk.Boards
             {
                 return;
             }
-            else if (Mother.csc != null)
+            else if (Mother.PebbleObjects != null)
             {
-                Pebble pebble = Mother.csc[current];
-                if (pebble != null && pebble.csj)
+                Pebble pebble = Mother.PebbleObjects[current];
+                if (pebble != null && pebble.IsPlaced)
                 {
                     // Pieces captured by this move, since removePebbleObject stores the capturing
-                    // order in csh.
-                    var storage = Mother.csc.Where(a => a.Key < current && a.Value.csh == current);
+                    // order in DeadOrder.
+                    var storage = Mother.PebbleObjects.Where(a => a.Key < current && a.Value.DeadOrder == current);
                     for (int i = 0; i < Count; i++)
                     {
                         for (int j = 0; j < Count; j = j + 1)
@@ -297,7 +297,7 @@ namespace Veltafen.Client.HandTalk.Boards
                             {
                                 // Only a single captured stone is passed as the exception point.
                                 // With zero or several captures, null is passed.
-                                if (isBlockSpace(i, j, (byte) pebble.Base.Color, storage.Count() != 1 ? null : storage.First().Value.Base))
+                                if (isBlockSpace(i, j, (byte) pebble.CurrentSequence.Color, storage.Count() != 1 ? null : storage.First().Value.CurrentSequence))
                                 {
                                     Board[i, j] = 3;
                                 }
@@ -407,28 +407,29 @@ namespace Veltafen.Client.HandTalk.Boards
 
             pebble.transform.parent = gameObject.transform; // 부모객체 지정
             type = pebble.GetComponent<Pebble>(); // 돌 스크립트 가져오기
-            type.Setting(type.ccd); // 돌 Setting처리
+            type.Setting(type.StartLocation); // 돌 Setting처리
 
-            Mother.csc.Add(index, type); // 돌 객체를 배열에 넣기
+            Mother.PebbleObjects.Add(index, type); // 돌 객체를 배열에 넣기
         }
         private void removePebbleObject(int order, int x, int y, byte color, bool playSound)
         {
             int vx = x;
             int vy = y;
-            // csh == 0 skips pieces already captured earlier, so each piece is counted and killed
-            // once.
-            var pebble = Mother.csc.Values.FirstOrDefault(a => a.csh == 0 && a.csj && a.Base.CoorX == vx && a.Base.CoorY == vy);
+            // DeadOrder == 0 skips pieces already captured earlier, so each piece is counted and
+            // killed once.
+            var pebble = Mother.PebbleObjects.Values.FirstOrDefault(a => a.DeadOrder == 0 && a.IsPlaced && a.CurrentSequence.CoorX == vx && a.CurrentSequence.CoorY == vy);
             if (pebble != null)
             {
-                pebble.csh = order;
+                pebble.DeadOrder = order;
                 if (color == 1)
                 {
-                    // Stones of value 1 are counted in csf, and all other values in ccb.
-                    Mother.csf++;
+                    // Stones of value 1 (black) are counted in BCountOfTaken, and all other values
+                    // (white) in WCountOfTaken.
+                    Mother.BCountOfTaken++;
                 }
                 else
                 {
-                    Mother.ccb++;
+                    Mother.WCountOfTaken++;
                 }
                 pebble.Dying();
                 if (playSound && Mother.DeadNotify != null)
@@ -439,9 +440,9 @@ namespace Veltafen.Client.HandTalk.Boards
         }
         private void setPebbleObject(Sequence param, bool isFromRecord, bool isRetryForwardStep)
         {
-            // Pieces exist for each order made in Start. Only an order not yet in csc gets a new
-            // one, so Add never sees a duplicate key.
-            if (!Mother.csc.ContainsKey(param.Order))
+            // Pieces exist for each order made in Start. Only an order not yet in PebbleObjects
+            // gets a new one, so Add never sees a duplicate key.
+            if (!Mother.PebbleObjects.ContainsKey(param.Order))
             {
                 GameObject pebble = null;
                 Pebble type = null;
@@ -454,10 +455,10 @@ namespace Veltafen.Client.HandTalk.Boards
                 createPebbleInstance(pebble, type, path, param.Order);
             }
 
-            Pebble p = Mother.csc[param.Order];
+            Pebble p = Mother.PebbleObjects[param.Order];
             p.Init(param);
 
-            Vector2 coorPebble = Mother.cse[p.Base.CoorX, p.Base.CoorY];
+            Vector2 coorPebble = Mother.Coordinates[p.CurrentSequence.CoorX, p.CurrentSequence.CoorY];
             Vector3 position = new Vector3(coorPebble.x, coorPebble.y, 0);
 
             // The placement sound and vibration are handed over only for moves coming from a
@@ -479,9 +480,9 @@ namespace Veltafen.Client.HandTalk.Boards
         }    
         private void placementEffect()
         {
-            Mother.EftSound.Play(EffectKind.Coordinates, 0);
+            Mother.EftSound.Play(EffectKind.Tick, 0);
 
-            if (GameMng.Current.Option.IsVibrateEffect)
+            if (GameMng.Instance.currentSetting.IsVibrateEffect)
             {
                 DeviceMng.Device.Vibrate(50, 0.3f);
             }

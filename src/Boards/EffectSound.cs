@@ -35,7 +35,7 @@ namespace Veltafen.Client.HandTalk.Boards
         public void Play(EffectKind kind, float delay)
         {
             // The sound-effect setting is read on each call, so toggling it takes effect at once.
-            if (GameMng.Instance.Config.IsSoundEffect)
+            if (GameMng.Instance.currentSetting.IsSoundEffect)
             {
                 // Kinds with no entry, such as Success or Failed, play nothing.
                 if (effects.ContainsKey(kind))

@@ -40,6 +40,8 @@ namespace Veltafen.Client.HandTalk.Boards
 		private int fldChildCount;
 		private int fldViewEnd;
 		private List<Sequence> fldReadyHints;
+		private int fldWCountOfTaken;
+		private int fldBCountOfTaken;
 
 		public const string NUMBER_FORMAT = "{0:000}";
 
@@ -107,7 +109,7 @@ namespace Veltafen.Client.HandTalk.Boards
 		{
 			get
 			{
-				return BrdReceiver.ࡷ;
+				return BrdReceiver.CurrentCol;
 			}
 		}
 
@@ -115,7 +117,7 @@ namespace Veltafen.Client.HandTalk.Boards
 		{
 			get
 			{
-				return BrdReceiver.ࡼ;
+				return BrdReceiver.CurrentRow;
 			}
 		}
 
@@ -128,6 +130,36 @@ namespace Veltafen.Client.HandTalk.Boards
 			set
 			{
 				fldReadyHints = value;
+			}
+		}
+
+		/// <summary>
+		/// White stones taken so far (the disposer counts each capture).
+		/// </summary>
+		public int WCountOfTaken
+		{
+			get
+			{
+				return fldWCountOfTaken;
+			}
+			set
+			{
+				fldWCountOfTaken = value;
+			}
+		}
+
+		/// <summary>
+		/// Black stones taken so far (the disposer counts each capture).
+		/// </summary>
+		public int BCountOfTaken
+		{
+			get
+			{
+				return fldBCountOfTaken;
+			}
+			set
+			{
+				fldBCountOfTaken = value;
 			}
 		}
 
@@ -151,14 +183,14 @@ namespace Veltafen.Client.HandTalk.Boards
 			Mother mother = this;
 			// Both helpers get a back-reference here, before any cursor or edge call below uses
 			// them.
-			disposer.ࢊ = mother;
-			receiver.ࠒ = mother;
+			disposer.Mother = mother;
+			receiver.Owner = mother;
 			fldVisiblePebbleCount = UserConfig.LoadVisiblePebbleNum();
 			lstHints = new List<GameObject>();
 			lstSticks = new List<Stick>();
 			// Occupancy grid is COL_COUNT by COL_COUNT; a cell is 0 when empty, otherwise the
 			// stone's Color cast to byte.
-			BrdDisposer.ࠕ = new byte[COL_COUNT, COL_COUNT];
+			BrdDisposer.Board = new byte[COL_COUNT, COL_COUNT];
 			PebbleObjects = new Dictionary<int, Pebble>();
 			// Goes through the setter so the receiver's cursor is switched to Stop as well.
 			PredictState = PredictStatus.Stop;
@@ -235,7 +267,7 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		public void ShowTurnResultEffect(int count, float duration, Sequence sequence)
 		{
-			EftMessage.ࡺ = duration;
+			EftMessage.Evaluation = duration;
 			// count 0 is a plain success, 1 a double, and 2 or more a failure carrying the count;
 			// negative counts show nothing.
 			if (count == 0)
@@ -248,7 +280,7 @@ namespace Veltafen.Client.HandTalk.Boards
 			}
 			else if (count > 0)
 			{
-				EftMessage.csb = count;
+				EftMessage.DoubleCount = count;
 				ShowTurnResultEffect(ResultCode.FAILED, sequence);
 			}
 		}
@@ -292,7 +324,7 @@ namespace Veltafen.Client.HandTalk.Boards
 					lstSticks.Add(stick);
 				}
 				stick.SetPercent(statistics.ElementAt(i), total);
-				attachToReceiver(stick.gameObject, statistics.ElementAt(i).ctz);
+				attachToReceiver(stick.gameObject, statistics.ElementAt(i).Coordinate);
 				i++;
 			}
 		}
@@ -301,9 +333,9 @@ namespace Veltafen.Client.HandTalk.Boards
 		{
 			foreach (Stick stick in lstSticks)
 			{
-				// Only the stick whose csm equals order stays visible; visible false hides all of
-				// them.
-				NGUITools.SetActive(stick.gameObject, visible && stick.csm.Equals(order));
+				// Only the stick whose RankIndex equals order stays visible; visible false hides all
+				// of them.
+				NGUITools.SetActive(stick.gameObject, visible && stick.RankIndex.Equals(order));
 			}
 		}
 
@@ -334,9 +366,10 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		public void ResetPebbles()
 		{
-			// A fresh grid clears occupancy; each pebble then returns to its start spot and loses
-			// its sequence and dead order.
-			BrdDisposer.ࠕ = new byte[COL_COUNT, COL_COUNT];
+			// A fresh grid clears occupancy and the capture counts; each pebble then returns to its
+			// start spot and loses its sequence and dead order.
+			BrdDisposer.Board = new byte[COL_COUNT, COL_COUNT];
+			WCountOfTaken = BCountOfTaken = 0;
 			foreach (KeyValuePair<int, Pebble> keyValuePair in PebbleObjects)
 			{
 				keyValuePair.Value.Setting(keyValuePair.Value.StartLocation);
@@ -344,9 +377,9 @@ namespace Veltafen.Client.HandTalk.Boards
 			}
 		}
 
-		public void SetPebble(Sequence sequence, bool dynamic, bool playSound, bool checkDead)
+		public void SetPebble(Sequence sequence, bool isLastPebble = false, bool playSound = false, bool checkDead = false)
 		{
-			BrdDisposer.SetPebble(sequence, dynamic, playSound, checkDead);
+			BrdDisposer.SetPebble(sequence, isLastPebble, playSound, checkDead);
 		}
 
 		public void DetachPebbleObject(int order)
@@ -356,7 +389,7 @@ namespace Veltafen.Client.HandTalk.Boards
 				Pebble pebble = PebbleObjects[order];
 				// Clears the grid cell and parks the stone, but keeps its sequence, so
 				// AttachPebbleObject can restore it.
-				BrdDisposer.ࠕ[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = 0;
+				BrdDisposer.Board[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = 0;
 				pebble.Setting(pebble.StartLocation);
 			}
 		}
@@ -368,7 +401,7 @@ namespace Veltafen.Client.HandTalk.Boards
 				Pebble pebble = PebbleObjects[order];
 				// Restores the cell colour and snaps the stone back onto its board coordinate
 				// without animation.
-				BrdDisposer.ࠕ[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = (byte)pebble.CurrentSequence.Color;
+				BrdDisposer.Board[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = (byte)pebble.CurrentSequence.Color;
 				Vector2 vector = Coordinates[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY];
 				pebble.Setting(new Vector3(vector.x, vector.y, 0f));
 			}
@@ -379,7 +412,7 @@ namespace Veltafen.Client.HandTalk.Boards
 			if (PebbleObjects.ContainsKey(order))
 			{
 				Pebble pebble = PebbleObjects[order];
-				BrdDisposer.ࠕ[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = 0;
+				BrdDisposer.Board[pebble.CurrentSequence.CoorX, pebble.CurrentSequence.CoorY] = 0;
 				pebble.Setting(pebble.StartLocation);
 				// Unlike DetachPebbleObject, this also drops the sequence, so the pebble counts as
 				// unplaced afterwards.
@@ -443,7 +476,7 @@ namespace Veltafen.Client.HandTalk.Boards
 			VisiblePebbleNumber(default(int?));
 		}
 
-		public void VisiblePebbleNumber(int? lastOrder)
+		public void VisiblePebbleNumber(int? lastOrder = null)
 		{
 			int? num = lastOrder;
 			IEnumerable<KeyValuePair<int, Pebble>> enumerable;

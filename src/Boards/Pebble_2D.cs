@@ -35,12 +35,12 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		public override void ShowNumber()
 		{
-			LblNumber.ࡼ = CurrentSequence.Order.ToString();
+			LblNumber.text = CurrentSequence.Order.ToString();
 		}
 
 		public override void HideNumber()
 		{
-			LblNumber.ࡼ = string.Empty;
+			LblNumber.text = string.Empty;
 		}
 
 		public override void Setting(Vector3 location)

@@ -1,7 +1,6 @@
 using System;
 
 using Veltafen.Client.HandTalk.Managers;
-using Veltafen.Client.HandTalk.Stones;
 
 using UnityEngine;
 
@@ -45,7 +44,7 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		internal	int					CurrentRow
 		{
-			// Uses the column count on purpose; VecPoses is built as _board_col by _board_col.
+			// Uses the column count on purpose; Coordinates is built as _board_col by _board_col.
 			get { return m_current_row < _board_col ? m_current_row : _board_col - 1; }
 		}
 
@@ -62,7 +61,7 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		private		byte[,]				_block_map
 		{
-			get { return Owner.BrdDisposer.BlockMap; }
+			get { return Owner.BrdDisposer.Board; }
 		}
 
 		#region MONOBEHAVIOU
@@ -72,7 +71,7 @@ namespace Veltafen.Client.HandTalk.Boards
 			// Index 9 is the centre point that the grid in Start is laid out around.
 			m_past_row = m_past_col = m_current_col = m_current_row = 9;
 
-			m_global_cursor_sensitivity = GameMng.Instance.Option.CursorSensitivity;
+			m_global_cursor_sensitivity = GameMng.Instance.currentSetting.CursorSensitivity;
 		}
 
 		private void Start()
@@ -89,11 +88,11 @@ namespace Veltafen.Client.HandTalk.Boards
 
 			// Point (col, row) sits at ((col - 9) * x_step, (9 - row) * y_step): in 3D mode point
 			// (0, 0) is at (-19.125, 20.7), and row numbers grow downward.
-			Owner.VecPoses	= new Vector2[_board_col, _board_col];
+			Owner.Coordinates	= new Vector2[_board_col, _board_col];
 
 			for (int i = 0; i < _board_col; ++i) {
 				for (int j = 0; j < _board_col; ++j) {
-					Owner.VecPoses[i, j] =
+					Owner.Coordinates[i, j] =
 						new Vector2((i - 9) * m_x_step, (9 - j) * m_y_step);
 				}
 			}
@@ -101,7 +100,7 @@ namespace Veltafen.Client.HandTalk.Boards
 
 		private void Update()
 		{
-			if (Owner.Scene != BoardScene.Play) {
+			if (Owner.PredictState != PredictStatus.Predict) {
 				return;
 			}
 
@@ -276,7 +275,7 @@ namespace Veltafen.Client.HandTalk.Boards
 		#region PRIVATE
 
 		/// <summary>
-		/// Clamps out-of-range indices to the board edge so VecPoses is never indexed outside its
+		/// Clamps out-of-range indices to the board edge so Coordinates is never indexed outside its
 		/// bounds.
 		/// </summary>
 		private	void moveCursor(int row, int col)
@@ -295,7 +294,7 @@ namespace Veltafen.Client.HandTalk.Boards
 
 			float z = GbjCursor.transform.localPosition.z;
 
-			Vector2 pos	= Owner.VecPoses[col, row];
+			Vector2 pos	= Owner.Coordinates[col, row];
 
 			GbjCursor.transform.localPosition = new Vector3(pos.x, pos.y, z);
 		}

@@ -40,23 +40,23 @@ namespace Veltafen.Client.HandTalk.Boards
 				enabled = false;	// re-enabled below so that OnEnable() runs again
 			}
 
-			// Rates are per mille of BarLength: with BarLength 20 and BeginnerRate 500, the
-			// beginner segment is 10 long.
-			float ratStep			= data.BarLength / 1000.0f;
+			// Rates are per mille of TotalPercentage: with TotalPercentage 20 and
+			// BeginnerPercentage 500, the beginner segment is 10 long.
+			float ratStep			= data.TotalPercentage / 1000.0f;
 			float localZPosition	= 0.0f;
-			float localZScale		= data.BeginnerRate * ratStep;
+			float localZScale		= data.BeginnerPercentage * ratStep;
 
 			GbjBeginner.transform.localPosition	= new Vector3(0.0f, 0.0f, localZPosition);
 			GbjBeginner.transform.localScale	= new Vector3(1.0f, 1.0f, localZScale);
 
 			localZPosition += localZScale;
-			localZScale		= data.AmateurRate * ratStep;
+			localZScale		= data.AmateurPercentage * ratStep;
 
 			GbjAmateur.transform.localPosition	= new Vector3(0.0f, 0.0f, localZPosition);
 			GbjAmateur.transform.localScale		= new Vector3(1.0f, 1.0f, localZScale);
 
 			localZPosition += localZScale;
-			localZScale		= data.ProRate * ratStep;
+			localZScale		= data.ProPercentage * ratStep;
 
 			GbjPro.transform.localPosition		= new Vector3(0.0f, 0.0f, localZPosition);
 			GbjPro.transform.localScale			= new Vector3(1.0f, 1.0f, localZScale);
@@ -68,30 +68,30 @@ namespace Veltafen.Client.HandTalk.Boards
 			// Labels are cleared first, so a level with zero count shows no text.
 			TmsBeginner.text	= TmsAmateur.text = TmsPro.text = string.Empty;
 
-			int	count	= data.BeginnerCount;
+			int	count	= data.BeginnerPredictCount;
 
 			if (!count.Equals(0)) {
 				// Each shown label sits 2 units beyond the previous one, starting past the end of
 				// the bar.
 				TmsBeginner.transform.localPosition	= new Vector3(0.0f, 0.0f, localZPosition += 2.0f);
 
-				TmsBeginner.text	= data.BeginnerCount.ToString("##,##0");
+				TmsBeginner.text	= data.BeginnerPredictCount.ToString("##,##0");
 			}
 
-			count	= data.AmateurCount;
+			count	= data.AmateurPredictCount;
 
 			if (!count.Equals(0)) {
 				TmsAmateur.transform.localPosition	= new Vector3(0.0f, 0.0f, localZPosition += 2.0f);
 
-				TmsAmateur.text		= data.AmateurCount.ToString("##,##0");
+				TmsAmateur.text		= data.AmateurPredictCount.ToString("##,##0");
 			}
 
-			count	= data.ProCount;
+			count	= data.ProPredictCount;
 
 			if (!count.Equals(0)) {
 				TmsPro.transform.localPosition		= new Vector3(0.0f, 0.0f, localZPosition += 2.0f);
 
-				TmsPro.text			= data.ProCount.ToString("##,##0");
+				TmsPro.text			= data.ProPredictCount.ToString("##,##0");
 			}
 
 			if (do_update) {

@@ -72,7 +72,7 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
 		protected string GetSession()
 		{
-			return QueryMng.Instance.pc.ToString();
+			return QueryMng.Instance.Session.ToString();
 		}
 
 		private bool execute(out ResultCode rc, out Dictionary<string, string> dic, bool secure)

@@ -8,7 +8,7 @@ using Veltafen.Client.HandTalk.Utils;
 namespace Veltafen.Client.HandTalk.DataAccess
 {
     /// <summary>
-    /// Each public method sets the shared wsMethodName and wsParameters fields and then calls
+    /// Each public method sets the shared ActionName and Params fields and then calls
     /// Execute, so two calls on one instance must not overlap or the second overwrites the first
     /// call's request.
     /// </summary>
@@ -22,8 +22,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetChallengeNext (out GameInfo info)
         {
-            wsMethodName = "GetChallengeNext";
-            wsParameters = new string [] { GetSession () };
+            ActionName = "GetChallengeNext";
+            Params = new string [] { GetSession () };
             info = null;
 
             ResultCode code;
@@ -52,8 +52,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetPredictStatistics (out List<StatisticsOfGame> predictList)
         {
-            wsMethodName = "GetPredictStatistics";
-            wsParameters = new string [] { GetSession () };
+            ActionName = "GetPredictStatistics";
+            Params = new string [] { GetSession () };
             predictList = null;
 
             ResultCode code;
@@ -81,8 +81,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetChallengeTimeList (out List<GameInfo> list)
         {
-            wsMethodName = "GetChallengeTimeList";
-            wsParameters = new string [] { GetSession () };
+            ActionName = "GetChallengeTimeList";
+            Params = new string [] { GetSession () };
             list = null;
 
             ResultCode code;
@@ -112,8 +112,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetChallengeLiveList (out List<GameInfo> list)
         {
-            wsMethodName = "GetChallengeLiveList";
-            wsParameters = new string [] { GetSession () };
+            ActionName = "GetChallengeLiveList";
+            Params = new string [] { GetSession () };
             list = null;
 
             ResultCode code;
@@ -146,8 +146,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetChallengeTime (GameInfo info)
         {
-            wsMethodName = "GetChallengeTime";
-            wsParameters = new string [] { GetSession (), info.MatchNo.ToString () };
+            ActionName = "GetChallengeTime";
+            Params = new string [] { GetSession (), info.MatchNo.ToString () };
 
             ResultCode code;
             Dictionary<string, string> dic = null;
@@ -165,8 +165,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetChallengeLive (GameInfo info)
         {
-            wsMethodName = "GetChallengeLive";
-            wsParameters = new string [] { GetSession (), info.MatchNo.ToString () };
+            ActionName = "GetChallengeLive";
+            Params = new string [] { GetSession (), info.MatchNo.ToString () };
 
             ResultCode code;
             Dictionary<string, string> dic = null;
@@ -187,8 +187,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode StartChallengeNext (int matchNo, int ordinal, PebbleColor color, out List<Sequence> seqList)
         {
-            wsMethodName = "StartChallengeNext";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), ordinal.ToString (), MyConvert.RevertPebbleColor (color) };
+            ActionName = "StartChallengeNext";
+            Params = new string [] { GetSession (), matchNo.ToString (), ordinal.ToString (), MyConvert.RevertPebbleColor (color) };
             seqList = null;
 
             ResultCode code;
@@ -219,8 +219,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode StartChallengeTime (int matchNo, out int gameNo, out List<Sequence> seqList)
         {
-            wsMethodName = "StartChallengeTime";
-            wsParameters = new string [] { GetSession (), matchNo.ToString () };
+            ActionName = "StartChallengeTime";
+            Params = new string [] { GetSession (), matchNo.ToString () };
             gameNo = 0;
             seqList = null;
 
@@ -263,8 +263,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode PurchaseLiveMatch (int matchNo, int code, out bool isPurchased, out ulong currentPebble)
         {
-            wsMethodName = "PurchaseLiveMatch";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
+            ActionName = "PurchaseLiveMatch";
+            Params = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
             isPurchased = false;
             currentPebble = 0;
 
@@ -283,8 +283,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode StartChallengeLive (int matchNo, int code, out int gameNo, out List<Sequence> seqList)
         {
-            wsMethodName = "StartChallengeLive";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
+            ActionName = "StartChallengeLive";
+            Params = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
             gameNo = 0;
             seqList = null;
 
@@ -321,8 +321,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetHint (int matchNo, int gameNo, out List<Sequence> hint)
         {
-            wsMethodName = "GetHint";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString () };
+            ActionName = "GetHint";
+            Params = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString () };
             hint = null;
 
             ResultCode code;
@@ -347,8 +347,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode PredictPebble (int matchNo, int gameNo, int x, int y, out Sequence predictSeq, out ResultCode turnResult)
         {
-            wsMethodName = "PredictPebble";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString (), MyConvert.CoorToDataX (x), MyConvert.CoorToDataY (y) };
+            ActionName = "PredictPebble";
+            Params = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString (), MyConvert.CoorToDataX (x), MyConvert.CoorToDataY (y) };
             turnResult = ResultCode.UNKNOWN;
             predictSeq = null;
 
@@ -389,8 +389,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetNextCount (int MatchNo, int GameNo, out int NextCount, out int PredictCount, out int ModifiedCount)
         {
-            wsMethodName = "GetNextCount";
-            wsParameters = new string [] { GetSession (), MatchNo.ToString (), GameNo.ToString () };
+            ActionName = "GetNextCount";
+            Params = new string [] { GetSession (), MatchNo.ToString (), GameNo.ToString () };
             NextCount = 0;
             PredictCount = 0;
             ModifiedCount = 0;
@@ -417,8 +417,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetPredictList (int MatchNo, int GameNo, out List<StatisticsOfTurn> list, out int NextCount, out int ModifiedCount)
         {
-            wsMethodName = "GetPredictList";
-            wsParameters = new string [] { GetSession (), MatchNo.ToString (), GameNo.ToString () };
+            ActionName = "GetPredictList";
+            Params = new string [] { GetSession (), MatchNo.ToString (), GameNo.ToString () };
             list = null;
             NextCount = 0;
             ModifiedCount = 0;
@@ -492,8 +492,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
                              out string News,
                              out int UserModifyCount)
         {
-            wsMethodName = "GetPebble";
-            wsParameters = new string [] { GetSession (), info.GameNo.ToString (), info.ProgressedTurn.ToString () };
+            ActionName = "GetPebble";
+            Params = new string [] { GetSession (), info.GameNo.ToString (), info.ProgressedTurn.ToString () };
             seq = null;
             // All out values are cleared up front because C# requires them assigned on every path,
             // including when Execute fails.
@@ -530,7 +530,7 @@ namespace Veltafen.Client.HandTalk.DataAccess
                 info.PredictPercentage = MyConvert.ToFloat (dic ["PREDICT_PERCENTAGE"]);
                 info.Rank = dic ["RANK"];
                 // The winner count is stored as the server's string without conversion.
-                info.WinnerJoinCount = dic ["WINNER_COUNT"];
+                info.WinnerCount = dic ["WINNER_COUNT"];
                 UserModifyCount = MyConvert.ToInt (dic ["MODIFIED_COUNT"]);
             }
             return code;
@@ -542,8 +542,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode TakeoutPebble (int matchNo, int gameNo, int x, int y, out bool isSuccessed)
         {
-            wsMethodName = "TakeoutPebble";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString (), MyConvert.CoorToDataX (x), MyConvert.CoorToDataY (y) };
+            ActionName = "TakeoutPebble";
+            Params = new string [] { GetSession (), matchNo.ToString (), gameNo.ToString (), MyConvert.CoorToDataX (x), MyConvert.CoorToDataY (y) };
             isSuccessed = false;
             
             ResultCode code;
@@ -560,8 +560,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode EndGame (GameInfo info)
         {
-            wsMethodName = "EndGame";
-            wsParameters = new string [] { GetSession (), info.GameNo.ToString () };
+            ActionName = "EndGame";
+            Params = new string [] { GetSession (), info.GameNo.ToString () };
 
             ResultCode code;
             Dictionary<string, string> dic;
@@ -585,8 +585,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode PurchaseGame (int matchNo, int code, out bool isPurchased, out ulong currentPebble)
         {
-            wsMethodName = "PurchaseGame";
-            wsParameters = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
+            ActionName = "PurchaseGame";
+            Params = new string [] { GetSession (), matchNo.ToString (), code.ToString () };
             isPurchased = false;
             currentPebble = 0;
 
@@ -606,8 +606,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode DownloadGame (int ordinal, out MatchInfo info)
         {
-            wsMethodName = "DownloadGame";
-            wsParameters = new string [] { GetSession (), ordinal.ToString () };
+            ActionName = "DownloadGame";
+            Params = new string [] { GetSession (), ordinal.ToString () };
             info = null;
 
             ResultCode code;
@@ -633,8 +633,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode DownloadScript (int ordinal, out List<Sequence> seqList)
         {
-            wsMethodName = "DownloadScript";
-            wsParameters = new string [] { GetSession (), ordinal.ToString () };
+            ActionName = "DownloadScript";
+            Params = new string [] { GetSession (), ordinal.ToString () };
             seqList = null;
 
             ResultCode code;
@@ -662,8 +662,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetModifiedPebbleList (int matchNo, out List<Sequence> seqList)
         {
-            wsMethodName = "GetModifiedPebbleList";
-            wsParameters = new string [] { GetSession (), matchNo.ToString () };
+            ActionName = "GetModifiedPebbleList";
+            Params = new string [] { GetSession (), matchNo.ToString () };
             seqList = null;
              
             ResultCode code;

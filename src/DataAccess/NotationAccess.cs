@@ -7,7 +7,7 @@ namespace Veltafen.Client.HandTalk.DataAccess
 {
     /// <summary>
     /// Wraps the web-service calls for game records, prediction play and hints. Each method sets
-    /// method and values, calls Execute, and maps the rows it gets back. When Execute fails, out
+    /// ActionName and Params, calls Execute, and maps the rows it gets back. When Execute fails, out
     /// lists stay null and flags stay false or 0, and the ResultCode is returned either way.
     /// </summary>
     public class NotationAccess : AbstractAccess
@@ -20,10 +20,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetCategoryList(out List<Category> list)
         {
-            // method and values are instance fields that Execute reads. One instance should not
+            // ActionName and Params are instance fields that Execute reads. One instance should not
             // run two calls at once, or they will overwrite each other's request.
-            method = "GetCategoryList";
-            values = new[] { GetSession() };
+            ActionName = "GetCategoryList";
+            Params = new[] { GetSession() };
             // Callers get null and not an empty list when the call fails. A success with no rows
             // gives an empty list.
             list = null;
@@ -50,8 +50,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetPlayerList(int no, int order, out List<Category> list)
         {
-            method = "GetPlayerList";
-            values = new[] { GetSession(), no.ToString(), order.ToString() };
+            ActionName = "GetPlayerList";
+            Params = new[] { GetSession(), no.ToString(), order.ToString() };
             list = null;
 
             ResultCode res;
@@ -74,8 +74,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetChampionshipList(int order, out List<Category> list)
         {
-            method = "GetChampionshipList";
-            values = new[] { GetSession(), order.ToString() };
+            ActionName = "GetChampionshipList";
+            Params = new[] { GetSession(), order.ToString() };
             list = null;
 
             ResultCode res;
@@ -98,8 +98,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetScriptList(int categoryKind, int categoryNumber, out List<ContestInfo> list)
         {
-            method = "GetScriptList";
-            values = new[] { GetSession(), categoryKind.ToString(), categoryNumber.ToString() };
+            ActionName = "GetScriptList";
+            Params = new[] { GetSession(), categoryKind.ToString(), categoryNumber.ToString() };
             list = null;
 
             ResultCode res;
@@ -118,8 +118,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetPlayerScriptList(string name, int page, out List<ContestInfo> list)
         {
-            method = "GetPlayerScriptList";
-            values = new[] { GetSession(), name, page.ToString() };
+            ActionName = "GetPlayerScriptList";
+            Params = new[] { GetSession(), name, page.ToString() };
             list = null;
 
             ResultCode res;
@@ -138,8 +138,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetChampionshipScriptList(string name, int page, out List<ContestInfo> list)
         {
-            method = "GetChampionshipScriptList";
-            values = new[] { GetSession(), name, page.ToString() };
+            ActionName = "GetChampionshipScriptList";
+            Params = new[] { GetSession(), name, page.ToString() };
             list = null;
 
             ResultCode res;
@@ -158,8 +158,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode SaveScript(int matchNumber, out bool confirm, out ulong pebble)
         {
-            method = "SaveScript";
-            values = new[] { GetSession(), matchNumber.ToString() };
+            ActionName = "SaveScript";
+            Params = new[] { GetSession(), matchNumber.ToString() };
             confirm = false;
             pebble = 0;
 
@@ -178,8 +178,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetSavedMatchNoList(out List<String> list)
         {
-            method = "GetSavedMatchNoList";
-            values = new[] { GetSession() };
+            ActionName = "GetSavedMatchNoList";
+            Params = new[] { GetSession() };
             list = null;
 
             ResultCode res;
@@ -196,8 +196,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetSavedList(int page, out List<ContestInfo> list)
         {
-            method = "GetSavedList";
-            values = new[] { GetSession(), page.ToString() };
+            ActionName = "GetSavedList";
+            Params = new[] { GetSession(), page.ToString() };
             list = null;
 
             ResultCode res;
@@ -232,8 +232,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode DownloadMatch(int matchNumber, out MatchInfo matchInfo)
         {
-            method = "DownloadMatch";
-            values = new[] { GetSession(), matchNumber.ToString() };
+            ActionName = "DownloadMatch";
+            Params = new[] { GetSession(), matchNumber.ToString() };
             matchInfo = null;
 
             ResultCode res;
@@ -258,8 +258,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode DownloadScript(int matchNumber, out List<Sequence> list)
         {
-            method = "DownloadScript";
-            values = new[] { GetSession(), matchNumber.ToString() };
+            ActionName = "DownloadScript";
+            Params = new[] { GetSession(), matchNumber.ToString() };
             list = null;
 
             ResultCode res;
@@ -293,8 +293,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetSavedGame(GameInfo gameInfo)
         {
-            method = "GetSavedGame";
-            values = new[] { GetSession(), gameInfo.MatchNo.ToString() };
+            ActionName = "GetSavedGame";
+            Params = new[] { GetSession(), gameInfo.MatchNo.ToString() };
 
             ResultCode res;
             Dictionary<string, string> dic;
@@ -321,10 +321,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetProgressedScript(int gameNo, PebbleColor color, out List<Sequence> list)
         {
-            method = "GetProgressedScript";
+            ActionName = "GetProgressedScript";
             // The colour is sent in the server's string form through RevertPebbleColor, not as an
             // enum number. PredictPebble sends its int colour as is.
-            values = new[] { GetSession(), gameNo.ToString(), Utils.MyConvert.RevertPebbleColor(color) };
+            Params = new[] { GetSession(), gameNo.ToString(), Utils.MyConvert.RevertPebbleColor(color) };
             list = null;
 
             ResultCode res;
@@ -353,8 +353,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetHint(int gameNo, int order, out List<Sequence> list)
         {
-            method = "GetHint";
-            values = new[] { GetSession(), gameNo.ToString(), order.ToString() };
+            ActionName = "GetHint";
+            Params = new[] { GetSession(), gameNo.ToString(), order.ToString() };
             list = null;
 
             ResultCode res;
@@ -380,10 +380,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode PredictPebble(int gameNo, int color, int gameX, int gameY, out List<StatisticsOfTurn> list)
         {
-            method = "PredictPebble";
+            ActionName = "PredictPebble";
             // Board coordinates are converted from game space to the server's data form before
             // sending. Results are converted back with CoorToGameX/Y.
-            values = new[] { GetSession(), gameNo.ToString(), color.ToString(), Utils.MyConvert.CoorToDataX(gameX), Utils.MyConvert.CoorToDataY(gameY) };
+            Params = new[] { GetSession(), gameNo.ToString(), color.ToString(), Utils.MyConvert.CoorToDataX(gameX), Utils.MyConvert.CoorToDataY(gameY) };
             list = null;
 
             ResultCode res;
@@ -396,20 +396,20 @@ namespace Veltafen.Client.HandTalk.DataAccess
                     var dic = script[i];
                     list.Add(new StatisticsOfTurn()
                     {
-                        Turn = new Sequence()
+                        Coordinate = new Sequence()
                                   {
                                       Order = Utils.MyConvert.ToInt(dic["STATISTICS_ORDINAL"]),
                                       CoorX = Utils.MyConvert.CoorToGameX(dic["STATISTICS_X"]),
                                       CoorY = Utils.MyConvert.CoorToGameY(dic["STATISTICS_Y"]),
                                   },
-                        Count = Utils.MyConvert.ToInt(dic["STATISTICS_COUNT"]),
-                        Beginner = Utils.MyConvert.ToInt(dic["STATISTICS_BEGINNER"]),
-                        Amateur = Utils.MyConvert.ToInt(dic["STATISTICS_AMATEUR"]),
-                        Pro = Utils.MyConvert.ToInt(dic["STATISTICS_PRO"]),
-                        Total = Utils.MyConvert.ToFloat(dic["PERCENTAGE_TOTAL"]),
-                        BeginnerTotal = Utils.MyConvert.ToFloat(dic["PERCENTAGE_BEGINNER"]),
-                        AmateurTotal = Utils.MyConvert.ToFloat(dic["PERCENTAGE_AMATEUR"]),
-                        ProTotal = Utils.MyConvert.ToFloat(dic["PERCENTAGE_PRO"]),
+                        TotalPredictCount = Utils.MyConvert.ToInt(dic["STATISTICS_COUNT"]),
+                        BeginnerPredictCount = Utils.MyConvert.ToInt(dic["STATISTICS_BEGINNER"]),
+                        AmateurPredictCount = Utils.MyConvert.ToInt(dic["STATISTICS_AMATEUR"]),
+                        ProPredictCount = Utils.MyConvert.ToInt(dic["STATISTICS_PRO"]),
+                        TotalPercentage = Utils.MyConvert.ToFloat(dic["PERCENTAGE_TOTAL"]),
+                        BeginnerPercentage = Utils.MyConvert.ToFloat(dic["PERCENTAGE_BEGINNER"]),
+                        AmateurPercentage = Utils.MyConvert.ToFloat(dic["PERCENTAGE_AMATEUR"]),
+                        ProPercentage = Utils.MyConvert.ToFloat(dic["PERCENTAGE_PRO"]),
                     });
                 }
             }
@@ -423,8 +423,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetPebble(GameInfo gameInfo, out Sequence seq, out bool isWin)
         {
-            method = "GetPebble";
-            values = new[] { GetSession(), gameInfo.GameNo.ToString(), gameInfo.ProgressedTurn.ToString() };
+            ActionName = "GetPebble";
+            Params = new[] { GetSession(), gameInfo.GameNo.ToString(), gameInfo.ProgressedTurn.ToString() };
             seq = null;
             isWin = false;
 
@@ -456,8 +456,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode TakeoutPebble(int matchNo, int gameNo, int gameX, int gameY, out bool confirm)
         {
-            method = "TakeoutPebble";
-            values = new[] { GetSession(), matchNo.ToString(), gameNo.ToString(), Utils.MyConvert.CoorToDataX(gameX), Utils.MyConvert.CoorToDataY(gameY) };
+            ActionName = "TakeoutPebble";
+            Params = new[] { GetSession(), matchNo.ToString(), gameNo.ToString(), Utils.MyConvert.CoorToDataX(gameX), Utils.MyConvert.CoorToDataY(gameY) };
             confirm = false;
 
             ResultCode res;
@@ -476,8 +476,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode EndGame(GameInfo gameInfo)
         {
-            method = "EndGame";
-            values = new[] { GetSession(), gameInfo.GameNo.ToString() };
+            ActionName = "EndGame";
+            Params = new[] { GetSession(), gameInfo.GameNo.ToString() };
 
             ResultCode res;
             Dictionary<string, string> dic;
@@ -497,8 +497,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetPredictStatistics(int gameNo, out List<StatisticsOfGame> list)
         {
-            method = "GetPredictStatistics";
-            values = new[] { GetSession(), gameNo.ToString() };
+            ActionName = "GetPredictStatistics";
+            Params = new[] { GetSession(), gameNo.ToString() };
             list = null;
 
             ResultCode res;
@@ -512,10 +512,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
                     var dic = score[i];
                     list.Add(new StatisticsOfGame()
                     {
-                        Order = ++num,
+                        GameOrdinal = ++num,
                         GameDate = Utils.MyConvert.ToDateTime(dic["GAME_DATE"]),
-                        MyPercent = Utils.MyConvert.ToFloat(dic["MY_PREDICT_PERCENTAGE"]),
-                        AllPercent = Utils.MyConvert.ToFloat(dic["TOTAL_PREDICT_PERCENTAGE"]),
+                        MyPredictPercentage = Utils.MyConvert.ToFloat(dic["MY_PREDICT_PERCENTAGE"]),
+                        TotalPredictPercentage = Utils.MyConvert.ToFloat(dic["TOTAL_PREDICT_PERCENTAGE"]),
                     });
                 }
             }
@@ -525,8 +525,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode SearchNotationList(string search, int page, out List<ContestInfo> list)
         {
-            method = "SearchNotationList";
-            values = new[] { GetSession(), search, page.ToString() };
+            ActionName = "SearchNotationList";
+            Params = new[] { GetSession(), search, page.ToString() };
             list = null;
 
             ResultCode res;

@@ -22,9 +22,9 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetTotally(int page, out List<Rank> list)
         {
-            method = "GetTotally";
+            ActionName = "GetTotally";
             // page is sent as its decimal string. This call does no range checking.
-            values = new[] { GetSession(), page.ToString() };
+            Params = new[] { GetSession(), page.ToString() };
             list = null;
 
             ResultCode res;
@@ -50,8 +50,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetWeekly(int page, out List<Rank> list)
         {
-            method = "GetWeekly";
-            values = new[] { GetSession(), page.ToString() };
+            ActionName = "GetWeekly";
+            Params = new[] { GetSession(), page.ToString() };
             list = null;
 
             ResultCode res;
@@ -77,8 +77,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 
         public ResultCode GetDaily(int page, out List<Rank> list)
         {
-            method = "GetDaily";
-            values = new[] { GetSession(), page.ToString() };
+            ActionName = "GetDaily";
+            Params = new[] { GetSession(), page.ToString() };
             list = null;
 
             ResultCode res;
@@ -108,8 +108,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
         /// </summary>
         public ResultCode GetMyChallenge(int page, out List<String[]> list)
         {
-            method = "GetMyChallenge";
-            values = new[] { GetSession(), page.ToString() };
+            ActionName = "GetMyChallenge";
+            Params = new[] { GetSession(), page.ToString() };
             list = null;
 
             ResultCode res;

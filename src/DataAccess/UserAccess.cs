@@ -15,14 +15,14 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		}
 		
 		/// <summary>
-		/// Each method sets procName and ParamList on the shared instance before Execute. Two calls
+		/// Each method sets ActionName and Params on the shared instance before Execute. Two calls
 		/// on one UserAccess must not overlap, or one may run with the other's procedure or
 		/// parameters.
 		/// </summary>
 		public ResultCode GetPlayerList(out List<string> playerList)
 		{
-			procName = "GetPlayerList";
-			ParamList = new string[0];
+			ActionName = "GetPlayerList";
+			Params = new string[0];
 			
 			playerList = null;
 			
@@ -39,8 +39,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ConfirmEmail(string email, out bool isOverlap)
 		{
-			procName = "ConfirmEMail";
-			ParamList = new string[] {email};
+			ActionName = "ConfirmEMail";
+			Params = new string[] {email};
 			
 			isOverlap = false;
 			
@@ -55,8 +55,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ConfirmName(string name, out bool isOverlap)
 		{
-			procName = "ConfirmName";
-			ParamList = new string[] {name};
+			ActionName = "ConfirmName";
+			Params = new string[] {name};
 			
 			isOverlap = false;
 			
@@ -76,8 +76,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		/// </summary>
 		public ResultCode CreateUser(User newUser, string systemVersion, string recommendFriend, string platform, string deviceID, out User user, out Setting setting)
 		{
-			procName = "CreateUser";
-			ParamList = new string[] {newUser.Email, systemVersion, newUser.UserName, newUser.GradeStr, newUser.Favorites, newUser.Inviter, recommendFriend, platform, deviceID};
+			ActionName = "CreateUser";
+			Params = new string[] {newUser.Email, systemVersion, newUser.UserName, newUser.GradeStr, newUser.Favorites, newUser.Inviter, recommendFriend, platform, deviceID};
 			
 			user = null;
 			setting = null;
@@ -101,8 +101,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode CreateUser(string email, string systemVersion, string userName, string gradeStr, string favorites, out User user, out Setting setting)
 		{
-			procName = "CreateUser";
-			ParamList = new string[] {email, systemVersion, userName, gradeStr, favorites};
+			ActionName = "CreateUser";
+			Params = new string[] {email, systemVersion, userName, gradeStr, favorites};
 			
 			user = null;
 			setting = null;
@@ -121,8 +121,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode Login(string userCode, string systemVersion, string platform, string deviceID, string appVersion, out User user, out Setting setting)
 		{
-			procName = "LogIn";
-			ParamList = new string[] {userCode, systemVersion, platform, deviceID, appVersion};
+			ActionName = "LogIn";
+			Params = new string[] {userCode, systemVersion, platform, deviceID, appVersion};
 			
 			user = null;
 			setting = null;
@@ -143,10 +143,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode Logout(out bool completed)
 		{
-			procName = "LogOut";
+			ActionName = "LogOut";
 			// Logout and Dropout send only the current session number, so a session must already
 			// have been set by a login-style call.
-			ParamList = new string[] {GetSession()};
+			Params = new string[] {GetSession()};
 			
 			completed = false;
 			
@@ -161,8 +161,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode Dropout(out bool completed)
 		{
-			procName = "DropOut";
-			ParamList = new string[] {GetSession()};
+			ActionName = "DropOut";
+			Params = new string[] {GetSession()};
 			
 			completed = false;
 			
@@ -177,8 +177,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode MoveUserAccount(string email, string systemVersion, string platform, string deviceID, string appVersion, string newEMail, out User user, out Setting setting)
 		{
-			procName = "MoveUserAccount";
-			ParamList = new string[] {email, systemVersion, platform, deviceID, appVersion, newEMail};
+			ActionName = "MoveUserAccount";
+			Params = new string[] {email, systemVersion, platform, deviceID, appVersion, newEMail};
 			
 			user = null;
 			setting = null;
@@ -197,8 +197,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetEmail(out string email, out int isConfirmed)
 		{
-			procName = "GetEMail";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetEMail";
+			Params = new string[] {GetSession()};
 			
 			email = null;
 			// isConfirmed is the raw integer from US_EMAILCONFIRM, and 0 is also the value left
@@ -217,10 +217,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode RegisterEmail(string email, string pass, out bool isCompleted)
 		{
-			procName = "RegisterEMail";
+			ActionName = "RegisterEMail";
 			// email and pass are dereferenced by ToString(), so a null argument throws before any
 			// call is made.
-			ParamList = new string[] {GetSession(), email.ToString(), pass.ToString()};
+			Params = new string[] {GetSession(), email.ToString(), pass.ToString()};
 			
 			isCompleted = false;
 			
@@ -235,8 +235,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetFavoritePlayerList(out List<string> players)
 		{
-			procName = "GetFavoritePlayerList";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetFavoritePlayerList";
+			Params = new string[] {GetSession()};
 			
 			players = null;
 			
@@ -251,8 +251,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetNotice(out string nowNotice)
 		{
-			procName = "GetNotice";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetNotice";
+			Params = new string[] {GetSession()};
 			
 			// On failure the notice text is an empty string rather than null.
 			nowNotice = string.Empty;
@@ -268,8 +268,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetAboutText(out string text)
 		{
-			procName = "GetAboutText";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetAboutText";
+			Params = new string[] {GetSession()};
 			
 			text = string.Empty;
 			
@@ -284,8 +284,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ChangeGrade(string gradeStr, out string selectedGradeStr)
 		{
-			procName = "ChangeGrade";
-			ParamList = new string[] {GetSession(), gradeStr.ToString()};
+			ActionName = "ChangeGrade";
+			Params = new string[] {GetSession(), gradeStr.ToString()};
 			
 			// If the call fails, the requested grade is echoed back rather than an empty value.
 			// Callers cannot tell from selectedGradeStr alone whether the server accepted it.
@@ -302,8 +302,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ChangeFavoritePlayerList(string favorites, out List<string> players)
 		{
-			procName = "ChangeFavoritePlayerList";
-			ParamList = new string[] {GetSession(), favorites};
+			ActionName = "ChangeFavoritePlayerList";
+			Params = new string[] {GetSession(), favorites};
 			
 			players = null;
 			
@@ -330,8 +330,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ChangeViewStatisticsCount(int count, out int statisticsCount)
 		{
-			procName = "ChangeViewStatisticsCount";
-			ParamList = new string[] {GetSession(), count.ToString()};
+			ActionName = "ChangeViewStatisticsCount";
+			Params = new string[] {GetSession(), count.ToString()};
 			
 			statisticsCount = 0;
 			
@@ -346,10 +346,10 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ChangeSavedGameHint(bool isHint, out bool isHintSaved)
 		{
-			procName = "ChangeSavedGameHint";
+			ActionName = "ChangeSavedGameHint";
 			// Booleans travel to the server as numbers via ToNumFromBoolean, and HINT is read back
 			// with the matching ToBooleanFromNum.
-			ParamList = new string[] {GetSession(), MyConvert.ToNumFromBoolean(isHint).ToString()};
+			Params = new string[] {GetSession(), MyConvert.ToNumFromBoolean(isHint).ToString()};
 			
 			isHintSaved = false;
 			
@@ -364,8 +364,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ChangeGCMFlag(bool roughFlag, out bool completed)
 		{
-			procName = "ChangeGCMFlag";
-			ParamList = new string[] {GetSession(), MyConvert.ToNumFromBoolean(roughFlag).ToString()};
+			ActionName = "ChangeGCMFlag";
+			Params = new string[] {GetSession(), MyConvert.ToNumFromBoolean(roughFlag).ToString()};
 			
 			completed = false;
 			
@@ -380,8 +380,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetUserInformation(out User user)
 		{
-			procName = "GetUserInformation";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetUserInformation";
+			Params = new string[] {GetSession()};
 			
 			user = null;
 			
@@ -402,8 +402,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetPostCount(out int count)
 		{
-			procName = "GetPostCount";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetPostCount";
+			Params = new string[] {GetSession()};
 			
 			count = 0;
 			
@@ -418,8 +418,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetPostList(out List<Post> posts)
 		{
-			procName = "GetPostList";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetPostList";
+			Params = new string[] {GetSession()};
 			
 			posts = null;
 			
@@ -449,8 +449,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode ConfirmPost(int no, out bool result)
 		{
-			procName = "ConfirmPost";
-			ParamList = new string[] {GetSession(), no.ToString()};
+			ActionName = "ConfirmPost";
+			Params = new string[] {GetSession(), no.ToString()};
 			
 			result = false;
 			
@@ -465,9 +465,9 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode CheckAppInfo(string appVer, long restTime, out bool result)
 		{
-			procName = "CheckAppInfo";
+			ActionName = "CheckAppInfo";
 			// This check carries no session, so it can run before login.
-			ParamList = new string[] {appVer, restTime.ToString()};
+			Params = new string[] {appVer, restTime.ToString()};
 			
 			result = false;
 			
@@ -482,8 +482,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode PurchaseUserOrder(string receipt, out bool isSuccess)
 		{
-			procName = "PurchaseUserOrder";
-			ParamList = new string[] {GetSession(), receipt};
+			ActionName = "PurchaseUserOrder";
+			Params = new string[] {GetSession(), receipt};
 			
 			isSuccess = false;
 			
@@ -498,8 +498,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetCharacterList(out Dictionary<int, int> characters)
 		{
-			procName = "GetCharacterList";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetCharacterList";
+			Params = new string[] {GetSession()};
 			
 			characters = null;
 			
@@ -522,8 +522,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode SelectCharacter(int characterKind, out bool result, out ulong pebble)
 		{
-			procName = "SelectCharacter";
-			ParamList = new string[] {GetSession(), characterKind.ToString()};
+			ActionName = "SelectCharacter";
+			Params = new string[] {GetSession(), characterKind.ToString()};
 			
 			result = false;
 			// pebble stays 0 when the call fails, and 0 is not distinguishable from a real zero
@@ -542,8 +542,8 @@ namespace Veltafen.Client.HandTalk.DataAccess
 		
 		public ResultCode GetNoticeList(out List<NoticeInfo> notices)
 		{
-			procName = "GetNoticeList";
-			ParamList = new string[] {GetSession()};
+			ActionName = "GetNoticeList";
+			Params = new string[] {GetSession()};
 			
 			notices = null;
 			

@@ -240,7 +240,7 @@ namespace Veltafen.Client.HandTalk.Devices
 
                         // The session is added to the purchase data before it is forwarded, so the
                         // server receives the order together with the user.
-                        jsonPurchaseData.Add("userSession", new JSONData(QueryMng.Instance.UserSession));
+                        jsonPurchaseData.Add("userSession", new JSONData(QueryMng.Instance.Session.ToString()));
                         DeviceMng.Instance.PurchaseUserOrder(orderId, jsonPurchaseData, ContentConfig.LoadPurchaseUrl());
                     }
                     else

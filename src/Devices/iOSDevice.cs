@@ -188,7 +188,7 @@ namespace Veltafen.Client.HandTalk.Devices
 				string orderId = jsonRoot["orderId"].Value;
 				LogMng.Log(string.Format("InAppConsume Request. {0}", orderId));
 
-				jsonRoot.Add("userSession", new JSONData(QueryMng.Instance.UserSession));
+				jsonRoot.Add("userSession", new JSONData(QueryMng.Instance.Session.ToString()));
 				DeviceMng.Instance.PurchaseUserOrder(orderId, jsonRoot.AsObject, ContentConfig.LoadPurchaseUrliOS());
 			}
 			else

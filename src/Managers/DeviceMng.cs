@@ -60,9 +60,9 @@ namespace Veltafen.Client.HandTalk.Managers
             {
                 _device = new AndroidDevice();
             }
-            else if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.OSXPlayer)
+            else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                // Set before the iOS device is created, on iOS and macOS players only.
+                // Set before the iOS device is created, on iOS players only.
                 Environment.SetEnvironmentVariable("MONO_REFLECTION_SERIALIZER", "yes");
                 _device = new iOSDevice();
             }
@@ -122,7 +122,7 @@ namespace Veltafen.Client.HandTalk.Managers
             {
                 Working = () =>
                 {
-                    var resultCode = QueryMng.Instance.query.PurchaseUserOrder(sorderid, out succeed);
+                    var resultCode = QueryMng.Instance.UserAccess.PurchaseUserOrder(sorderid, out succeed);
 
                     return resultCode;
                 },
@@ -230,7 +230,7 @@ namespace Veltafen.Client.HandTalk.Managers
             {
                 this.PurchaseUserOrder(orderid, jpurchase, verifyUrl);
             };
-            confirm.Show(Confirm.BackgroundKind.RETRY, StringGetter.NetworkXStrRetry());
+            confirm.Show(Confirm.BackgroundKind.Error, StringGetter.NetworkXStrRetry());
         }
 
         #region Android Call

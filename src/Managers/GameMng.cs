@@ -76,6 +76,11 @@ namespace Veltafen.Client.HandTalk.Managers
             }
         }
 
+        /// <summary>
+        /// 네트워크 없이 로컬 모드로 시작했는지 여부
+        /// </summary>
+        public bool IsLocalMode { get; set; }
+
         //////////////////////////////////////////////////
         // MonoBehaviour
 

@@ -19,7 +19,7 @@ namespace Veltafen.Client.HandTalk.Managers
 
         public Action<ResultCode> Finished = null;
 
-        ResultCode _result = ResultCode.SUCCESS;
+        ResultCode _result = ResultCode.NONE;
 
         /// <summary>
         /// Runs on the worker thread; a NETWORKX result is retried up to 2 more times, 1 second
@@ -47,7 +47,7 @@ namespace Veltafen.Client.HandTalk.Managers
         /// </summary>
         override protected void OnFinished()
         {
-            if (this._result == ResultCode.SUCCESS)
+            if (this._result == ResultCode.NONE)
             {
                 if (this.OnSucceeded != null)
                     this.OnSucceeded(this._result);

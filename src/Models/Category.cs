@@ -21,5 +21,20 @@ namespace Veltafen.Client.HandTalk.Models
         /// 분류명칭
         /// </summary>
         public string CategoryName { get; set; }
+
+        /// <summary>
+        /// 분류 종류 (1 대국, 2 기사, 3 기전)
+        /// </summary>
+        public int Kind { get; set; }
+
+        /// <summary>
+        /// 분류 번호
+        /// </summary>
+        public int No { get; set; }
+
+        /// <summary>
+        /// 분류 항목 (분류명, 기사명 또는 기전명)
+        /// </summary>
+        public string List { get; set; }
     }
 }

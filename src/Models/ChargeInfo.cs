@@ -34,5 +34,30 @@ namespace Veltafen.Client.HandTalk.Models
         /// 직접결제시 사인키 
         /// </summary>
         public string signData { get; set; }
+
+        /// <summary>
+        /// 상품 아이디
+        /// </summary>
+        public string itemId { get; set; }
+
+        /// <summary>
+        /// 표시 가격 (통화 기호 포함)
+        /// </summary>
+        public string itemPrice { get; set; }
+
+        /// <summary>
+        /// 상품 표시 이름
+        /// </summary>
+        public string itemDisplayName { get; set; }
+
+        /// <summary>
+        /// 상품 설명
+        /// </summary>
+        public string itemGoogleDesc { get; set; }
+
+        /// <summary>
+        /// 가격의 숫자만 모은 값 (정렬에 사용)
+        /// </summary>
+        public int itemCharge { get; set; }
     }
 }

@@ -66,6 +66,86 @@ namespace Veltafen.Client.HandTalk.Models
         public int WhiteTime { get; set; }
 
         /// <summary>
+        /// 게임 번호
+        /// </summary>
+        public int GameNo { get; set; }
+
+        /// <summary>
+        /// 게임 차수
+        /// </summary>
+        public int GameOrdinal { get; set; }
+
+        /// <summary>
+        /// 게임 일시
+        /// </summary>
+        public DateTime GameDate { get; set; }
+
+        /// <summary>
+        /// 대국 시작 일시
+        /// </summary>
+        public DateTime MatchStartTime { get; set; }
+
+        /// <summary>
+        /// 대국 종료 일시
+        /// </summary>
+        public DateTime MatchEndTime { get; set; }
+
+        /// <summary>
+        /// 게임 정보 (상태)
+        /// </summary>
+        public int GameInfomation { get; set; }
+
+        /// <summary>
+        /// 참여자 수
+        /// </summary>
+        public int JoinUserCount { get; set; }
+
+        /// <summary>
+        /// 진행한 수순
+        /// </summary>
+        public int ProgressedTurn { get; set; }
+
+        /// <summary>
+        /// 진행률
+        /// </summary>
+        public float ProgressedPercentage { get; set; }
+
+        /// <summary>
+        /// 한 수의 제한 시간 (초)
+        /// </summary>
+        public int MoveTimeouInterval { get; set; }
+
+        /// <summary>
+        /// 플레이어의 돌 색상
+        /// </summary>
+        public PebbleColor PebbleColor { get; set; }
+
+        /// <summary>
+        /// 예측률
+        /// </summary>
+        public float PredictPercentage { get; set; }
+
+        /// <summary>
+        /// 순위
+        /// </summary>
+        public string Rank { get; set; }
+
+        /// <summary>
+        /// 획득한 게임 포인트
+        /// </summary>
+        public int Point { get; set; }
+
+        /// <summary>
+        /// 당첨자 수
+        /// </summary>
+        public string WinnerCount { get; set; }
+
+        /// <summary>
+        /// 이번 수에 얻은 포인트 (GetPebble의 earnPoint)
+        /// </summary>
+        public int WinPointForRound { get; set; }
+
+        /// <summary>
         /// MatchInfo를 이용해 생성자
         /// </summary>
         public GameInfo(MatchInfo _)

@@ -19,5 +19,20 @@ namespace Veltafen.Client.HandTalk.Models
         /// 등록일
         /// </summary>
         public string Date { get; set; }
+
+        /// <summary>
+        /// 공지 번호
+        /// </summary>
+        public string no { get; set; }
+
+        /// <summary>
+        /// 공지 이미지 파일명
+        /// </summary>
+        public string imageName { get; set; }
+
+        /// <summary>
+        /// 공지 상세 링크
+        /// </summary>
+        public string link { get; set; }
     }
 }

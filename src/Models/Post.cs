@@ -64,5 +64,35 @@ namespace Veltafen.Client.HandTalk.Models
 			get { return _ContentNo; }
 			set { _ContentNo = value; }
 		}
+
+        /// <summary>
+        /// 우편 번호
+        /// </summary>
+        public int no { get; set; }
+
+        /// <summary>
+        /// 수령 시작 일시
+        /// </summary>
+        public DateTime term_start { get; set; }
+
+        /// <summary>
+        /// 수령 만료 일시
+        /// </summary>
+        public DateTime term_end { get; set; }
+
+        /// <summary>
+        /// 우편 제목
+        /// </summary>
+        public string title { get; set; }
+
+        /// <summary>
+        /// 우편 내용
+        /// </summary>
+        public string text { get; set; }
+
+        /// <summary>
+        /// 지급하는 조약돌 수
+        /// </summary>
+        public int pebble { get; set; }
     }
 }

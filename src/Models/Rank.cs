@@ -28,5 +28,25 @@ namespace Veltafen.Client.HandTalk.Models
         /// 승률
         /// </summary>
         public string WinRate { get; set; }
+
+        /// <summary>
+        /// 순위
+        /// </summary>
+        public int No { get; set; }
+
+        /// <summary>
+        /// 사용자 이름
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// 점수 (예측률 또는 포인트)
+        /// </summary>
+        public string Score { get; set; }
+
+        /// <summary>
+        /// 순위 변동
+        /// </summary>
+        public string Fluctuation { get; set; }
     }
 }

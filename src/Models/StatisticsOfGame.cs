@@ -28,5 +28,25 @@ namespace Veltafen.Client.HandTalk.Models
         /// 포인트
         /// </summary>
         public float Point { get; set; }
+
+        /// <summary>
+        /// 대국 차수 (날짜가 없을 때 표시)
+        /// </summary>
+        public int GameOrdinal { get; set; }
+
+        /// <summary>
+        /// 대국 일자 (없으면 차수로 표시)
+        /// </summary>
+        public DateTime? GameDate { get; set; }
+
+        /// <summary>
+        /// 나의 예측률
+        /// </summary>
+        public float MyPredictPercentage { get; set; }
+
+        /// <summary>
+        /// 전체 예측률
+        /// </summary>
+        public float TotalPredictPercentage { get; set; }
     }
 }

@@ -108,5 +108,50 @@ namespace Veltafen.Client.HandTalk.Models
             get { return _CureNums; }
             set { _CureNums = value; }
         }
+
+        /// <summary>
+        /// 통계 좌표 (수순)
+        /// </summary>
+        public Sequence Coordinate { get; set; }
+
+        /// <summary>
+        /// 전체 예측 수
+        /// </summary>
+        public int TotalPredictCount { get; set; }
+
+        /// <summary>
+        /// 초급자 예측 수
+        /// </summary>
+        public int BeginnerPredictCount { get; set; }
+
+        /// <summary>
+        /// 아마추어 예측 수
+        /// </summary>
+        public int AmateurPredictCount { get; set; }
+
+        /// <summary>
+        /// 프로 예측 수
+        /// </summary>
+        public int ProPredictCount { get; set; }
+
+        /// <summary>
+        /// 전체 예측 비율
+        /// </summary>
+        public float TotalPercentage { get; set; }
+
+        /// <summary>
+        /// 초급자 예측 비율
+        /// </summary>
+        public float BeginnerPercentage { get; set; }
+
+        /// <summary>
+        /// 아마추어 예측 비율
+        /// </summary>
+        public float AmateurPercentage { get; set; }
+
+        /// <summary>
+        /// 프로 예측 비율
+        /// </summary>
+        public float ProPercentage { get; set; }
     }
 }

@@ -62,11 +62,11 @@ namespace Veltafen.Client.HandTalk.Popups
 
         void Start()
         {
-            IpiEmail.Title = StringGetter.Get("word/userinfo/email");
-            IpiPwd1.Title = StringGetter.Get("word/userinfo/pwd1");
-            IpiPwd2.Title = StringGetter.Get("word/userinfo/pwd2");
-            TBtnIdCheck.Text = StringGetter.Get("word/userinfo/overlapcheck");
-            TBtnClose.Text = StringGetter.Get("word/close");
+            IpiEmail.title = StringGetter.Get("word/userinfo/email");
+            IpiPwd1.title = StringGetter.Get("word/userinfo/pwd1");
+            IpiPwd2.title = StringGetter.Get("word/userinfo/pwd2");
+            TBtnIdCheck.text = StringGetter.Get("word/userinfo/overlapcheck");
+            TBtnClose.text = StringGetter.Get("word/close");
 
             TBtnSubmit.Clicked = Submit_Clicked;
             TBtnIdCheck.Clicked = IdCheck_Clicked;
@@ -90,10 +90,10 @@ namespace Veltafen.Client.HandTalk.Popups
                     // A -20 inset is used when the check button is hidden, and a -100 inset when
                     // it is visible.
                     LblEmailInput.rightAnchor.Set(1f, -20f);
-                    LblTitle.Txt = StringGetter.Get("word/linkid");// 아이디 연결
-                    LblInfo.Txt = StringGetter.Get("message/linkidinfo");// 기존 아이디 연결 정보
-                    TBtnSubmit.Text = StringGetter.Get("word/link");// 아이디 연결
-                    LblMessage.Txt = string.Empty;
+                    LblTitle.text = StringGetter.Get("word/linkid");// 아이디 연결
+                    LblInfo.text = StringGetter.Get("message/linkidinfo");// 기존 아이디 연결 정보
+                    TBtnSubmit.text = StringGetter.Get("word/link");// 아이디 연결
+                    LblMessage.text = string.Empty;
                     break;
 
                 case Mode.Email:
@@ -101,27 +101,27 @@ namespace Veltafen.Client.HandTalk.Popups
                     // hides both password fields and the check button. Any other value hides the
                     // passwords but shows the check button and widens the email label's right
                     // inset to make room for it.
-                    if (GameMng.Instance.UserInfo.EmailStatus == 2)
+                    if (GameMng.Instance.currentUser.EmailStatus == 2)
                     {
                         NGUITools.SetActive(TBtnIdCheck.gameObject, false);
                         LblEmailInput.rightAnchor.Set(1f, -20f);
-                        LblTitle.Txt = StringGetter.Get("word/setid");// 아이디설정
-                        LblInfo.Txt = StringGetter.Get("message/pwdchangeinfo");
-                        TBtnSubmit.Text = StringGetter.Get("word/save");// 저장
-                        LblMessage.Txt = string.Empty;
-                        IpiEmail.Content = GameMng.Instance.UserInfo.Email;
+                        LblTitle.text = StringGetter.Get("word/setid");// 아이디설정
+                        LblInfo.text = StringGetter.Get("message/pwdchangeinfo");
+                        TBtnSubmit.text = StringGetter.Get("word/save");// 저장
+                        LblMessage.text = string.Empty;
+                        IpiEmail.value = GameMng.Instance.currentUser.Email;
                     }
-                    else if (GameMng.Instance.UserInfo.EmailStatus == 1)
+                    else if (GameMng.Instance.currentUser.EmailStatus == 1)
                     {
                         NGUITools.SetActive(IpiPwd2.gameObject, false);
                         NGUITools.SetActive(IpiPwd1.gameObject, false);
                         NGUITools.SetActive(TBtnIdCheck.gameObject, false);
                         LblEmailInput.rightAnchor.Set(1f, -20f);
-                        LblTitle.Txt = StringGetter.Get("word/setid");// 아이디설정
-                        LblInfo.Txt = StringGetter.Get("message/emaildesc");// 이메일 설명
-                        TBtnSubmit.Text = StringGetter.Get("word/userinfo/requestemail");// 메일인증요청
-                        LblMessage.Txt = string.Empty;
-                        IpiEmail.Content = GameMng.Instance.UserInfo.Email;
+                        LblTitle.text = StringGetter.Get("word/setid");// 아이디설정
+                        LblInfo.text = StringGetter.Get("message/emaildesc");// 이메일 설명
+                        TBtnSubmit.text = StringGetter.Get("word/userinfo/requestemail");// 메일인증요청
+                        LblMessage.text = string.Empty;
+                        IpiEmail.value = GameMng.Instance.currentUser.Email;
                     }
                     else
                     {
@@ -129,11 +129,11 @@ namespace Veltafen.Client.HandTalk.Popups
                         NGUITools.SetActive(IpiPwd2.gameObject, false);
                         NGUITools.SetActive(IpiPwd1.gameObject, false);
                         LblEmailInput.rightAnchor.Set(1f, -100f);
-                        LblTitle.Txt = StringGetter.Get("word/setid");// 아이디설정
-                        LblInfo.Txt = StringGetter.Get("message/emaildesc");// 이메일 설명
-                        TBtnSubmit.Text = StringGetter.Get("word/userinfo/requestemail");// 메일인증요청
-                        LblMessage.Txt = string.Empty;
-                        IpiEmail.Content = GameMng.Instance.UserInfo.Email;
+                        LblTitle.text = StringGetter.Get("word/setid");// 아이디설정
+                        LblInfo.text = StringGetter.Get("message/emaildesc");// 이메일 설명
+                        TBtnSubmit.text = StringGetter.Get("word/userinfo/requestemail");// 메일인증요청
+                        LblMessage.text = string.Empty;
+                        IpiEmail.value = GameMng.Instance.currentUser.Email;
                     }
                     break;
             }
@@ -151,11 +151,11 @@ namespace Veltafen.Client.HandTalk.Popups
                 case Mode.Email:
                     // These branches must match the EmailStatus branches in Show, so the submit
                     // action fits the fields that were made visible.
-                    if (GameMng.Instance.UserInfo.EmailStatus == 2)
+                    if (GameMng.Instance.currentUser.EmailStatus == 2)
                     {
                         save();
                     }
-                    else if (GameMng.Instance.UserInfo.EmailStatus == 1)
+                    else if (GameMng.Instance.currentUser.EmailStatus == 1)
                     {
                         StartCoroutine(requestEmail(false));
                     }
@@ -183,7 +183,7 @@ namespace Veltafen.Client.HandTalk.Popups
             {
                 if (!emailValid())
                 {
-                    LblMessage.Txt = StringGetter.Get("message/emailinputerror");
+                    LblMessage.text = StringGetter.Get("message/emailinputerror");
                     // Every exit path closes the loading indicator opened above, so it is never
                     // left on screen.
                     SceneMng.Instance.CloseLoading(this);
@@ -201,10 +201,10 @@ namespace Veltafen.Client.HandTalk.Popups
                 // The server returns both a register code and a time. They are kept on the popup
                 // through RegisterCode and Time, and the stored email is replaced with the typed
                 // one only after the request call returns.
-                int time, register_code = DeviceMng.Instance.RequestEmail(IpiEmail.Content, ContentConfig.LoadEmailConfirmUrl(), out time);
+                int time, register_code = DeviceMng.Instance.RequestEmail(IpiEmail.value, ContentConfig.LoadEmailConfirmUrl(), out time);
                 RegisterCode = register_code;
                 Time = time;
-                GameMng.Instance.UserInfo.Email = IpiEmail.Content;
+                GameMng.Instance.currentUser.Email = IpiEmail.value;
                 SceneMng.Instance.CloseLoading(this);
                 Close();
             }
@@ -217,36 +217,36 @@ namespace Veltafen.Client.HandTalk.Popups
         void save()
         {
             if (!emailValid())
-                LblMessage.Txt = StringGetter.Get("message/emailinputerror");
+                LblMessage.text = StringGetter.Get("message/emailinputerror");
             else if (!pwd1Valid())
-                LblMessage.Txt = StringGetter.Get("message/pwdlength");
+                LblMessage.text = StringGetter.Get("message/pwdlength");
             else if (!pwd2Valid())
-                LblMessage.Txt = StringGetter.Get("message/pwdnotequals");
+                LblMessage.text = StringGetter.Get("message/pwdnotequals");
             else
-                LblMessage.Txt = string.Empty;
+                LblMessage.text = string.Empty;
 
             // An empty message means every check above passed, so the label doubles as the
             // validation result.
-            if (string.IsNullOrEmpty(LblMessage.Txt))
-                StartCoroutine(saveEmail(IpiEmail.Content, IpiPwd1.Content));
+            if (string.IsNullOrEmpty(LblMessage.text))
+                StartCoroutine(saveEmail(IpiEmail.value, IpiPwd1.value));
         }
 
         void link()
         {
             if (!emailValid())
-                LblMessage.Txt = StringGetter.Get("message/emailinputerror");
+                LblMessage.text = StringGetter.Get("message/emailinputerror");
             else if (!pwd1Valid())
-                LblMessage.Txt = StringGetter.Get("message/pwdlength");
+                LblMessage.text = StringGetter.Get("message/pwdlength");
             else
-                LblMessage.Txt = string.Empty;
+                LblMessage.text = string.Empty;
 
-            if (string.IsNullOrEmpty(LblMessage.Txt))
-                StartCoroutine(linkAccount(IpiEmail.Content, IpiPwd1.Content));
+            if (string.IsNullOrEmpty(LblMessage.text))
+                StartCoroutine(linkAccount(IpiEmail.value, IpiPwd1.value));
         }
 
         bool emailValid()
         {
-            string input = IpiEmail.Content;
+            string input = IpiEmail.value;
             bool result = false;
             if (!string.IsNullOrEmpty(input))
             {
@@ -259,7 +259,7 @@ namespace Veltafen.Client.HandTalk.Popups
 
         bool pwd1Valid()
         {
-            string input = IpiPwd1.Content;
+            string input = IpiPwd1.value;
             // A password passes with 8 or more characters, so "abcdefgh" passes and "abcdefg"
             // fails. Its content is not checked.
             return !string.IsNullOrEmpty(input)
@@ -268,8 +268,8 @@ namespace Veltafen.Client.HandTalk.Popups
 
         bool pwd2Valid()
         {
-            string password = IpiPwd1.Content;
-            string repassword = IpiPwd2.Content;
+            string password = IpiPwd1.value;
+            string repassword = IpiPwd2.value;
             // An empty confirmation fails even when the first password is also empty.
             return !string.IsNullOrEmpty(repassword)
                    && repassword.Equals(password);
@@ -291,24 +291,24 @@ namespace Veltafen.Client.HandTalk.Popups
                 yield break;
             }
 
-            string email = IpiEmail.Content;
+            string email = IpiEmail.value;
             bool isOk = false;
             var job = new QueryJob()
             {
-                Execution = () => QueryMng.Instance.Communicator.ConfirmEmail(email, out isOk),
-                SucceedProcess = a =>
+                Working = () => QueryMng.Instance.UserAccess.ConfirmEmail(email, out isOk),
+                OnSucceeded = a =>
                                  {
                                      _isConfirmed = isOk;
                                      if (isOk)
-                                         LblMessage.Txt = StringGetter.Get("message/emailok");
+                                         LblMessage.text = StringGetter.Get("message/emailok");
                                      else
-                                         LblMessage.Txt = StringGetter.Get("message/emailno");
+                                         LblMessage.text = StringGetter.Get("message/emailno");
                                  },
-                ErrorProcess = er =>
+                OnFailed = er =>
                                {
-                                   LblMessage.Txt = StringGetter.GetError(er);
+                                   LblMessage.text = StringGetter.GetError(er);
                                },
-                AfterProcess = er =>
+                Finished = er =>
                                {
                                    _isQuerying = false;
                                    SceneMng.Instance.CloseLoading(this);
@@ -316,7 +316,7 @@ namespace Veltafen.Client.HandTalk.Popups
             };
             JobMng.Start(job);
 
-            // The coroutine waits here until AfterProcess clears _isQuerying, so a caller that
+            // The coroutine waits here until Finished clears _isQuerying, so a caller that
             // yields on checkEMail sees _isConfirmed already set by the server reply. Without this
             // loop, requestEmail would read _isConfirmed before the query finished.
             while (_isQuerying)
@@ -330,27 +330,27 @@ namespace Veltafen.Client.HandTalk.Popups
             bool isSucceed = false;
             var job = new QueryJob()
             {
-                Execution = () => QueryMng.Instance.Communicator.RegisterEmail(email, emailPwd, out isSucceed),
-                SucceedProcess = a =>
+                Working = () => QueryMng.Instance.UserAccess.RegisterEmail(email, emailPwd, out isSucceed),
+                OnSucceeded = a =>
                                  {
                                      if (isSucceed)
                                      {
-                                         GameMng.Instance.UserInfo.Email = email;
+                                         GameMng.Instance.currentUser.Email = email;
                                          StartCoroutine(Confirm.ShowSuccess(StringGetter.Get("message/accountsuccess")));
                                      }
                                      else
                                      {
-                                         LblMessage.Txt = StringGetter.Get("message/setfailed");// 설정 실패
+                                         LblMessage.text = StringGetter.Get("message/setfailed");// 설정 실패
                                      }
                                  },
-                ErrorProcess = a =>
+                OnFailed = a =>
                                {
-                                   LblMessage.Txt = StringGetter.GetError(a);
+                                   LblMessage.text = StringGetter.GetError(a);
                                },
-                AfterProcess = a =>
+                Finished = a =>
                                {
                                    SceneMng.Instance.CloseLoading(this);
-                                   // isSucceed is set by the Execution call, so the popup closes
+                                   // isSucceed is set by the Working call, so the popup closes
                                    // only when the server accepted the registration. On failure it
                                    // stays open with the error text.
                                    if (isSucceed) Close();
@@ -359,7 +359,7 @@ namespace Veltafen.Client.HandTalk.Popups
 
             JobMng.Start(job);
             // This coroutine returns right after starting the job, so the loading indicator is
-            // closed by AfterProcess rather than here.
+            // closed by Finished rather than here.
             yield break;
         }
 
@@ -369,16 +369,16 @@ namespace Veltafen.Client.HandTalk.Popups
             yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
             string ip = Util.GetIPExternal();
-            string serverVersion = GameMng.Instance.SettingInfo.ServerVersion;
-            string appVersion = GameMng.Instance.SettingInfo.ClientVersion;
+            string serverVersion = GameMng.Instance.currentSetting.ServerVersion;
+            string appVersion = GameMng.Instance.currentSetting.ClientVersion;
             string gcmRegId = DeviceMng.Device.GCMRegId;
             User user = null;
             Setting settingInfo = null;
 
             var job = new QueryJob()
             {
-                Execution = () => QueryMng.Instance.Communicator.MoveUserAccount(email, emailPwd, ip, serverVersion, appVersion, gcmRegId, out user, out settingInfo),
-                SucceedProcess = a =>
+                Working = () => QueryMng.Instance.UserAccess.MoveUserAccount(email, emailPwd, ip, serverVersion, appVersion, gcmRegId, out user, out settingInfo),
+                OnSucceeded = a =>
                                  {
                                      GameMng.Instance.SetCurrentUser(user);
                                      GameMng.Instance.SetCurrentSetting(settingInfo);
@@ -391,13 +391,13 @@ namespace Veltafen.Client.HandTalk.Popups
                                      UserConfig.SaveUserCode(user.UserCode);
                                      UserConfig.SaveUserInfoRef(user);
                                  },
-                ErrorProcess = a =>
+                OnFailed = a =>
                                {
-                                   LblMessage.Txt = StringGetter.GetError(a);
+                                   LblMessage.text = StringGetter.GetError(a);
 
                                    SceneMng.Instance.CloseLoading(this);
                                },
-                AfterProcess = a =>
+                Finished = a =>
                                {
                                    _isQuerying = false;
                                    _autoLink = a;
@@ -405,15 +405,15 @@ namespace Veltafen.Client.HandTalk.Popups
             };
             JobMng.Start(job);
 
-            // AfterProcess runs on both success and error, so this loop always ends once the job
+            // Finished runs on both success and error, so this loop always ends once the job
             // completes. _autoLink then holds the job's result code.
             while (_isQuerying)
                 yield return null;
 
-            // Only a successful link moves on to the script download. On an error, ErrorProcess
+            // Only a successful link moves on to the script download. On an error, OnFailed
             // has already shown the message and closed the loading indicator, and the popup stays
             // open.
-            if (_autoLink == ResultCode.Succeed)
+            if (_autoLink == ResultCode.NONE)
             {
                 yield return StartCoroutine(Attach(PopupKind.ScriptDownloader));
                 var sd = Get<ScriptDownloader>();

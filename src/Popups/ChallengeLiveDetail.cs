@@ -42,13 +42,13 @@ namespace Veltafen.Client.HandTalk.Popups
 
         void Start()
         {
-            LblTitle.TextLabel = string.Format("{0} {1}", StringGetter.Get("word/challenges/live"), StringGetter.Get("word/challenge"));
-            LblJoinTitle.TextLabel = StringGetter.Get("word/joincount");
-            LblRankTitle.TextLabel = StringGetter.Get("word/rank");
-            LblPredictTitle.TextLabel = StringGetter.Get("word/predictpercent");
-            TBtnClose.Text = StringGetter.Get("word/close");
-            TBtnWatch.Text = StringGetter.Get("word/watchgame");
-            TBtnChallenge.Text = StringGetter.Get("word/challenge");
+            LblTitle.text = string.Format("{0} {1}", StringGetter.Get("word/challenges/live"), StringGetter.Get("word/challenge"));
+            LblJoinTitle.text = StringGetter.Get("word/joincount");
+            LblRankTitle.text = StringGetter.Get("word/rank");
+            LblPredictTitle.text = StringGetter.Get("word/predictpercent");
+            TBtnClose.text = StringGetter.Get("word/close");
+            TBtnWatch.text = StringGetter.Get("word/watchgame");
+            TBtnChallenge.text = StringGetter.Get("word/challenge");
 
             TBtnWatch.Clicked = Watch_Clicked;
             TBtnChallenge.Clicked = Challenge_Clicked;
@@ -58,57 +58,57 @@ namespace Veltafen.Client.HandTalk.Popups
         public void Show(GameInfo info)
         {
             _info = info;
-            LblMatchTitle.TextLabel = info.MatchTitle;
-            LblPlace.TextLabel = info.MatchPlace;
-            LblPlayer.TextLabel = info.FullPlayerString();
-            LblCount.TextLabel = string.Format("{0}{1}", info.ProgressCount, StringGetter.Get("word/progressending"));
+            LblMatchTitle.text = info.MatchTitle;
+            LblPlace.text = info.MatchPlace;
+            LblPlayer.text = info.FullPlayerString();
+            LblCount.text = string.Format("{0}{1}", info.ProgressedTurn, StringGetter.Get("word/progressending"));
             // An end date in the past gets a closed range; otherwise only the start is shown,
             // followed by an open "~".
-            if (info.EndDate <= System.DateTime.Now)
+            if (info.MatchEndTime <= System.DateTime.Now)
             {
                 // Same calendar day prints the end as time only, e.g. "start 19:00 ~ 21:30"
                 // instead of repeating the day.
-                if (info.StartDate.Date != info.EndDate.Date)
+                if (info.MatchStartTime.Date != info.MatchEndTime.Date)
                 {
-                    LblDate.TextLabel = string.Format("{0:M} {0:t} ~ {1:M} {1:t}", info.StartDate, info.EndDate);
+                    LblDate.text = string.Format("{0:M} {0:t} ~ {1:M} {1:t}", info.MatchStartTime, info.MatchEndTime);
                 }
                 else
                 {
-                    LblDate.TextLabel = string.Format("{0:M} {0:t} ~ {1:t}", info.StartDate, info.EndDate);
+                    LblDate.text = string.Format("{0:M} {0:t} ~ {1:t}", info.MatchStartTime, info.MatchEndTime);
                 }
             }
             else
             {
-                LblDate.TextLabel = string.Format("{0:M} {0:t} ~", info.StartDate);
+                LblDate.text = string.Format("{0:M} {0:t} ~", info.MatchStartTime);
             }
-            LblMyJoin.TextLabel = string.Format("{0} {1}", info.JoinCount, StringGetter.Get("word/people"));
-            // A zero Snapshot leaves rank, prediction rate and points blank; any other value fills
-            // them in.
-            if (info.Snapshot != 0)
+            LblMyJoin.text = string.Format("{0} {1}", info.JoinUserCount, StringGetter.Get("word/people"));
+            // A zero GameInfomation leaves rank, prediction rate and points blank; any other value
+            // fills them in.
+            if (info.GameInfomation != 0)
             {
-                LblMyRank.TextLabel = string.Format("{0}{1}", info.Ranking, StringGetter.Get("word/rankending"));
-                LblMyPredict.TextLabel = string.Format("{0}%", info.PredictRate);
+                LblMyRank.text = string.Format("{0}{1}", info.Rank, StringGetter.Get("word/rankending"));
+                LblMyPredict.text = string.Format("{0}%", info.PredictPercentage);
                 // Group separators with at least one digit, so 0 prints "0" and 12345 prints
                 // "12,345".
-                LblMyPoint.TextLabel = string.Format("{0:##,##0}", info.CreditScore_Normal);
+                LblMyPoint.text = string.Format("{0:##,##0}", info.Point);
             }
             else
             {
-                LblMyPoint.TextLabel = LblMyPredict.TextLabel = LblMyRank.TextLabel = string.Empty;
+                LblMyPoint.text = LblMyPredict.text = LblMyRank.text = string.Empty;
             }
 
             base.Show();
-            LblPriceWatch.TextLabel = info.PriceViewOnly.ToString();
-            LblPriceChallenge.TextLabel = info.Price.ToString();
+            LblPriceWatch.text = info.PriceViewOnly.ToString();
+            LblPriceChallenge.text = info.Price.ToString();
             // A zero or negative price dims its label but leaves it showing; the click handlers
             // skip payment for such prices.
             if (info.PriceViewOnly <= 0)
-                LblPriceWatch.Display.Alpha = .5f;
+                LblPriceWatch.alpha = .5f;
             if (info.Price <= 0)
-                LblPriceChallenge.Display.Alpha = .5f;
-            // Snapshot 0 shows both buttons, 3 shows only Watch, and any other value shows only
-            // Challenge.
-            switch (info.Snapshot)
+                LblPriceChallenge.alpha = .5f;
+            // GameInfomation 0 shows both buttons, 3 shows only Watch, and any other value shows
+            // only Challenge.
+            switch (info.GameInfomation)
             {
                 case 0:
                     NGUITools.SetActive(TBtnChallenge.gameObject, true);
@@ -153,7 +153,7 @@ namespace Veltafen.Client.HandTalk.Popups
             pebble.SucceedPurchase += () => gotoWatch();
             pebble.ShowToPurchase(
                 string.Format("[c72229]{0} {1}{2}[-]", StringGetter.Get("word/pebble"), _info.PriceViewOnly, StringGetter.Get("word/priceending")),
-                string.Format("[231f20]{0}[-]", StringGetter.Get("message/gotowatch")), _info.MatchNo, _info.PriceViewOnly, UsePebbleKind.Normal);
+                string.Format("[231f20]{0}[-]", StringGetter.Get("message/gotowatch")), _info.MatchNo, _info.PriceViewOnly, UsePebbleKind.ChallengeLive);
             // Closes this popup as soon as the payment popup is up, so the purchase callback must
             // not rely on this popup still showing.
             Close();
@@ -166,26 +166,26 @@ namespace Veltafen.Client.HandTalk.Popups
             pebble.SucceedPurchase += () => gotoLive();
             pebble.ShowToPurchase(
                 string.Format("[c72229]{0} {1}{2}[-]", StringGetter.Get("word/pebble"), _info.Price, StringGetter.Get("word/priceending")),
-                string.Format("[231f20]{0}[-]", StringGetter.Get("message/gotolive")), _info.MatchNo, _info.Price, UsePebbleKind.Normal);
+                string.Format("[231f20]{0}[-]", StringGetter.Get("message/gotolive")), _info.MatchNo, _info.Price, UsePebbleKind.ChallengeLive);
             Close();
         }
 
         /// <summary>
-        /// GameKind and Param are set before LoadScene so the GameView scene can read the mode and
-        /// game when it loads.
+        /// Parameter and Result are set before LoadScene so the GameView scene can read the mode
+        /// and game when it loads.
         /// </summary>
         void gotoLive()
         {
-            SceneMng.Inst.GameKind = GameView.GameKind.Live;
-            SceneMng.Inst.Param = _info;
-            SceneMng.Inst.LoadScene(SceneKind.GameView);
+            SceneMng.Instance.Parameter = Controllers.GameView.GameKind.Live;
+            SceneMng.Instance.Result = _info;
+            SceneMng.Instance.LoadScene(SceneKind.GameView);
         }
 
         void gotoWatch()
         {
-            SceneMng.Inst.GameKind = GameView.GameKind.WatchLive;
-            SceneMng.Inst.Param = _info;
-            SceneMng.Inst.LoadScene(SceneKind.GameView);
+            SceneMng.Instance.Parameter = Controllers.GameView.GameKind.WatchLive;
+            SceneMng.Instance.Result = _info;
+            SceneMng.Instance.LoadScene(SceneKind.GameView);
         }
     }
 }

@@ -37,12 +37,12 @@ namespace Veltafen.Client.HandTalk.Popups
 
         void Start()
         {
-            LblTitle.TextLabel = string.Format("{0} {1}", StringGetter.Get("word/challenges/time"), StringGetter.Get("word/challenge"));
-            LblJoinTitle.TextLabel = StringGetter.Get("word/joincount");
-            LblRankTitle.TextLabel = StringGetter.Get("word/rank");
-            LblPredictTitle.TextLabel = StringGetter.Get("word/predictpercent");
-            TBtnStart.Text = StringGetter.Get("word/challenge");
-            TBtnClose.Text = StringGetter.Get("word/close");
+            LblTitle.text = string.Format("{0} {1}", StringGetter.Get("word/challenges/time"), StringGetter.Get("word/challenge"));
+            LblJoinTitle.text = StringGetter.Get("word/joincount");
+            LblRankTitle.text = StringGetter.Get("word/rank");
+            LblPredictTitle.text = StringGetter.Get("word/predictpercent");
+            TBtnStart.text = StringGetter.Get("word/challenge");
+            TBtnClose.text = StringGetter.Get("word/close");
 
             TBtnStart.Clicked = Start_Clicked;
             TBtnClose.Clicked = x => Close();
@@ -51,42 +51,42 @@ namespace Veltafen.Client.HandTalk.Popups
         public void Show(GameInfo info)
         {
             _info = info;
-            // Example: with ProgressTime 30 and ProgressInterval 10, the label reads "30" + second
-            // word, then the interval word, "10%" and the progressing word.
-            LblTimer.TextLabel = string.
-                Format("{0}{1} {2} {3}% {4}", info.ProgressTime, StringGetter.Get("word/second"), StringGetter.Get("word/interval"), info.ProgressInterval, StringGetter.Get("word/progressing"));
+            // Example: with MoveTimeouInterval 30 and ProgressedPercentage 10, the label reads "30"
+            // + second word, then the interval word, "10%" and the progressing word.
+            LblTimer.text = string.
+                Format("{0}{1} {2} {3}% {4}", info.MoveTimeouInterval, StringGetter.Get("word/second"), StringGetter.Get("word/interval"), info.ProgressedPercentage, StringGetter.Get("word/progressing"));
             // The match title is always this fixed placeholder string; info.MatchTitle is never
             // used here.
-            LblMatchTitle.TextLabel = "? ●vs○ ?";
-            LblCount.TextLabel = string.Format("{0}{1}", info.ProgressCount, StringGetter.Get("word/progressending"));
+            LblMatchTitle.text = "? ●vs○ ?";
+            LblCount.text = string.Format("{0}{1}", info.ProgressedTurn, StringGetter.Get("word/progressending"));
             // Same date rules as the live popup: an ended game gets a closed range, with the end
             // day left out when it equals the start day.
-            if (info.EndDate <= System.DateTime.Now)
+            if (info.MatchEndTime <= System.DateTime.Now)
             {
-                if (info.StartDate.Date != info.EndDate.Date)
+                if (info.MatchStartTime.Date != info.MatchEndTime.Date)
                 {
-                    LblDate.TextLabel = string.Format("{0:M} {0:t} ~ {1:M} {1:t}", info.StartDate, info.EndDate);
+                    LblDate.text = string.Format("{0:M} {0:t} ~ {1:M} {1:t}", info.MatchStartTime, info.MatchEndTime);
                 }
                 else
                 {
-                    LblDate.TextLabel = string.Format("{0:M} {0:t} ~ {1:t}", info.StartDate, info.EndDate);
+                    LblDate.text = string.Format("{0:M} {0:t} ~ {1:t}", info.MatchStartTime, info.MatchEndTime);
                 }
             }
             else
             {
-                LblDate.TextLabel = string.Format("{0:M} {0:t} ~", info.StartDate);
+                LblDate.text = string.Format("{0:M} {0:t} ~", info.MatchStartTime);
             }
-            LblMyJoin.TextLabel = string.Format("{0} {1}", info.JoinCount, StringGetter.Get("word/people"));
-            // A zero Snapshot blanks rank, prediction rate and points.
-            if (info.Snapshot != 0)
+            LblMyJoin.text = string.Format("{0} {1}", info.JoinUserCount, StringGetter.Get("word/people"));
+            // A zero GameInfomation blanks rank, prediction rate and points.
+            if (info.GameInfomation != 0)
             {
-                LblMyRank.TextLabel = string.Format("{0}{1}", info.Ranking, StringGetter.Get("word/rankending"));
-                LblMyPredict.TextLabel = string.Format("{0}%", info.PredictRate);
-                LblMyPoint.TextLabel = string.Format("{0:##,##0}", info.CreditScore_Normal);
+                LblMyRank.text = string.Format("{0}{1}", info.Rank, StringGetter.Get("word/rankending"));
+                LblMyPredict.text = string.Format("{0}%", info.PredictPercentage);
+                LblMyPoint.text = string.Format("{0:##,##0}", info.Point);
             }
             else
             {
-                LblMyPoint.TextLabel = LblMyPredict.TextLabel = LblMyRank.TextLabel = string.Empty;
+                LblMyPoint.text = LblMyPredict.text = LblMyRank.text = string.Empty;
             }
 
             base.Show();
@@ -97,9 +97,9 @@ namespace Veltafen.Client.HandTalk.Popups
         /// </summary>
         void Start_Clicked(TextButton o)
         {
-            SceneMng.Inst.GameKind = GameView.GameKind.Time;
-            SceneMng.Inst.Param = _info;
-            SceneMng.Inst.LoadScene(SceneKind.GameView);
+            SceneMng.Instance.Parameter = Controllers.GameView.GameKind.Time;
+            SceneMng.Instance.Result = _info;
+            SceneMng.Instance.LoadScene(SceneKind.GameView);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Veltafen.Client.HandTalk.Popups
 
         void Start()
         {
-			TBtnClose.Text = StringGetter.Get("word/close");
+			TBtnClose.text = StringGetter.Get("word/close");
             TBtnClose.Clicked = (o) => { Close(); };
 
 			// The handler runs before Close, so it still sees the popup open; Close runs even if
@@ -68,7 +68,7 @@ namespace Veltafen.Client.HandTalk.Popups
             NGUITools.SetActive(TBtn2.gameObject, false);
             
 			show(kind, false, desc);
-            TBtn1.Text = StringGetter.Get("word/confirm");
+            TBtn1.text = StringGetter.Get("word/confirm");
         }
 
 		public void Show(BackgroundKind kind, bool showClose, string desc, string btntitle)
@@ -77,7 +77,7 @@ namespace Veltafen.Client.HandTalk.Popups
 			NGUITools.SetActive(TBtn2.gameObject, false);
 
 			show(kind, showClose, desc);
-			TBtn1.Text = btntitle;
+			TBtn1.text = btntitle;
 		}
 
 		public void Show(BackgroundKind kind, bool showClose, string desc, string btntitle1, string btntitle2)
@@ -86,8 +86,8 @@ namespace Veltafen.Client.HandTalk.Popups
             NGUITools.SetActive(TBtn2.gameObject, true);
 
 			show(kind, showClose, desc);
-            TBtn1.Text = btntitle1;
-            TBtn2.Text = btntitle2;
+            TBtn1.text = btntitle1;
+            TBtn2.text = btntitle2;
 		}
 
         public static IEnumerator OnNetworkX()

@@ -44,13 +44,13 @@ namespace Veltafen.Client.HandTalk.Popups
 			LblRecordTitle.text = StringGetter.Get("word/joincount");
 			LblPredictRankTitle.text = StringGetter.Get("word/rank");
 			LblPredtictPercentTitle.text = StringGetter.Get("word/predictpercent");
-            BtnSave.Text = StringGetter.Get("word/save");
+            BtnSave.text = StringGetter.Get("word/save");
             BtnSave.Clicked = (o) => 
             { 
                 if (SaveClicked != null) SaveClicked();
                 Close();
             };
-			BtnClose.Text = StringGetter.Get("word/close");
+			BtnClose.text = StringGetter.Get("word/close");
 			BtnClose.Clicked = (o) => { Close(); };
         }
 
@@ -88,12 +88,12 @@ namespace Veltafen.Client.HandTalk.Popups
             LblMatchTitle.text = info.FullPlayerString();
             LblMatchResult.text = info.MatchResult;
 
-            LblPredictJoinPeople.text = string.Format("{0} {1}", info.Distribution, StringGetter.Get("word/people"));
-            LblPredictRank.text = string.Format("{0}{1}", info.Ranking, StringGetter.Get("word/rankending"));
-            LblPredictJoinPeoplePercent.text = string.Format("{0}%", info.Progress);
+            LblPredictJoinPeople.text = string.Format("{0} {1}", info.WinnerCount, StringGetter.Get("word/people"));
+            LblPredictRank.text = string.Format("{0}{1}", info.Rank, StringGetter.Get("word/rankending"));
+            LblPredictJoinPeoplePercent.text = string.Format("{0}%", info.PredictPercentage);
             // Thousands grouping with at least one digit, for example 1234567 becomes "1,234,567"
             // and 0 becomes "0".
-            LblPredictTicketCount.text = string.Format("{0:##,##0}", info.MatchPoint);
+            LblPredictTicketCount.text = string.Format("{0:##,##0}", info.Point);
             Show();
 
             setResultIcon( MyConvert.GetWinColor(info.MatchResult) );

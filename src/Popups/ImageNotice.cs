@@ -23,31 +23,31 @@ namespace Veltafen.Client.HandTalk.Popups
 			// The image box stays invisible until the downloaded texture has been applied and the
 			// box resized.
 			WdgImageBox.alpha = 0.0f;
-			TBtnDetail.Name = StringGetter.Get("word/gotodetail");
-			TBtnEnough.Name = StringGetter.Get("word/todayenough");
+			TBtnDetail.text = StringGetter.Get("word/gotodetail");
+			TBtnEnough.text = StringGetter.Get("word/todayenough");
 
 			TBtnDetail.Clicked	= Detail_Clicked;
 			TBtnEnough.Clicked	= Enough_Clicked;
 		}
 
-		void Detail_Clicked(TextButton ui) { Application.OpenURL(m_nif.sDetailURL); }
-		void Enough_Clicked(TextButton ui) { UserConfig.SaveCheckNotice(m_nif.nID); Close(); }
+		void Detail_Clicked(TextButton ui) { Application.OpenURL(m_nif.link); }
+		void Enough_Clicked(TextButton ui) { UserConfig.SaveCheckNotice(MyConvert.ToInt(m_nif.no)); Close(); }
 
 		public void Show(NoticeInfo nif) 
 		{
 			m_nif = nif;
-			NGUITools.SetActive(TBtnDetail.gameObject, !string.IsNullOrEmpty(nif.sDetailURL));
+			NGUITools.SetActive(TBtnDetail.gameObject, !string.IsNullOrEmpty(nif.link));
 			base.Show();
 
 
 			// A relative image path is prefixed with the notice base URL; any value already
 			// starting with "http" is used as is. The rewritten URL is stored back into the notice
 			// object.
-			if (!nif.sImageFileURL.StartsWith("http")) 
-				nif.sImageFileURL = string.Format("{0}{1}", ContentConfig.LoadNoticeUrl(), nif.sImageFileURL);
+			if (!nif.imageName.StartsWith("http")) 
+				nif.imageName = string.Format("{0}{1}", ContentConfig.LoadNoticeUrl(), nif.imageName);
 
 
-			StartCoroutine(download(nif.sImageFileURL));
+			StartCoroutine(download(nif.imageName));
 		}
 
 

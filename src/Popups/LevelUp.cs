@@ -16,7 +16,7 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		public override void Show()
 		{
-			User user = GameMng.Instance.UserInfo;
+			User user = GameMng.Instance.currentUser;
 			SprCurrLevelChara.spriteName = string.Format("{0}-{1}B", user.CharacterKind, UserInfoControl.GetCharacterSprite(user.LevelPrefix, user.LevelNum));
 			// The level number is padded to two digits, so prefix "A" with level 3 gives
 			// "gradeAn03".

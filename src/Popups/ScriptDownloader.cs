@@ -112,7 +112,7 @@ namespace Veltafen.Client.HandTalk.Popups
 				// reaches step 4.
 				if (m_nIdx < m_GmnoList.Count)
 				{
-					LocalRepository.Instance.SaveMatch(m_MchInfo, m_SeqList, GameMng.Instance.UserInfo.UserCode);
+					LocalRepository.Instance.SaveMatch(m_MchInfo, m_SeqList, GameMng.Instance.currentUser.UserCode);
 					m_nIdx++;
 					nStep = 0;
 				}
@@ -145,7 +145,7 @@ namespace Veltafen.Client.HandTalk.Popups
 				break;
 
 			case 2:
-				LocalRepository.Instance.SaveMatch(m_MchInfo, m_SeqList, GameMng.Instance.UserInfo.UserCode);
+				LocalRepository.Instance.SaveMatch(m_MchInfo, m_SeqList, GameMng.Instance.currentUser.UserCode);
 				break;
 
 			case 3:
@@ -181,7 +181,7 @@ namespace Veltafen.Client.HandTalk.Popups
 				Confirm popup = AbstractPopup.Get<Confirm>();
 				// Retry runs the same step again, not the next one.
 				popup.Ok1Clicked	+= () => { StartCoroutine(sProcedureName, nStepIdx); } ;
-				popup.Show(Confirm.BackgroundKind.Type_B, StringGetter.NetworkXStrRetry());
+				popup.Show(Confirm.BackgroundKind.Error, StringGetter.NetworkXStrRetry());
 				yield break;
 			}
 
@@ -189,7 +189,7 @@ namespace Veltafen.Client.HandTalk.Popups
 			{
 				yield return StartCoroutine(AbstractPopup.Attach(PopupKind.Confirm));
 				Confirm popup = AbstractPopup.Get<Confirm>();
-				popup.Show(Confirm.BackgroundKind.Type_B, string.Format("[231f20]{0}[-]", StringGetter.GetError(m_eResult)));
+				popup.Show(Confirm.BackgroundKind.Error, string.Format("[231f20]{0}[-]", StringGetter.GetError(m_eResult)));
 				Close();
 				yield break;
 			}
@@ -201,24 +201,24 @@ namespace Veltafen.Client.HandTalk.Popups
 	
 		IEnumerator downloadGame()
 		{
-			// m_bBusy is cleared in the job's done callback. The coroutine polls it each frame, so
+			// m_bBusy is cleared in the job's Finished callback. The coroutine polls it each frame, so
 			// only one job may be in flight at a time.
 			m_bBusy = true;
 
 			QueryJob job = new QueryJob();
-			job.doing = () =>
+			job.Working = () =>
 			{
 				if (m_DwnldKind == DownloadKind.Challenge)
-					return QueryMng.Instance.SingleManager.DownloadGame(m_nSerial, out m_MchInfo);
+					return QueryMng.Instance.ChallengeAccess.DownloadGame(m_nSerial, out m_MchInfo);
 
 				if (m_DwnldKind == DownloadKind.Study)
-					return QueryMng.Instance.MultiManager.DownloadMatch(m_nSerial, out m_MchInfo);
+					return QueryMng.Instance.NotationAccess.DownloadMatch(m_nSerial, out m_MchInfo);
 
 				// Any other download kind yields UNKNOWN, which goes down the critical error path.
 				return ResultCode.UNKNOWN;
 			};
 
-			job.done = (ResultCode result) => 
+			job.Finished = (ResultCode result) => 
 									{ 
 										m_eResult = result; 
 										m_bBusy = false;
@@ -235,18 +235,18 @@ namespace Veltafen.Client.HandTalk.Popups
 			m_bBusy = true;
 
 			QueryJob job = new QueryJob();
-			job.doing = () =>
+			job.Working = () =>
 			{
 				if (m_DwnldKind == DownloadKind.Challenge)
-					return QueryMng.Instance.SingleManager.DownloadScript(m_nSerial, out m_SeqList);
+					return QueryMng.Instance.ChallengeAccess.DownloadScript(m_nSerial, out m_SeqList);
 
 				if (m_DwnldKind == DownloadKind.Study)
-					return QueryMng.Instance.MultiManager.DownloadScript(m_nSerial, out m_SeqList);
+					return QueryMng.Instance.NotationAccess.DownloadScript(m_nSerial, out m_SeqList);
 
 				return ResultCode.UNKNOWN;
 			};
 
-			job.done = (ResultCode result) => 
+			job.Finished = (ResultCode result) => 
 									{ 
 										m_eResult = result; 
 										m_bBusy = false;
@@ -263,11 +263,11 @@ namespace Veltafen.Client.HandTalk.Popups
 			m_bBusy = true;
 
 			QueryJob job = new QueryJob();
-			job.doing = () =>
+			job.Working = () =>
 			{
-				return QueryMng.Instance.MultiManager.GetSavedMatchNoList(out m_GmnoList);
+				return QueryMng.Instance.NotationAccess.GetSavedMatchNoList(out m_GmnoList);
 			};
-			job.done = (ResultCode result) => 
+			job.Finished = (ResultCode result) => 
 									{ 
 										m_eResult = result; 
 										m_bBusy = false;

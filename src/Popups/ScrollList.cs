@@ -17,7 +17,7 @@ namespace Veltafen.Client.HandTalk.Popups
 		void Start() 
 		{
 			// The close button only closes the popup and does nothing else.
-			TBtnClose.Name	= StringGetter.Get("word/close");
+			TBtnClose.text	= StringGetter.Get("word/close");
 			TBtnClose.Clicked    = (TextButton ui) => { Close(); } ;
 		}
 

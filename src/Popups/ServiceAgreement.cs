@@ -35,8 +35,8 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		void Start() 
 		{
-			TBtnAgreement.Name		= StringGetter.Get("word/setting/isagreement");
-			TBtnPrivacy.Name		= StringGetter.Get("word/setting/ispersonalinfo");
+			TBtnAgreement.text		= StringGetter.Get("word/setting/isagreement");
+			TBtnPrivacy.text		= StringGetter.Get("word/setting/ispersonalinfo");
 
 			TBtnAgreement.Clicked	= Clicked1;
 			TBtnPrivacy.Clicked		= Clicked2;
@@ -48,9 +48,9 @@ namespace Veltafen.Client.HandTalk.Popups
 			// both buttons are hidden.
 			TBtnAgreement.IsVisible	= false;
 
-			// The accepted version is stored both in the session user info and in the persisted
+			// The accepted version is stored both in the session settings and in the persisted
 			// config.
-			GameMng.Instance.UserInfo.AgreementVersion	= m_sAgreeVersion;
+			GameMng.Instance.currentSetting.AgreementVersion	= m_sAgreeVersion;
 			UserConfig.SaveAgreementVersion(m_sAgreeVersion);
 
 			isAgree();
@@ -60,7 +60,7 @@ namespace Veltafen.Client.HandTalk.Popups
 		{
 			TBtnPrivacy.IsVisible = false;
 
-			GameMng.Instance.UserInfo.PersonalInfoVersion = m_sPersonalVersion;
+			GameMng.Instance.currentSetting.PersonalInfoVersion = m_sPersonalVersion;
 			UserConfig.SavePersonalInfoVersion(m_sPersonalVersion);
 			
 			isAgree();

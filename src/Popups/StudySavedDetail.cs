@@ -42,15 +42,15 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		void Start()
 		{
-			LblTitle.Text = StringGetter.Get("word/scriptinfo");
-			LblJoinTitle.Text = StringGetter.Get("word/joincount");
-			LblRankTitle.Text = StringGetter.Get("word/rank");
-			LblPredictTitle.Text = StringGetter.Get("word/predictpercent");
-			LblColorMessage.Text = StringGetter.Get("word/pebbleselectdesc");
+			LblTitle.text = StringGetter.Get("word/scriptinfo");
+			LblJoinTitle.text = StringGetter.Get("word/joincount");
+			LblRankTitle.text = StringGetter.Get("word/rank");
+			LblPredictTitle.text = StringGetter.Get("word/predictpercent");
+			LblColorMessage.text = StringGetter.Get("word/pebbleselectdesc");
 
-			BtnClose.Text = StringGetter.Get("word/close");
-			BtnStudyView.Text = StringGetter.Get("word/study");
-			BtnLocalView.Text = StringGetter.Get("word/appreciate");
+			BtnClose.text = StringGetter.Get("word/close");
+			BtnStudyView.text = StringGetter.Get("word/study");
+			BtnLocalView.text = StringGetter.Get("word/appreciate");
 
 			BtnStudyView.Clicked = this.StudyView_Clicked;
 			BtnLocalView.Clicked = this.LocalView_Clicked;
@@ -68,27 +68,27 @@ namespace Veltafen.Client.HandTalk.Popups
 		public void Show(GameInfo info, List<StatisticsOfGame> rate)
 		{
 			this.gInfo = info;
-			LblMatchTitle.Text = info.MatchTitle;
-			LblDate.Text = info.MatchDate.ToString("D");
-			LblPlace.Text = info.MatchPlace;
-			LblPlayer.Text = info.FullPlayerString();
-			LblResult.Text = info.MatchResult;
-			LblMyJoin.Text = string.Format("{0} {1}", info.JoinCount, StringGetter.Get("word/people"));
+			LblMatchTitle.text = info.MatchTitle;
+			LblDate.text = info.MatchDate.ToString("D");
+			LblPlace.text = info.MatchPlace;
+			LblPlayer.text = info.FullPlayerString();
+			LblResult.text = info.MatchResult;
+			LblMyJoin.text = string.Format("{0} {1}", info.JoinUserCount, StringGetter.Get("word/people"));
 
 			base.Show();
 
 			setResultIcon(MyConvert.GetWinColor(info.MatchResult));
 
-			// A positive CurrentTurn means the match is under way, so rank, prediction and the
+			// A positive ProgressedTurn means the match is under way, so rank, prediction and the
 			// player's own colour are shown and the colour picker is hidden; zero or less hides
 			// the on-set instead.
-			if (info.CurrentTurn > 0)
+			if (info.ProgressedTurn > 0)
 			{
 				isReadyObserve = false;
 				NGUITools.SetActive(GbjReadySet, false);
-				LblMyRank.Text = string.Format("{0}{1}", info.MyRank, StringGetter.Get("word/rankending"));
-				LblMyPredict.Text = string.Format("{0}%", info.Predict);
-				LblCurrentTurn.Text = string.Format("{0}{1}\n{2}", info.CurrentTurn,
+				LblMyRank.text = string.Format("{0}{1}", info.Rank, StringGetter.Get("word/rankending"));
+				LblMyPredict.text = string.Format("{0}%", info.PredictPercentage);
+				LblCurrentTurn.text = string.Format("{0}{1}\n{2}", info.ProgressedTurn,
 				                                    StringGetter.Get("word/turnending"),
 				                                    StringGetter.Get("word/progressing"));
 				NGUITools.SetActive(IconBlackOn, false);
@@ -96,9 +96,9 @@ namespace Veltafen.Client.HandTalk.Popups
 				NGUITools.SetActive(IconBothOn, false);
 				// Only one of the three colour icons stays on, and any colour other than White or
 				// Black falls through to the both-colours icon.
-				if (info.MyColor == PebbleColor.White)
+				if (info.PebbleColor == PebbleColor.White)
 					NGUITools.SetActive(IconWhiteOn, true);
-				else if (info.MyColor == PebbleColor.Black)
+				else if (info.PebbleColor == PebbleColor.Black)
 					NGUITools.SetActive(IconBlackOn, true);
 				else
 					NGUITools.SetActive(IconBothOn, true);
@@ -154,26 +154,26 @@ namespace Veltafen.Client.HandTalk.Popups
 			// colour from the server is kept as it is.
 			if (isReadyObserve)
 			{
-				if (RdoBlack.IsOn)
-					this.gInfo.MyColor = PebbleColor.Black;
-				else if (RdoWhite.IsOn)
-					this.gInfo.MyColor = PebbleColor.White;
+				if (RdoBlack.Selected)
+					this.gInfo.PebbleColor = PebbleColor.Black;
+				else if (RdoWhite.Selected)
+					this.gInfo.PebbleColor = PebbleColor.White;
 				else
-					this.gInfo.MyColor = PebbleColor.Both;
+					this.gInfo.PebbleColor = PebbleColor.Both;
 			}
 
-			// The scene reads Arg and Third when it loads, so both must be set before LoadScene is
-			// called.
-			SceneMng.Inst.Arg = GameView.GameKind.Contest;
-			SceneMng.Inst.Third = this.gInfo;
-			SceneMng.Inst.LoadScene(SceneKind.GameView);
+			// The scene reads Parameter and Result when it loads, so both must be set before
+			// LoadScene is called.
+			SceneMng.Instance.Parameter = Controllers.GameView.GameKind.Contest;
+			SceneMng.Instance.Result = this.gInfo;
+			SceneMng.Instance.LoadScene(SceneKind.GameView);
 		}
 
 		void LocalView_Clicked(TextButton obj)
 		{
 			// A local copy is looked up per match and per local user, so another user's download
 			// on the same device does not count.
-			if (DataAccess.LocalRepository.Inst.ExistsMatch(gInfo.MatchNo, Managers.GameMng.Inst.LocalUser.UserCode))
+			if (DataAccess.LocalRepository.Instance.ExistsMatch(gInfo.MatchNo, Managers.GameMng.Instance.currentUser.UserCode))
 			{
 				gotoLocalScene(gInfo.MatchNo);
 			}
@@ -185,11 +185,11 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		void gotoLocalScene(int matchNo)
 		{
-			SceneMng.Inst.Arg = GameView.GameKind.LocalContest;
+			SceneMng.Instance.Parameter = Controllers.GameView.GameKind.LocalContest;
 			// This loads gInfo.MatchNo rather than the matchNo parameter; both hold the same value
 			// for the calls made in this class.
-			SceneMng.Inst.Third = Veltafen.Client.HandTalk.DataAccess.LocalRepository.Inst.LoadMatch(gInfo.MatchNo);
-			SceneMng.Inst.LoadScene(SceneKind.GameView);
+			SceneMng.Instance.Result = Veltafen.Client.HandTalk.DataAccess.LocalRepository.Instance.LoadMatch(gInfo.MatchNo);
+			SceneMng.Instance.LoadScene(SceneKind.GameView);
 		}
 
 		/// <summary>
@@ -203,7 +203,7 @@ namespace Veltafen.Client.HandTalk.Popups
 			yield return this.StartCoroutine(AbstractPopup.Attach(PopupKind.ScriptDownloader));
 			c = AbstractPopup.Get<ScriptDownloader>();
 			c.SucceedDownload += () => gotoLocalScene(matchNo);
-			c.Show(matchNo, DownloadKind.Script);
+			c.Show(matchNo, DownloadKind.Study);
 		}
 	}
 }

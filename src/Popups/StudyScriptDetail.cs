@@ -39,12 +39,12 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		void Start()
 		{
-			LblTitle.Text = StringGetter.Get("word/scriptinfo");
-			LblJoinCountTitle.Text = StringGetter.Get("word/joincount");
-			BtnSave.Text = StringGetter.Get("word/save");
-			BtnView.Text = StringGetter.Get("word/directview");
-			BtnLocalView.Text = StringGetter.Get("word/view");
-			BtnClose.Text = StringGetter.Get("word/close");
+			LblTitle.text = StringGetter.Get("word/scriptinfo");
+			LblJoinCountTitle.text = StringGetter.Get("word/joincount");
+			BtnSave.text = StringGetter.Get("word/save");
+			BtnView.text = StringGetter.Get("word/directview");
+			BtnLocalView.text = StringGetter.Get("word/view");
+			BtnClose.text = StringGetter.Get("word/close");
 			BtnClose.Clicked = delegate(TextButton obj) {
 				Close();
 			};
@@ -56,20 +56,20 @@ namespace Veltafen.Client.HandTalk.Popups
 		}
 
 		public void Show(ContestInfo info) {
-			LblMatchTitle.Text = info.MatchTitle;
-			LblDate.Text = info.MatchDate.ToString("D");
-			LblPlace.Text = info.MatchPlace;
-			LblPlayer.Text = info.FullPlayerString();
-			LblResult.Text = MyConvert.ToLongMatchResult(info.LastTurn, info.MatchResultColor, info.WinColor);
-			LblJoinCount.Text = string.Format ("{0} {1}", info.JoinCount, StringGetter.Get("word/people"));
+			LblMatchTitle.text = info.MatchTitle;
+			LblDate.text = info.MatchDate.ToString("D");
+			LblPlace.text = info.MatchPlace;
+			LblPlayer.text = info.FullPlayerString();
+			LblResult.text = MyConvert.ToLongMatchResult(info.LastTurn, info.WinColor, info.WinPiece);
+			LblJoinCount.text = string.Format ("{0} {1}", info.JoinUserCount, StringGetter.Get("word/people"));
 			// A price of zero or less still shows its number, but the price group is dimmed to
 			// half alpha.
-			LblPrice.Text = LblPriceSub.Text = info.Price.ToString();
+			LblPrice.text = LblPriceSub.text = info.Price.ToString();
 			if(info.Price <= 0)
 				LblPrice.parent.alpha = LblPriceSub.parent.alpha = 0.5f;
 			base.Show();
 
-			setResultIcon(info.MatchResultColor);
+			setResultIcon(info.WinColor);
 
 			// This overload is for records not yet owned, so the local view button is hidden and
 			// only save and direct view remain.
@@ -77,12 +77,12 @@ namespace Veltafen.Client.HandTalk.Popups
 		}
 
 		public void Show(MatchInfo info) {
-			LblMatchTitle.Text = info.MatchTitle;
-			LblDate.Text = info.MatchDate.ToString("D");
-			LblPlace.Text = info.MatchPlace;
-			LblPlayer.Text = info.FullPlayerString();
-			LblResult.Text = info.MatchResult;
-			LblJoinCount.Text = string.Empty;
+			LblMatchTitle.text = info.MatchTitle;
+			LblDate.text = info.MatchDate.ToString("D");
+			LblPlace.text = info.MatchPlace;
+			LblPlayer.text = info.FullPlayerString();
+			LblResult.text = info.MatchResult;
+			LblJoinCount.text = string.Empty;
 
 			base.Show();
 

@@ -14,8 +14,8 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		public void Show(string text)
 		{
-			this.Text.Text = text;
-			this.Chracter.Sprite = UserInfoControl.GetCharacterSpriteName();
+			this.Text.text = text;
+			this.Chracter.spriteName = UserInfoControl.GetCharacterSpriteName();
 			base.Show();
 		}
 	}

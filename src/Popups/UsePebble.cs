@@ -27,9 +27,9 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		void Start()
 		{
-			LblTitle.Text = StringGetter.Get("word/pebble");
-			TBtnOk.Text = StringGetter.Get("word/confirm");
-			TBtnClose.Text = StringGetter.Get("word/close");
+			LblTitle.text = StringGetter.Get("word/pebble");
+			TBtnOk.text = StringGetter.Get("word/confirm");
+			TBtnClose.text = StringGetter.Get("word/close");
 			TBtnClose.Clicked = delegate(TextButton obj) {
 				Close();
 			};
@@ -37,8 +37,8 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		public void Show(string title, string desc)
 		{
-			LblSubTitle.Text = title;
-			LblDesc.Text = desc;
+			LblSubTitle.text = title;
+			LblDesc.text = desc;
 			TBtnOk.Clicked = this.Ok_Clicked;
 			base.Show();
 		}
@@ -72,10 +72,10 @@ namespace Veltafen.Client.HandTalk.Popups
 
 			// a2 is the price checked against the balance; when the balance is too low, a warning
 			// is shown and this popup closes without ever arming the OK button.
-			if (GameMng.Inst.LocalUser.Fundage >= MyConvert.ToULong(a2.ToString()))
+			if (GameMng.Instance.currentUser.Fundage >= MyConvert.ToULong(a2.ToString()))
 			{
-				LblSubTitle.Text = title;
-				LblDesc.Text = desc;
+				LblSubTitle.text = title;
+				LblDesc.text = desc;
 				TBtnOk.Clicked = this.Purchase_Clicked;
 			}
 			else
@@ -107,7 +107,7 @@ namespace Veltafen.Client.HandTalk.Popups
 				if (this.infoControl != null)
 					this.infoControl.Fundage_Clicked();
 			};
-			c.Show(Confirm.BackgroundKind.Ok1Warning, StringGetter.Get("message/lackpebble"));
+			c.Show(Confirm.BackgroundKind.Warning, StringGetter.Get("message/lackpebble"));
 			// The warning popup is attached before this one closes, so the player is never left
 			// with no popup open.
 			this.Close();
@@ -115,44 +115,44 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		IEnumerator purchaseGame()
 		{
-			// The flag is cleared in AfterJob, and the loop below polls it once per frame until
+			// The flag is cleared in Finished, and the loop below polls it once per frame until
 			// the query returns.
 			this.waiting = true;
-			yield return StartCoroutine(SceneMng.Inst.ShowLoading(this));
+			yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
 			ResultCode rc = ResultCode.UNKNOWN;
 			bool success = false;
 			ulong fund = 0;
 			QueryJob job = new QueryJob();
 
-			job.Query = delegate {
+			job.Working = delegate {
 				switch (this.kind)
 				{
 				case UsePebbleKind.Challenge:
 					// success and fund are written by the query and read only after waiting
 					// becomes false.
-					return QueryMng.Inst.Query.PurchaseGame(this.arg1, this.arg2, out success, out fund);
+					return QueryMng.Instance.ChallengeAccess.PurchaseGame(this.arg1, this.arg2, out success, out fund);
 				case UsePebbleKind.ChallengeLive:
-					return QueryMng.Inst.Query.PurchaseLiveMatch(this.arg1, this.arg2, out success, out fund);
+					return QueryMng.Instance.ChallengeAccess.PurchaseLiveMatch(this.arg1, this.arg2, out success, out fund);
 				case UsePebbleKind.Study:
-					return QueryMng.Inst.Query2.SaveScript(this.arg1, out success, out fund);
+					return QueryMng.Instance.NotationAccess.SaveScript(this.arg1, out success, out fund);
 				default:
 					break;
 				}
 				return ResultCode.UNKNOWN;
 			};
 
-			job.BeforeJob = delegate(){
+			job.NetworkXCatcher = delegate(){
 				StartCoroutine(Confirm.OnNetworkX());
 			};
 
-			job.PostTreatment = delegate(ResultCode obj) {
+			job.OnFailed = delegate(ResultCode obj) {
 				// ALREADYMATCH gets its own message below instead of the generic error popup.
 				if (obj != ResultCode.ALREADYMATCH)
 					StartCoroutine(Confirm.OnError(obj));
 			};
 
-			job.AfterJob = delegate(ResultCode obj) {
+			job.Finished = delegate(ResultCode obj) {
 				rc = obj;
 				waiting = false;
 			};
@@ -162,11 +162,11 @@ namespace Veltafen.Client.HandTalk.Popups
 			while(this.waiting)
 				yield return null;
 
-			if (rc == ResultCode.SUCCESSFUL)
+			if (rc == ResultCode.NONE)
 			{
 				// The server's returned balance replaces the local one instead of subtracting the
 				// price on the client.
-				GameMng.Inst.LocalUser.Fundage = fund;
+				GameMng.Instance.currentUser.Fundage = fund;
 
 				if (this.infoControl != null)
 					this.infoControl.SetData();
@@ -179,11 +179,11 @@ namespace Veltafen.Client.HandTalk.Popups
 					if (this.SucceedPurchase != null)
 						c.Ok1Clicked += () => this.SucceedPurchase(); 
 					
-					c.Show(Confirm.BackgroundKind.Ok1, StringGetter.Get("message/savesuccess"));
+					c.Show(Confirm.BackgroundKind.Normal, StringGetter.Get("message/savesuccess"));
 				}
 				else
 				{
-					c.Show(Confirm.BackgroundKind.Ok1Warning, StringGetter.Get("message/savefailed"));
+					c.Show(Confirm.BackgroundKind.Warning, StringGetter.Get("message/savefailed"));
 				}
 			}
 			else
@@ -198,12 +198,12 @@ namespace Veltafen.Client.HandTalk.Popups
 					if (this.SucceedPurchase != null)
 						c.Ok1Clicked += () => this.SucceedPurchase(); 
 
-					c.Show(Confirm.BackgroundKind.Ok1, StringGetter.Get("message/alreadymatch"));
+					c.Show(Confirm.BackgroundKind.Normal, StringGetter.Get("message/alreadymatch"));
 				}
 			}
 
 			// Loading is closed on every path, after any result popup has been attached.
-			SceneMng.Inst.CloseLoading(this);
+			SceneMng.Instance.CloseLoading(this);
 			this.Close();
 		}
 	}

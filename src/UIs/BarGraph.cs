@@ -85,9 +85,9 @@ namespace Veltafen.Client.HandTalk.UIs
             {
 	            StatisticsOfGame elem = dq.ElementAt(i);
 
-                // Entries with a GameUid are labelled as a yy.MM.dd date; the rest are labelled by
+                // Entries with a GameDate are labelled as a yy.MM.dd date; the rest are labelled by
                 // row number, as in "#3".
-                setBar(i, elem.GameUid.HasValue ? string.Format ("{0:yy.MM.dd}", elem.GameUid) : string.Format("#{0}", elem.RowNum), elem.AllScore, elem.MineScore);
+                setBar(i, elem.GameDate.HasValue ? string.Format ("{0:yy.MM.dd}", elem.GameDate) : string.Format("#{0}", elem.GameOrdinal), elem.TotalPredictPercentage, elem.MyPredictPercentage);
             }
         }
 

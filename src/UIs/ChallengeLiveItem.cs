@@ -13,7 +13,7 @@ namespace Veltafen.Client.HandTalk.UIs
 {
     /// <summary>
     /// List row for a live challenge; opens the detail popup only while it is in progress, or once
-    /// finished if ConfirmKind is nonzero.
+    /// finished if GameInfomation is nonzero.
     /// </summary>
     public class ChallengeLiveItem : AbstractListItem
     {
@@ -53,10 +53,10 @@ namespace Veltafen.Client.HandTalk.UIs
             
             LblTitle.text       = item.MatchTitle;
             LblPlayer.text      = item.FullPlayerString();
-            LblPeople.text      = string.Format("{0}{1} / {2}{3}", item.CurrentTurn, StringGetter.Get("word/progressending"), item.CurrentUserCount, StringGetter.Get("word/usercountending"));
+            LblPeople.text      = string.Format("{0}{1} / {2}{3}", item.ProgressedTurn, StringGetter.Get("word/progressending"), item.JoinUserCount, StringGetter.Get("word/usercountending"));
             
-            // The tag shows whenever ConfirmKind is nonzero, in any time state.
-            NGUITools.SetActive(GbjTag, !item.ConfirmKind.Equals (0));
+            // The tag shows whenever GameInfomation is nonzero, in any time state.
+            NGUITools.SetActive(GbjTag, !item.GameInfomation.Equals (0));
 
             GameObject Game     = GbjIcons.transform.Find("game").gameObject;
             GameObject Finish   = GbjIcons.transform.Find("finish").gameObject;
@@ -71,17 +71,17 @@ namespace Veltafen.Client.HandTalk.UIs
             //클릭 금지
             _HaveToDetail = false;
 
-            // Uses local time; between StartTime and FinishTime the row is open to enter, after
-            // FinishTime it is finished.
-            if (item.StartTime > DateTime.Now)
+            // Uses local time; between MatchStartTime and MatchEndTime the row is open to enter,
+            // after MatchEndTime it is finished.
+            if (item.MatchStartTime > DateTime.Now)
             {
                 NGUITools.SetActive(Ready, true);
 
                 LblIconDesc.text = StringGetter.Get("word/challenges/gamestatus/ready");
 
-                LblDate.text        = string.Format("{0:M} {0:t}", item.StartTime);
+                LblDate.text        = string.Format("{0:M} {0:t}", item.MatchStartTime);
             }
-            else if (item.FinishTime > DateTime.Now)
+            else if (item.MatchEndTime > DateTime.Now)
             {
                 _HaveToDetail = true;
 
@@ -92,11 +92,11 @@ namespace Veltafen.Client.HandTalk.UIs
 
                 LblIconDesc.text = StringGetter.Get("word/challenges/gamestatus/game");
 
-                LblDate.text        = string.Format("{0:M} {0:t}~", item.StartTime);
+                LblDate.text        = string.Format("{0:M} {0:t}~", item.MatchStartTime);
             }
             else
             {
-                if (_Data.ConfirmKind != 0)
+                if (_Data.GameInfomation != 0)
                 {
                     _HaveToDetail = true;
                     NGUITools.SetActive (LblConfirm.gameObject, true);
@@ -105,7 +105,7 @@ namespace Veltafen.Client.HandTalk.UIs
 
                 LblIconDesc.text = StringGetter.Get("word/challenges/gamestatus/finish");
 
-                LblDate.text        = string.Format("{0:M} {0:t}~\n{1:M} {1:t}", item.StartTime, item.FinishTime);
+                LblDate.text        = string.Format("{0:M} {0:t}~\n{1:M} {1:t}", item.MatchStartTime, item.MatchEndTime);
             }
         }
 
@@ -136,13 +136,13 @@ namespace Veltafen.Client.HandTalk.UIs
             _OnLoaded = false;
 
             QueryJob job = new QueryJob();
-            job.Query = () => { return QueryMng.Instance.GetChallengeLive(_Data); };
-            job.Callback = (ResultCode ret) => {
+            job.Working = () => { return QueryMng.Instance.ChallengeAccess.GetChallengeLive(_Data); };
+            job.OnSucceeded = (ResultCode ret) => {
                 _OnLoaded = true;
             };
-            // Cleanup ends the wait whether or not the callback ran; _OnLoaded tells the two cases
+            // Finished ends the wait whether or not the callback ran; _OnLoaded tells the two cases
             // apart.
-            job.Cleanup = (ResultCode result) => {
+            job.Finished = (ResultCode result) => {
                 _OnLoading = false;
             };
             JobMng.StartWithCatcher (job);

@@ -54,20 +54,19 @@ namespace Veltafen.Client.HandTalk.UIs
 
             _Data = item;
 
-            LblTime.text = string.Format("{0}{1} {2}", item.ChallengeSecond, StringGetter.Get("word/second"), StringGetter.Get("word/interval"));
-            LblTurn.text = string.Format("{0}{1}", item.CurrentTurn, StringGetter.Get("word/progressending"));
-            LblPeople.text = string.Format("{0}{1}", item.CurrentUserCount, StringGetter.Get("word/usercountending"));
+            LblTime.text = string.Format("{0}{1} {2}", item.MoveTimeouInterval, StringGetter.Get("word/second"), StringGetter.Get("word/interval"));
+            LblTurn.text = string.Format("{0}{1}", item.ProgressedTurn, StringGetter.Get("word/progressending"));
+            LblPeople.text = string.Format("{0}{1}", item.JoinUserCount, StringGetter.Get("word/usercountending"));
 
-            NGUITools.SetActive(GbjTag, !item.ConfirmKind.Equals(0));
+            NGUITools.SetActive(GbjTag, !item.GameInfomation.Equals(0));
 
             // A progress of zero or below hides the bar entirely instead of drawing it at zero
             // width.
-            if (item.Progress > 0)
+            if (item.ProgressedPercentage > 0)
             {
                 NGUITools.SetActive(WgtProgress.gameObject, true);
-                // If Progress is an integer type, Progress / 100 is integer division and gives 0
-                // for anything under 100, so 50 gives a width of 0 and not half the maximum.
-                float progress = progress_maxwidth * (item.Progress / 100);
+                // ProgressedPercentage is a float, so 50 gives half the maximum width.
+                float progress = progress_maxwidth * (item.ProgressedPercentage / 100);
                 WgtProgress.rightAnchor.Set(0, progress);
             }
             else
@@ -88,15 +87,15 @@ namespace Veltafen.Client.HandTalk.UIs
             //클릭 금지
             _HaveToDetail = false;
 
-            // Uses local time against StartTime and FinishTime to choose ready, in progress or
-            // finished.
-            if (item.StartTime > DateTime.Now)
+            // Uses local time against MatchStartTime and MatchEndTime to choose ready, in
+            // progress or finished.
+            if (item.MatchStartTime > DateTime.Now)
             {
                 NGUITools.SetActive(Ready, true);
 
                 LblIconDesc.text = StringGetter.Get("word/challenges/gamestatus/ready");
             }
-            else if (item.FinishTime > DateTime.Now)
+            else if (item.MatchEndTime > DateTime.Now)
             {
                 _HaveToDetail = true;
 
@@ -109,7 +108,7 @@ namespace Veltafen.Client.HandTalk.UIs
             }
             else
             {
-                if (_Data.ConfirmKind != 0)
+                if (_Data.GameInfomation != 0)
                 {
                     _HaveToDetail = true;
                     NGUITools.SetActive(LblConfirm.gameObject, true);
@@ -146,13 +145,13 @@ namespace Veltafen.Client.HandTalk.UIs
             _OnLoaded = false;
 
             QueryJob job = new QueryJob();
-            job.Query = () => { return QueryMng.Instance.GetChallengeTime(_Data); };
-            job.Callback = (ResultCode ret) => {
+            job.Working = () => { return QueryMng.Instance.ChallengeAccess.GetChallengeTime(_Data); };
+            job.OnSucceeded = (ResultCode ret) => {
                 _OnLoaded = true;
             };
             // Runs whether or not the query succeeded, so the wait loop always ends once the job
             // ends.
-            job.Cleanup = (ResultCode result) => {
+            job.Finished = (ResultCode result) => {
                 _OnLoading = false;
             };
             JobMng.StartWithCatcher(job);

@@ -66,7 +66,7 @@ namespace Veltafen.Client.HandTalk.UIs
             Selectable = (count <= 0);
 
             // The character in use hides both the select and current markers and ignores clicks.
-            if (kind.Equals(GameMng.Instance.GiInfo.CharacterKind))
+            if (kind.Equals(GameMng.Instance.currentUser.CharacterKind))
             {
                 NGUITools.SetActive(GbjSelect, false);
                 NGUITools.SetActive(GbjCurrent, false);
@@ -102,7 +102,7 @@ namespace Veltafen.Client.HandTalk.UIs
         /// </summary>
         public void Clicked()
         {
-            if (!CharacterKind.Equals(GameMng.Instance.GiInfo.CharacterKind))
+            if (!CharacterKind.Equals(GameMng.Instance.currentUser.CharacterKind))
             {
                 if (Selected != null)
                 {

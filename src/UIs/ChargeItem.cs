@@ -21,7 +21,7 @@ namespace Veltafen.Client.HandTalk.UIs
 
         void Awake()
         {
-            BtnBuy.Text = StringGetter.Get("word/buy");
+            BtnBuy.text = StringGetter.Get("word/buy");
             // Wired in Awake, so a Buying handler set before SetData still works.
             BtnBuy.Clicked = Buy_Clicked;
         }
@@ -30,8 +30,8 @@ namespace Veltafen.Client.HandTalk.UIs
         {
             _Data = data;
 
-            LblTitle.text = data.Title;
-            LblBubblePrice.text = data.Price.ToString();
+            LblTitle.text = data.itemDisplayName;
+            LblBubblePrice.text = data.itemPrice.ToString();
         }
 
         void Buy_Clicked(TextButton src)

@@ -18,7 +18,7 @@ namespace Veltafen.Client.HandTalk.UIs
         public void SetData(Category item)
         {
             _Category = item;
-            LblCategory.text = item.Name;
+            LblCategory.text = item.List;
         }
 
         public void OnClicked()

@@ -32,21 +32,21 @@ namespace Veltafen.Client.HandTalk.UIs
             LblTitle.text = info.MatchTitle;
             LblBlackName.text = info.BlackPlayer;
             LblWhiteName.text = info.WhitePlayer;
-            LblResult.text = MyConvert.ToMatchResult(info.MyColor, info.WinningColor);
+            LblResult.text = MyConvert.ToMatchResult(info.WinColor, info.WinPiece);
             LblDate.text = info.MatchDate.ToString("d");
 
-            NGUITools.SetActive(GbjBlack, info.MyColor == PebbleColor.Black);
-            NGUITools.SetActive(GbjWhite, info.MyColor == PebbleColor.White);
+            NGUITools.SetActive(GbjBlack, info.WinColor == PebbleColor.Black);
+            NGUITools.SetActive(GbjWhite, info.WinColor == PebbleColor.White);
 
             // A replay count of zero or less leaves the label empty; one shows the plain text;
             // more appends the count, e.g. 3 gives "[b]…[/b] x3".
-            if (info.ReplayCount == 1)
+            if (info.CompletionCount == 1)
             {
                 LblLabel.text = StringGetter.Get("word/challenges/studycomplete");
             }
-            else if (info.ReplayCount > 1)
+            else if (info.CompletionCount > 1)
             {
-                LblLabel.text = string.Format("[b]{0}[/b] x{1}", StringGetter.Get("word/challenges/studycomplete"), info.ReplayCount);
+                LblLabel.text = string.Format("[b]{0}[/b] x{1}", StringGetter.Get("word/challenges/studycomplete"), info.CompletionCount);
             }
             else
             {
@@ -55,7 +55,7 @@ namespace Veltafen.Client.HandTalk.UIs
 
             // The sprite is only ever set here, never reset, so a reused item keeps "list2" from
             // earlier data.
-            if (info.LocalReplayCount > 0)
+            if (info.ProgressedTurn > 0)
             {
                 SprState.spriteName = "list2";
             }

@@ -32,22 +32,23 @@ namespace Veltafen.Client.HandTalk.UIs
             LblTitle.text = info.MatchTitle;
             LblBlackName.text = info.BlackPlayer;
             LblWhiteName.text = info.WhitePlayer;
-            LblResult.text = MyConvert.ToMatchResult(info.MyColor, info.WinningColor);
+            LblResult.text = MyConvert.ToMatchResult(info.WinColor, info.WinPiece);
             LblDate.text = info.MatchDate.ToString("d");
 
-            NGUITools.SetActive(GbjBlack, info.MyColor == PebbleColor.Black);
-            NGUITools.SetActive(GbjWhite, info.MyColor == PebbleColor.White);
+            NGUITools.SetActive(GbjBlack, info.WinColor == PebbleColor.Black);
+            NGUITools.SetActive(GbjWhite, info.WinColor == PebbleColor.White);
 
-            // A positive MyResult hides the price button; otherwise the button shows Price.
+            // A positive SavedMatch (owned) hides the price button; otherwise the button shows
+            // Price.
             // Neither branch re-shows the button, so it stays hidden on reuse.
-            if (info.MyResult > 0)
+            if (info.SavedMatch > 0)
             {
                 SprState.spriteName = "list2";
                 NGUITools.SetActive(BtnPebble.gameObject, false);
             }
             else
             {
-                BtnPebble.SubString = info.Price.ToString();
+                BtnPebble.text = info.Price.ToString();
             }
 
             // Assigned rather than added, so repeated SetData calls keep a single handler.

@@ -69,14 +69,14 @@ namespace Veltafen.Client.HandTalk.UIs
                     obj.transform.parent = GbjOrdinal.transform;
                     obj.transform.localScale = Vector3.one;
                     obj.transform.localPosition = new Vector3(cx, 0, 0);
-                    // Labels the point with the date when GameTime is null-free, otherwise with
-                    // "#" and the game id.
-                    obj.GetComponent<UILabel>().text = info.GameTime == null ? ("#" + info.GameId) : string.Format("{0:yy.MM.dd}", info.GameTime);
+                    // Labels the point with the date when GameDate is set, otherwise with "#" and
+                    // the game ordinal.
+                    obj.GetComponent<UILabel>().text = info.GameDate == null ? ("#" + info.GameOrdinal) : string.Format("{0:yy.MM.dd}", info.GameDate);
 
                     obj = (GameObject)Instantiate(Resources.Load("Prefabs/UI/PointA"));
                     obj.transform.parent = GbjLineA.transform;
                     obj.transform.localScale = Vector3.one;
-                    obj.transform.localPosition = new Vector3(cx, dy * info.AddictionPoint, 0);
+                    obj.transform.localPosition = new Vector3(cx, dy * info.MyPredictPercentage, 0);
                     // Children are named by index; OnGUI walks them in child order to join the
                     // line.
                     obj.name = ii.ToString();
@@ -84,7 +84,7 @@ namespace Veltafen.Client.HandTalk.UIs
                     obj = (GameObject)Instantiate(Resources.Load("Prefabs/UI/PointB"));
                     obj.transform.parent = GbjLineB.transform;
                     obj.transform.localScale = Vector3.one;
-                    obj.transform.localPosition = new Vector3(cx, dy * info.AverageApplictionPoint, 0);
+                    obj.transform.localPosition = new Vector3(cx, dy * info.TotalPredictPercentage, 0);
                     obj.name = ii.ToString();
 
                     cx += dx;

@@ -43,21 +43,21 @@ namespace Veltafen.Client.HandTalk.UIs
 
             List<string> list = null;
 
-            // The query fills list through an out parameter; Updated reads it after the query has
-            // finished. Finalized closes the loading view on both success and failure.
+            // The query fills list through an out parameter; OnSucceeded reads it after the query has
+            // finished. Finished closes the loading view on both success and failure.
             JobMng.Start(new QueryJob
             {
-                Query = () => QueryMng.Instance.GetPlayerList(out list),
-                Updated = (res) =>
+                Working = () => QueryMng.Instance.UserAccess.GetPlayerList(out list),
+                OnSucceeded = (res) =>
                 {
                     this.Initialized = true;
                     this.createitems(list);
                 },
-                Failed = () =>
+                NetworkXCatcher = () =>
                 {
                     this.StartCoroutine(this.networkFailed());
                 },
-                Finalized = (res) =>
+                Finished = (res) =>
                 {
                     SceneMng.Instance.CloseLoading(this);
                 }
@@ -66,7 +66,7 @@ namespace Veltafen.Client.HandTalk.UIs
 
         IEnumerator networkFailed()
         {
-            yield return StartCoroutine(PopupMng.Attach(PopupKind.Confirm));
+            yield return StartCoroutine(AbstractPopup.Attach(PopupKind.Confirm));
             var popup = AbstractPopup.Get<Confirm>();
             // The retry calls loadList again, which clears the view but not _items.
             popup.Ok1Clicked += () => this.StartCoroutine(this.loadList());
@@ -85,11 +85,11 @@ namespace Veltafen.Client.HandTalk.UIs
                     LsvView.AddItem(obj);
 
                     var cb = obj.GetComponent<CheckBox>();
-                    cb.Owner = mychoices[ii];
+                    cb.Text = mychoices[ii];
 
                     var widget = obj.GetComponentInChildren<UIWidget>();
-                    widget.depth = LsvView.PanelDepth;
-                    widget.color = LsvView.PanelColor;
+                    widget.depth = LsvView.ScvView.panel.depth;
+                    widget.alpha = LsvView.ScvView.panel.alpha;
 
                     // Dictionary.Add throws on a duplicate name, either within the list or from an
                     // earlier load.
@@ -108,9 +108,9 @@ namespace Veltafen.Client.HandTalk.UIs
         {
             string ret = string.Empty;
 
-            foreach (var pair in this._items.Where(a => a.Value.Checked).OrderBy(ff => ff.Key))
+            foreach (var pair in this._items.Where(a => a.Value.Selected).OrderBy(ff => ff.Key))
             {
-                ret += pair.Value.Owner + ";";
+                ret += pair.Key + ";";
             }
 
 
@@ -126,7 +126,7 @@ namespace Veltafen.Client.HandTalk.UIs
             {
                 foreach (var pair in this._items)
                 {
-                    pair.Value.Checked = list.Contains(pair.Key);
+                    pair.Value.Selected = list.Contains(pair.Key);
                 }
             }
             else
@@ -139,7 +139,7 @@ namespace Veltafen.Client.HandTalk.UIs
         {
             foreach (var pair in this._items)
             {
-                pair.Value.Checked = false;
+                pair.Value.Selected = false;
             }
         }
     }

@@ -66,9 +66,9 @@ namespace Veltafen.Client.HandTalk.UIs
             if (!string.IsNullOrEmpty(mi.BlackPlayer))
             {
                 // The grade text is taken from the player string and then removed from it to leave
-                // the name. If the grade is empty, Replace throws.
+                // the name. With no grade the whole string is the name.
                 LblBlackGrade.text = User.GetGradeInUserName(mi.BlackPlayer);
-                LblBlackName.text = mi.BlackPlayer.Replace(LblBlackGrade.text, string.Empty);
+                LblBlackName.text = LblBlackGrade.text.Length == 0 ? mi.BlackPlayer : mi.BlackPlayer.Replace(LblBlackGrade.text, string.Empty);
             }
             else
             {
@@ -80,7 +80,7 @@ namespace Veltafen.Client.HandTalk.UIs
             if (!string.IsNullOrEmpty(mi.WhitePlayer))
             {
                 LblWhiteGrade.text = User.GetGradeInUserName(mi.WhitePlayer);
-                LblWhiteName.text = mi.WhitePlayer.Replace(LblWhiteGrade.text, string.Empty);
+                LblWhiteName.text = LblWhiteGrade.text.Length == 0 ? mi.WhitePlayer : mi.WhitePlayer.Replace(LblWhiteGrade.text, string.Empty);
             }
             else
             {
@@ -132,18 +132,18 @@ namespace Veltafen.Client.HandTalk.UIs
 
         public void SetGameScore(GameInfo gi)
         {
-            // The turn shown is the round-over count, using whichever turn layout is active.
-            this.SetTurn(gi.RoundOver);
+            // The turn shown is the progressed turn, using whichever turn layout is active.
+            this.SetTurn(gi.ProgressedTurn);
 
-            string ss = string.Format("{0}{1}", gi.Rating, "%");
-            string rr = string.Format("{0}{1}", gi.Ranking, StringGetter.Get("word/rankending"));
-            string vv = string.Format("{0}{1}", gi.TotalVote, StringGetter.Get("word/people"));
+            string ss = string.Format("{0}{1}", gi.PredictPercentage, "%");
+            string rr = string.Format("{0}{1}", gi.Rank, StringGetter.Get("word/rankending"));
+            string vv = string.Format("{0}{1}", gi.WinnerCount, StringGetter.Get("word/people"));
 
             if (_typeScore == 1)
             {
                 // The format groups thousands and keeps at least one digit; for example, 1234
                 // shows as "1,234" and 0 as "0".
-                LblTotalPoint.text = gi.WinPointOfPlayer.ToString("##,##0");
+                LblTotalPoint.text = gi.Point.ToString("##,##0");
                 LblTurnPoint.text = gi.WinPointForRound.ToString("##,##0");
                 LblRate.text = ss;
                 LblRank.text = rr;

@@ -34,13 +34,13 @@ namespace Veltafen.Client.HandTalk.UIs
         /// </summary>
         IEnumerator showHelp()
         {
-            yield return this.StartCoroutine(SceneMng.I.ShowLoading(this));
+            yield return this.StartCoroutine(SceneMng.Instance.ShowLoading(this));
             yield return this.StartCoroutine(AbstractPopup.Attach(PopupKind.HelpSlide));
             HelpSlide help = AbstractPopup.Get<HelpSlide>();
             help.Show(this.help.Images);
             // Waits one frame so the slide can lay out its images before the overlay is removed.
             yield return null;
-            SceneMng.I.CloseLoading(this);
+            SceneMng.Instance.CloseLoading(this);
         }
     }
 }

@@ -40,23 +40,23 @@ namespace Veltafen.Client.HandTalk.UIs
         {
             this.PostType = post;
 
-            this.LblId.text = post.SenderId;
-            this.LblMessage.text = post.Message;
+            this.LblId.text = post.title;
+            this.LblMessage.text = post.text;
             // The deadline is shown as month-day and hour:minute followed by the "limit" word, or
             // hidden when the date is not valid.
-            if (Util.IsValidDateTime(post.Date))
+            if (Util.IsValidDateTime(post.term_end))
             {
-                this.LblStatus.text = string.Format("{0:m} {0:HH}:{0:mm}{1}", post.Date, StringGetter.Get("word/limit"));
+                this.LblStatus.text = string.Format("{0:m} {0:HH}:{0:mm}{1}", post.term_end, StringGetter.Get("word/limit"));
             }
             else
             {
                 this.LblStatus.text = string.Empty;
             }
 
-            if (post.LocalNo > 0)
+            if (post.pebble > 0)
             {
                 this.LblMessage.text = this.LblMessage.text;
-                this.LblNo.text = post.LocalNo.ToString();
+                this.LblNo.text = post.pebble.ToString();
             }
             else
             {

@@ -14,36 +14,36 @@ namespace Veltafen.Client.HandTalk.UIs
         public UILabel LblRank;
 
         /// <summary>
-        /// Ranked 0 means unranked: no rank and no change shown. Ranks 1 to 10 are shown in gold.
+        /// No 0 means unranked: no rank and no change shown. Ranks 1 to 10 are shown in gold.
         /// </summary>
         public void SetData(Rank rank, int mode)
         {
-            if (rank.Ranked > 0)
+            if (rank.No > 0)
             {
-                if (rank.Ranked <= 10)
+                if (rank.No <= 10)
                 {
                     this.LblRank.color = new Color(1f, 0.76f, 0.05f);
                 }
-                this.LblRank.text = rank.Ranked.ToString();
+                this.LblRank.text = rank.No.ToString();
             }
             else
             {
                 this.LblRank.text = string.Empty;
             }
-            switch (rank.Ranked)
+            switch (rank.No)
             {
                 case 0 :
                     this.LblChange.text = string.Empty;
                     break;
                 default :
-                    if (string.IsNullOrEmpty(rank.Difference))
+                    if (string.IsNullOrEmpty(rank.Fluctuation))
                     {
-                        // An empty Difference is shown as a red bold italic "N" marker.
+                        // An empty Fluctuation is shown as a red bold italic "N" marker.
                         this.LblChange.text = string.Format("[c72229][b][i]N[/i][/b][-]");
                     }
                     else
                     {
-                        var diff = MyConvert.ToInt(rank.Difference);
+                        var diff = MyConvert.ToInt(rank.Fluctuation);
                         if (diff.Equals(0))
                         {
                             this.LblChange.text = string.Empty;
@@ -59,8 +59,8 @@ namespace Veltafen.Client.HandTalk.UIs
                     }
                     break;
             }
-            this.LblPlayer.text = rank.Player;
-            if (string.IsNullOrEmpty(rank.Point))
+            this.LblPlayer.text = rank.Name;
+            if (string.IsNullOrEmpty(rank.Score))
             {
                 this.LblPoint.text = string.Empty;
             }
@@ -72,18 +72,18 @@ namespace Veltafen.Client.HandTalk.UIs
                 {
                     // 승률
                     case 1 :
-                        this.LblPoint.text = string.Format("{0:N1}%", MyConvert.ToFloat(rank.Point));
+                        this.LblPoint.text = string.Format("{0:N1}%", MyConvert.ToFloat(rank.Score));
                         break;
                     //승수
                     case 2 :
-                        this.LblPoint.text = string.Format("{0:##,##0}{1}", MyConvert.ToULong(rank.Point), StringGetter.Get("word/point"));
+                        this.LblPoint.text = string.Format("{0:##,##0}{1}", MyConvert.ToULong(rank.Score), StringGetter.Get("word/point"));
                         break;
                     // 대국수
                     case 3 :
-                        this.LblPoint.text = string.Format("{0:##,##0}{1}", MyConvert.ToUInt(rank.Point), StringGetter.Get("word/count2"));
+                        this.LblPoint.text = string.Format("{0:##,##0}{1}", MyConvert.ToUInt(rank.Score), StringGetter.Get("word/count2"));
                         break;
                     default :
-                        this.LblPoint.text = rank.Point;
+                        this.LblPoint.text = rank.Score;
                         break;
                 }
             }

@@ -49,7 +49,7 @@ namespace Veltafen.Client.HandTalk.UIs
             }
             else
             {
-                this.LblValue.SetCurrentProgress();
+                this.LblValue.text = this.GetCurrentValue();
             }
         }
         /// <summary>

@@ -19,6 +19,15 @@ namespace Veltafen.Client.HandTalk.UIs
             set { this.LblText.text = value; }
         }
 
+        /// <summary>
+        /// The button object's active state.
+        /// </summary>
+        public bool IsVisible
+        {
+            get { return this.gameObject.activeSelf; }
+            set { NGUITools.SetActive(this.gameObject, value); }
+        }
+
         public void OnClicked()
         {
             if (this.Clicked != null) this.Clicked(this);

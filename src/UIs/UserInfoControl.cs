@@ -53,9 +53,9 @@ namespace Veltafen.Client.HandTalk.UIs
         /// </summary>
         public void SetData()
         {
-            if (Managers.GameMng.Instance.User != null)
+            if (Managers.GameMng.Instance.currentUser != null)
             {
-                var user = Managers.GameMng.Instance.User;
+                var user = Managers.GameMng.Instance.currentUser;
                 LblUserName.text = user.UserName;
                 LblExp.text = user.ExpPoint.ToString("##,##0");
                 LblFundage.text = user.Fundage.ToString("##,##0");
@@ -165,9 +165,9 @@ namespace Veltafen.Client.HandTalk.UIs
 
 		public static string GetCharacterSpriteName()
 		{
-			return string.Format("{0}-{1}", Managers.GameMng.Instance.User.CharacterKind,
-				GetCharacterSprite(Managers.GameMng.Instance.User.LevelPrefix, 
-					Managers.GameMng.Instance.User.LevelNum));
+			return string.Format("{0}-{1}", Managers.GameMng.Instance.currentUser.CharacterKind,
+				GetCharacterSprite(Managers.GameMng.Instance.currentUser.LevelPrefix, 
+					Managers.GameMng.Instance.currentUser.LevelNum));
 		}
 
 		public static int	GetCharacterSprite(int levelPrefix, int levelPoint)

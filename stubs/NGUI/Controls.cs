@@ -72,20 +72,46 @@ public class UIToggle : MonoBehaviour
         created.Add(this);
     }
 
+    bool mStarted;
+
+    /// <summary>Before its Start a toggle only keeps the value; Start applies it and raises onChange.</summary>
     public bool value
     {
         get { return _value; }
         set
         {
+            if (!mStarted)
+            {
+                _value = value;
+                return;
+            }
             if (value && group != 0)
             {
                 created.RemoveAll(t => !t);
                 foreach (var other in created)
-                    if (other != this && other.group == group)
+                    if (other != this && other.group == group && other._value)
+                    {
                         other._value = false;
+                        if (other.onChange != null)
+                            other.onChange();
+                    }
             }
+            bool changed = _value != value;
             _value = value;
+            if (changed && onChange != null)
+                onChange();
         }
+    }
+
+    /// <summary>Raised when the value changes: the handler a scene wires.</summary>
+    public Action onChange;
+
+    void Start()
+    {
+        mStarted = true;
+        bool v = _value;
+        _value = !v;
+        value = v;
     }
 }
 
@@ -110,9 +136,15 @@ public class UIProgressBar : MonoBehaviour
             float v = Math.Clamp(value, 0f, 1f);
             if (numberOfSteps > 1)
                 v = (float)Math.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
+            bool changed = _value != v;
             _value = v;
+            if (changed && onChange != null)
+                onChange();
         }
     }
+
+    /// <summary>Raised when the value changes: the handler a scene wires.</summary>
+    public Action onChange;
 }
 
 public class UISlider : UIProgressBar { }
@@ -125,12 +157,21 @@ public class UIPopupList : MonoBehaviour
 
     public List<string> items = new List<string>();
 
-    /// <summary>The chosen entry. Setting it raises nothing: a scene's change handler is not wired.</summary>
+    /// <summary>The chosen entry.</summary>
     public string value
     {
         get { return _value; }
-        set { _value = value; }
+        set
+        {
+            bool changed = _value != value;
+            _value = value;
+            if (changed && onChange != null)
+                onChange();
+        }
     }
+
+    /// <summary>Raised when the value changes: the handler a scene wires.</summary>
+    public Action onChange;
 }
 
 public class UIInput : MonoBehaviour

@@ -15,8 +15,12 @@ namespace UnityEngine
         static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
         static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
         static readonly Dictionary<Type, Type[]> parts = new Dictionary<Type, Type[]>();
+        static readonly Dictionary<(Type, string), Type[]> fieldParts = new Dictionary<(Type, string), Type[]>();
+        static readonly HashSet<(Type, string)> inactive = new HashSet<(Type, string)>();
+        static readonly Dictionary<Type, Action<Component>> links = new Dictionary<Type, Action<Component>>();
         static readonly List<(string name, bool additive, AsyncOperation op)> loads = new List<(string, bool, AsyncOperation)>();
         static int building;
+        static List<Component> sceneRoots;
 
         /// <summary>Game time that one frame advances.</summary>
         public const float Step = 0.05f;
@@ -54,6 +58,25 @@ namespace UnityEngine
         public static void RegisterParts(Type component, params Type[] companions)
         {
             parts[component] = companions;
+        }
+
+        /// <summary>Registers the components that a scene puts on the object of a component's field.</summary>
+        public static void RegisterParts(Type owner, string field, params Type[] companions)
+        {
+            fieldParts[(owner, field)] = companions;
+        }
+
+        /// <summary>Registers fields whose objects a scene keeps inactive until the code shows them.</summary>
+        public static void RegisterInactive(Type owner, params string[] fields)
+        {
+            foreach (var f in fields)
+                inactive.Add((owner, f));
+        }
+
+        /// <summary>Registers what a scene links on a new component of the type, such as a toggle's change handler.</summary>
+        public static void RegisterLink<T>(Action<T> link) where T : Component
+        {
+            links[typeof(T)] = c => link((T)c);
         }
 
         /// <summary>Drops every object, coroutine and pending load, and resets time.</summary>
@@ -132,7 +155,8 @@ namespace UnityEngine
             return op;
         }
 
-        static void BuildScene(string name, bool additive)
+        /// <summary>Builds a registered scene now: every object's fields are linked before any Awake, as in the engine.</summary>
+        public static void BuildScene(string name, bool additive)
         {
             if (!scenes.TryGetValue(name, out var roots))
             {
@@ -146,8 +170,28 @@ namespace UnityEngine
                         go.DestroyNow();
                 Application.loadedLevelName = name;
             }
+            var made = new List<GameObject>();
             foreach (var t in roots)
-                Create(t.Name, t);
+            {
+                var go = new GameObject(t.Name);
+                go.SetActive(false);
+                go.AddComponent(t);
+                made.Add(go);
+            }
+            building++;
+            sceneRoots = made.Select(go => go.components[1]).ToList();
+            try
+            {
+                foreach (var c in sceneRoots)
+                    Wire(c);
+            }
+            finally
+            {
+                sceneRoots = null;
+                building--;
+            }
+            foreach (var go in made)
+                go.SetActive(true);
         }
 
         /// <summary>Gives each empty serialized field of a new scene or prefab component a blank object.</summary>
@@ -178,11 +222,25 @@ namespace UnityEngine
                         f.SetValue(c, Activator.CreateInstance(ft, true));
                         continue;
                     }
+                    var root = sceneRoots?.FirstOrDefault(r => r != c && ft.IsInstanceOfType(r));
+                    if (root != null)
+                    {
+                        f.SetValue(c, root);
+                        continue;
+                    }
                     var go = new GameObject(f.Name);
                     go.transform.placeholder = true;
                     go.transform.parent = c.transform;
+                    if (inactive.Contains((type, f.Name)))
+                        go.SetActive(false);
+                    if (fieldParts.TryGetValue((type, f.Name), out var companions))
+                        foreach (var t in companions)
+                            go.AddComponent(t);
                     f.SetValue(c, ft == typeof(GameObject) ? go : ft == typeof(Transform) ? go.transform : (object)go.AddComponent(ft));
                 }
+            foreach (var pair in links)
+                if (pair.Key.IsInstanceOfType(c))
+                    pair.Value(c);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)

@@ -55,13 +55,13 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		{
 			m_seconds_string	= StringGetter.Get("word/challenges/refreshinfo");
 
-			TabNext.Title	= StringGetter.Get("word/challenges/next");
-			TabLive.Title	= StringGetter.Get("word/challenges/live");
-			TabTime.Title	= StringGetter.Get("word/challenges/time");
+			TabNext.text	= StringGetter.Get("word/challenges/next");
+			TabLive.text	= StringGetter.Get("word/challenges/live");
+			TabTime.text	= StringGetter.Get("word/challenges/time");
 
-			TabTotal.Title	= StringGetter.Get("word/year");
-			TabWeek.Title	= StringGetter.Get("word/week");
-			TabDay.Title	= StringGetter.Get("word/day");
+			TabTotal.text	= StringGetter.Get("word/year");
+			TabWeek.text	= StringGetter.Get("word/week");
+			TabDay.text	= StringGetter.Get("word/day");
 
 			BtnRefresh.Clicked		= Refresh_Clicked;
 
@@ -99,24 +99,24 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 			// A GameKind scene parameter picks the starting tab and is consumed here, so a later
 			// call opens the upcoming tab.
-			if (SceneMng.Instance.SceneParam is GameKind) {
-				GameKind kind = (GameKind)SceneMng.Instance.SceneParam;
+			if (SceneMng.Instance.Parameter is GameKind) {
+				GameKind kind = (GameKind)SceneMng.Instance.Parameter;
 				switch(kind) {
 				case GameKind.Time:
-					TabTime.Selected	= true;
+					TabTime.IsSelected	= true;
 					break;
 				case GameKind.Live:
 				case GameKind.WatchLive:
-					TabLive.Selected	= true;
+					TabLive.IsSelected	= true;
 					break;
 				default:
-					TabNext.Selected = true;
+					TabNext.IsSelected = true;
 					break;
 				}
 
-				SceneMng.Instance.SceneSubParam		= SceneMng.Instance.SceneParam	= null;
+				SceneMng.Instance.Result		= SceneMng.Instance.Parameter	= null;
 			} else {
-				TabNext.Selected	= true;
+				TabNext.IsSelected	= true;
 			}
 		}
 
@@ -125,7 +125,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 			NGUITools.SetActive(GbjMain, false);
 			NGUITools.SetActive(GbjRank, true);
 
-			TabDay.Selected = true;
+			TabDay.IsSelected = true;
 		}
 
 		#region PRIVATE
@@ -136,11 +136,11 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		/// </summary>
 		private	void Refresh_Clicked(TextButton sender)
 		{
-			if (TabNext.Selected) {
+			if (TabNext.IsSelected) {
 				Next_SelectedChanged(true);
-			} else if (TabTime.Selected) {
+			} else if (TabTime.IsSelected) {
 				Time_SelectedChanged(true);
-			} else if (TabLive.Selected) {
+			} else if (TabLive.IsSelected) {
 				Live_SelectedChanged(true);
 			}
 		}
@@ -224,11 +224,11 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 		private	IEnumerator toBlockRefreshSub()
 		{
-			BtnRefresh.Enable = false;
+			BtnRefresh.btnEnabled = false;
 				
 			yield return new WaitForSeconds(5.0f);
 
-			BtnRefresh.Enable = true;
+			BtnRefresh.btnEnabled = true;
 		}
 
 		private	void stopWaiting_Clock()

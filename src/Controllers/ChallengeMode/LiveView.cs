@@ -50,11 +50,11 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 				QueryJob job	= new QueryJob();
 
-				job.OnQuery		= () => QueryMng.Instance.Challenge.GetChallengeLiveList(out lstData);
-				job.OnSuccess	= code => createitems(lstData);
-				// OnFinally clears the flag even when the query fails, so the wait loop below
+				job.Working		= () => QueryMng.Instance.ChallengeAccess.GetChallengeLiveList(out lstData);
+				job.OnSucceeded	= code => createitems(lstData);
+				// Finished clears the flag even when the query fails, so the wait loop below
 				// always ends.
-				job.OnFinally	= (code) => { m_isProcessing.Value = false; };
+				job.Finished	= (code) => { m_isProcessing.Value = false; };
 
 				JobMng.StartWithCatcher(job);
 
@@ -84,7 +84,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 					ChallengeLiveItem cli	= item.GetComponent<ChallengeLiveItem>();
 
-					cli.SetSize(LsvView.WIDTH, LsvView.HEIGHT);
+					cli.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
 
 					// Items receive the same flag wrapper, so their own work can block a list
 					// reload.

@@ -64,8 +64,8 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
             this.LblColorMessage.text = StringGetter.Get("word/pebbleselectdesc");
             this.LblPlayer.text = "? ●vs○ ?";
 
-            this.BtnEnter.caption = StringGetter.Get("word/challenge");
-            this.BtnEnd.caption = StringGetter.Get("word/forceend");
+            this.BtnEnter.text = StringGetter.Get("word/challenge");
+            this.BtnEnd.text = StringGetter.Get("word/forceend");
 
             this.BtnEnter.Clicked = Enter_Clicked;
             this.BtnEnd.Clicked = End_Clicked;
@@ -100,19 +100,19 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
             // Turn and color are read from the controls only when the game has no start turn yet;
             // a started game is passed to the game scene as loaded.
             if(this.mbln_readyset) {
-                this.mgm_Item.TurnForOriginal = MyConvert.ToInt(this.SldTurn.GetCurrentValue());
+                this.mgm_Item.ProgressedTurn = MyConvert.ToInt(this.SldTurn.GetCurrentValue());
 
                 if(this.RdoBlack.Selected)
-                    this.mgm_Item.Color = PebbleColor.Black;
+                    this.mgm_Item.PebbleColor = PebbleColor.Black;
                 else if(this.RdoWhite.Selected)
-                    this.mgm_Item.Color = PebbleColor.White;
+                    this.mgm_Item.PebbleColor = PebbleColor.White;
                 else
-                    this.mgm_Item.Color = PebbleColor.Both;
+                    this.mgm_Item.PebbleColor = PebbleColor.Both;
             }
 
 
-            SceneMng.Instance.NextedID = GameView.GameKind.Next;
-            SceneMng.Instance.MyData = this.mgm_Item;
+            SceneMng.Instance.Parameter = GameView.GameKind.Next;
+            SceneMng.Instance.Result = this.mgm_Item;
             SceneMng.Instance.LoadScene(SceneKind.GameView);
         }
 
@@ -148,7 +148,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
             // Price shown in red; text between the color code and [-] is NGUI color markup.
             popup.ShowToPurchase($"[c72229]{StringGetter.Get("word/pebble")} {this.mgm_Item.Price}{StringGetter.Get("word/priceending")}[-]",
                                  $"{StringGetter.Get("message/nextchallengeend")}",
-                                 this.mgm_Item.Index, this.mgm_Item.Price,
+                                 this.mgm_Item.GameNo, this.mgm_Item.Price,
                                  UsePebbleKind.Challenge);
         }
 
@@ -159,7 +159,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
             popup.SucceedDownload += () => {
                 this.StartCoroutine(this.endGame());
             };
-            popup.Show(this.mgm_Item.Index, DownloadKind.Download);
+            popup.Show(this.mgm_Item.GameNo, DownloadKind.Challenge);
         }
 
 
@@ -188,15 +188,14 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
             var job = new QueryJob();
 
-            job.Do = () => {
-                return QueryMng.Instance.ChallengeAction.EndGame(this.mgm_Item);
+            job.Working = () => {
+                return QueryMng.Instance.ChallengeAccess.EndGame(this.mgm_Item);
             };
-            // OnOk does not clear the busy flag; this wait depends on the job also reporting
-            // through OnError or otherwise clearing it.
-            job.OnOk = (_) => {
+            // OnSucceeded does not clear the busy flag; Finished clears it on every outcome.
+            job.OnSucceeded = (_) => {
                 this.mbln_succeed = true;
             };
-            job.OnError = (_) => {
+            job.Finished = (_) => {
                 this.mbln_process = false;
             };
 
@@ -230,16 +229,16 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
             var job = new QueryJob();
 
-            job.Do = () => {
-                // The out parameter writes straight into the field, so OnOk reads the value the
-                // query returned.
-                return QueryMng.Instance.ChallengeAction.GetChallengeNext(out this.mgm_Item);
+            job.Working = () => {
+                // The out parameter writes straight into the field, so OnSucceeded reads the value
+                // the query returned.
+                return QueryMng.Instance.ChallengeAccess.GetChallengeNext(out this.mgm_Item);
             };
-            job.OnOk = (_) => {
+            job.OnSucceeded = (_) => {
                 this.createItem(this.mgm_Item);
                 this.mbln_succeed = true;
             };
-            job.OnError = (_) => {
+            job.Finished = (_) => {
                 this.mbln_process = false;
             };
 
@@ -260,14 +259,14 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
             var job = new QueryJob();
 
-            job.Do = () => {
-                return QueryMng.Instance.ChallengeAction.GetPredictStatistics(out listOfGame);
+            job.Working = () => {
+                return QueryMng.Instance.ChallengeAccess.GetPredictStatistics(out listOfGame);
             };
-            job.OnOk = (_) => {
+            job.OnSucceeded = (_) => {
                 this.mbln_succeed = true;
                 this.Graph.Set(listOfGame);
             };
-            job.OnError = (_) => {
+            job.Finished = (_) => {
                 this.mbln_process = false;
             };
 
@@ -280,16 +279,16 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
 
         void createItem(GameInfo item) {
-            this.LblOrdinal.text = "#{0}".FormatString(item.IndexNo);
+            this.LblOrdinal.text = "#{0}".FormatString(item.GameOrdinal);
             this.LblPriceEnd.text = item.Price.ToString();
             // A price of zero or less dims the label to half alpha.
             if(item.Price <= 0)
-                this.LblPriceEnd.color.a = 0.5f;
+                this.LblPriceEnd.alpha = 0.5f;
 
 
             // A start turn of 0 marks a game not yet set up; only then can turn and color be
             // chosen, and the force-end button is hidden.
-            this.mbln_readyset = (item.TurnForOriginal == 0);
+            this.mbln_readyset = (item.ProgressedTurn == 0);
 
 
             NGUITools.SetActive(this.GbjReadySet, this.mbln_readyset);
@@ -301,15 +300,15 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
                 this.SldTurn.SetCurrentStep();
             }
             else {
-                this.LblCurrentTurn.text = "{0}{1}".FormatString(item.TurnForOriginal, StringGetter.Get("word/progressending"));
+                this.LblCurrentTurn.text = "{0}{1}".FormatString(item.ProgressedTurn, StringGetter.Get("word/progressending"));
 
                 NGUITools.SetActive(this.IconBlackOn, false);
                 NGUITools.SetActive(this.IconWhiteOn, false);
                 NGUITools.SetActive(this.IconBothOn, false);
                 // Any color other than white or black shows the icon for both.
-                if(item.Color == PebbleColor.White)
+                if(item.PebbleColor == PebbleColor.White)
                     NGUITools.SetActive(this.IconWhiteOn, true);
-                else if(item.Color == PebbleColor.Black)
+                else if(item.PebbleColor == PebbleColor.Black)
                     NGUITools.SetActive(this.IconBlackOn, true);
                 else
                     NGUITools.SetActive(this.IconBothOn, true);

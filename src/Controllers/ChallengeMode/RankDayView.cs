@@ -99,14 +99,14 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
 
             var job = new QueryJob();
-            job.Do = () => {
-                return QueryMng.Instance.RankingAction.GetDaily(this._category, out items);
+            job.Working = () => {
+                return QueryMng.Instance.StatisticsAccess.GetDaily(this._category, out items);
             };
-            job.OnOk = (_) => {
+            job.OnSucceeded = (_) => {
                 this.createitems(items);
             };
-            // The loading overlay is closed only here; on success createitems does not close it.
-            job.OnError = (_) => {
+            // Finished closes the loading overlay on every outcome, after createitems on success.
+            job.Finished = (_) => {
                 SceneMng.Instance.CloseLoading(this);
             };
 
@@ -119,7 +119,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
             // shown in the header and removed before rows are built.
             if(items != null && items.Count > 0) {
                 // Format "##,##0" adds group separators, e.g. 12345 shows as "12,345".
-                this.LblPopulation.text = "{0:##,##0}{1}".FormatString(MyConvert.ToInt(items[0].Population), StringGetter.Get("word/people"));
+                this.LblPopulation.text = "{0:##,##0}{1}".FormatString(MyConvert.ToInt(items[0].Score), StringGetter.Get("word/people"));
                 items.RemoveAt(0);
 
                 var path = "Prefabs/UI/RankItem";
@@ -129,8 +129,8 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
                     // A nickname's second space-separated part is matched to the user's name to
                     // pick the highlighted prefab; a nickname with no space always uses the normal
                     // one.
-                    nicks = items[i].Nickname.Split(' ');
-                    if(nicks.Length > 1 && nicks[1].Equals(GameMng.Instance.MyUserInfo.UserName))
+                    nicks = items[i].Name.Split(' ');
+                    if(nicks.Length > 1 && nicks[1].Equals(GameMng.Instance.currentUser.UserName))
                         item = Instantiate(Resources.Load(path + "Mine")) as GameObject;
                     else
                         item = Instantiate(Resources.Load(path)) as GameObject;
@@ -147,10 +147,10 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode {
 
         void setItem(Rank item, GameObject gbj) {
             // The object is named by its rank index.
-            gbj.name = item.Index.ToString();
+            gbj.name = item.No.ToString();
 
             var ctrl = gbj.GetComponent<RankItem>();
-            ctrl.SetSize(LsvView.BaseWidth, LsvView.BaseHeight);
+            ctrl.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
             ctrl.SetData(item, this._category);
         }
     }

@@ -24,10 +24,10 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 		void Awake()
 		{
-			IpiLevel.Title = StringGetter.Get("word/statistics/level");
-			IpiPoint.Title = StringGetter.Get("word/statistics/totalpoint");
-			IpiSaved.Title = StringGetter.Get("word/statistics/scriptcount");
-			IpiChallenge.Title = StringGetter.Get("word/statistics/challengecount");
+			IpiLevel.title = StringGetter.Get("word/statistics/level");
+			IpiPoint.title = StringGetter.Get("word/statistics/totalpoint");
+			IpiSaved.title = StringGetter.Get("word/statistics/scriptcount");
+			IpiChallenge.title = StringGetter.Get("word/statistics/challengecount");
 		}
 
 		public void Refresh()
@@ -37,7 +37,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 		void setInputValue(InputItem _item, string _text)
 		{
-			_item.Text.GetComponentInChildren<UILabel>().text = _text;
+			_item.content.GetComponentInChildren<UILabel>().text = _text;
 		}
 		
 		/// <summary>
@@ -76,9 +76,9 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 			List<string[]> list = null;
 			QueryJob job = new QueryJob();
-			job.Action = () => ResultCode.FAILED;
-			job.Complete_da = (ResultCode result) => bindInfo(list);
-			job.Complete = (ResultCode result) => SceneMng.Instance.CloseLoading(this);
+			job.Working = () => QueryMng.Instance.StatisticsAccess.GetMyChallenge(1, out list);
+			job.OnSucceeded = (ResultCode result) => bindInfo(list);
+			job.Finished = (ResultCode result) => SceneMng.Instance.CloseLoading(this);
 			JobMng.StartWithCatcher(job);
 		}
 	}

@@ -27,9 +27,9 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		
 		void Awake()
 		{
-			TgbPoint.Title = StringGetter.Get("word/point2");
-			TgbPredict.Title = StringGetter.Get("word/statistics/predictpercent");
-			TgbCombo.Title = StringGetter.Get("word/statistics/combo");
+			TgbPoint.Text = StringGetter.Get("word/point2");
+			TgbPredict.Text = StringGetter.Get("word/statistics/predictpercent");
+			TgbCombo.Text = StringGetter.Get("word/statistics/combo");
 
 			TgbPoint.Checked = Point_Checked;
 			TgbPredict.Checked = Predict_Checked;
@@ -42,13 +42,13 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		/// </summary>
 		public void Refresh()
 		{
-			if (TgbPoint.IsChecked)
+			if (TgbPoint.Selected)
 				TgbPoint.OnChecked();
-			else if (TgbPredict.IsChecked)
+			else if (TgbPredict.Selected)
 				TgbPredict.OnChecked();
-			else if (TgbCombo.IsChecked)
+			else if (TgbCombo.Selected)
 				TgbCombo.OnChecked();
-			else TgbPoint.IsChecked = true;
+			else TgbPoint.Selected = true;
 		}
 		
 		/// <summary>
@@ -99,21 +99,21 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 			List<Rank> list = null;
 			
 			QueryJob job = new QueryJob();
-			job.Action = () => QueryMng.Instance.DailyWeekly.GetTotally(sortType, out list);
-			job.Complete_da = (ResultCode result) => createitems(list);
-			job.Complete = (ResultCode result) => SceneMng.Instance.CloseLoading(this);
+			job.Working = () => QueryMng.Instance.StatisticsAccess.GetTotally(sortType, out list);
+			job.OnSucceeded = (ResultCode result) => createitems(list);
+			job.Finished = (ResultCode result) => SceneMng.Instance.CloseLoading(this);
 			JobMng.StartWithCatcher(job);
 		}
 
 		/// <summary>
-		/// Element 0 carries only TotalPopulation and is removed before rows are built, so each
-		/// remaining element is one ranked entry.
+		/// Element 0 carries only the total population (in Score) and is removed before rows are
+		/// built, so each remaining element is one ranked entry.
 		/// </summary>
 		void createitems(List<Rank> list)
 		{
 			if (list!=null && list.Count>0)
 			{
-				LblPopulation.text = string.Format("{0:##,##0}{1}", MyConvert.ToInt(list[0].TotalPopulation), StringGetter.Get("word/people"));
+				LblPopulation.text = string.Format("{0:##,##0}{1}", MyConvert.ToInt(list[0].Score), StringGetter.Get("word/people"));
 				list.RemoveAt(0);
 				
 				string str = "Prefabs/UI/RankItem";
@@ -121,11 +121,11 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 				for (int i=0; i<list.Count; i++)
 				{
 					GameObject obj;
-					string[] _array = list[i].UserName.Split(' ');
-					// UserName is split on spaces, and the second part is compared with the
+					string[] _array = list[i].Name.Split(' ');
+					// Name is split on spaces, and the second part is compared with the
 					// player's name. A match loads the "RankItemMine" prefab so the player's own
 					// row looks different.
-					if (_array.Length > 1 && _array[1].Equals(GameMng.Instance.userInfo.UserName))
+					if (_array.Length > 1 && _array[1].Equals(GameMng.Instance.currentUser.UserName))
 						obj = Instantiate(Resources.Load(str + "Mine")) as GameObject;
 					else 
 						obj = Instantiate(Resources.Load(str)) as GameObject;
@@ -141,9 +141,9 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		void setItem(Rank data, GameObject _obj)
 		{
 			// The row object is named after its rank number.
-			_obj.name = data.RNum.ToString();
+			_obj.name = data.No.ToString();
 			RankItem rankItem = _obj.GetComponent<RankItem>();			
-			rankItem.SetSize(LsvView.Width, LsvView.ItemHeight);
+			rankItem.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
 			rankItem.SetData(data, sortType);
 		}
 	}

@@ -22,8 +22,8 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 		
 		void Awake()
 		{
-			TBtnBack.Title = StringGetter.Get("word/back");
-			TBtnExit.Title = StringGetter.Get("word/leave");
+			TBtnBack.text = StringGetter.Get("word/back");
+			TBtnExit.text = StringGetter.Get("word/leave");
 			
 			TBtnBack.Clicked = BackClicked;
 			TBtnExit.Clicked = ExitClicked;
@@ -89,7 +89,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 
 			Confirm popup = AbstractPopup.Get<Confirm>();
 			popup.Ok1Clicked += () => SceneMng.Instance.LoadScene(SceneKind.Lobby);
-			popup.Show(Confirm.BackgroundKind.Default, true, StringGetter.Get("message/leave"), StringGetter.Get("word/confirm"));
+			popup.Show(Confirm.BackgroundKind.Normal, true, StringGetter.Get("message/leave"), StringGetter.Get("word/confirm"));
 		}
 	}
 }

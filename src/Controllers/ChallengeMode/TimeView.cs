@@ -34,9 +34,9 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 			yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));			
 			// If a load is already in progress, no new query is made, but the loading screen still
 			// closes and the callback still runs.
-			if (!locking.value)
+			if (!locking.Value)
 			{
-				locking.value = true;
+				locking.Value = true;
 				
 				LsvView.ClearItems();
 				LsvView.ItemSizing(170);
@@ -44,17 +44,17 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 				List<GameInfo> list = null;
 				
 				QueryJob queryJob = new QueryJob();
-				queryJob.Action = () => QueryMng.Instance.GameInfoQuery.GetChallengeTimeList(out list);
-				queryJob.Complete_da = (ResultCode result) => createitems(list);
-				// The lock is cleared in Complete, after Complete_da has built the items.
-				queryJob.Complete = (ResultCode result) => locking.value = false;
+				queryJob.Working = () => QueryMng.Instance.ChallengeAccess.GetChallengeTimeList(out list);
+				queryJob.OnSucceeded = (ResultCode result) => createitems(list);
+				// The lock is cleared in Finished, after OnSucceeded has built the items.
+				queryJob.Finished = (ResultCode result) => locking.Value = false;
 				JobMng.StartWithCatcher(queryJob);
 				
 				// Waits frame by frame until the lock clears, so the callback runs only after the
 				// query has finished.
 				while (true)
 				{
-					if (!locking.value)	break;
+					if (!locking.Value)	break;
 					
 					yield return null;
 				}
@@ -77,8 +77,8 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 					LsvView.AddItem(obj);
 					
 					ChallengeTimeItem challengeTimeItem = obj.GetComponent<ChallengeTimeItem>();
-					challengeTimeItem.SetSize(LsvView.Width, LsvView.ItemHeight);
-					challengeTimeItem.SetData(list[i], LsvView.Width, ref locking);
+					challengeTimeItem.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
+					challengeTimeItem.SetData(list[i], LsvView.ItemWidth, ref locking);
 				}				
 			}
 			LsvView.ItemReposition();

@@ -42,15 +42,15 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			QueryJob job = new QueryJob();
 			// The query fills dicCharacter through the out parameter, so createItems runs only
 			// after the job completes.
-			job.Query = () => {	
-				return QueryMng.Instance.Character.GetCharacterList(out dicCharacter);
+			job.Working = () => {	
+				return QueryMng.Instance.UserAccess.GetCharacterList(out dicCharacter);
 			};
-			job.QueryCompleted = result => {
+			job.OnSucceeded = result => {
 				createItems(dicCharacter);
 			};
-			// Loading is closed only in the catch callback; QueryCompleted does not close it
+			// Loading is closed only in Finished; OnSucceeded does not close it
 			// itself.
-			job.QueryCatched = result => {
+			job.Finished = result => {
 				SceneMng.Instance.CloseLoading(this);
 			};
 			
@@ -68,15 +68,15 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			bool ok = false;
 			ulong fundage = 0;
 			QueryJob job = new QueryJob();
-			job.Query = () => {	
-				return QueryMng.Instance.Character.SelectCharacter(kind, out ok, out fundage);
+			job.Working = () => {	
+				return QueryMng.Instance.UserAccess.SelectCharacter(kind, out ok, out fundage);
 			};
-			job.QueryCompleted = result => {
+			job.OnSucceeded = result => {
 				if (ok) {
-					GameMng.Instance.UserInfo.Fundage = fundage;
-					GameMng.Instance.UserInfo.CharacterKind = kind;
+					GameMng.Instance.currentUser.Fundage = fundage;
+					GameMng.Instance.currentUser.CharacterKind = kind;
 
-					UserConfig.SaveUserInfoRef(GameMng.Instance.UserInfo);
+					UserConfig.SaveUserInfoRef(GameMng.Instance.currentUser);
 
 					if (Control.UserInfoControl != null) {
 						Control.UserInfoControl.SetData();
@@ -87,7 +87,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 					StartCoroutine(Confirm.ShowFailed(StringGetter.Get("message/iconchangefailed")));
 				}
 			};
-			job.QueryCatched = result => {
+			job.Finished = result => {
 				SceneMng.Instance.CloseLoading(this);
 			};
 			JobMng.StartWithCatcher(job);
@@ -133,14 +133,14 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 
 			selectedItem = sender;
 
-			if (sender.IsOwn) {
+			if (sender.Selectable) {
 				StartCoroutine(changeConfirm());
 				return;
 			}
 
 			// Pebble is converted through its string form to compare with the unsigned fundage;
 			// equal balance counts as enough.
-			if (GameMng.Instance.UserInfo.Fundage >= MyConvert.ToULong(selectedItem.Pebble.ToString())) {
+			if (GameMng.Instance.currentUser.Fundage >= MyConvert.ToULong(selectedItem.ChoiceCount.ToString())) {
 				StartCoroutine(buyConfirm());
 				return;
 			}
@@ -186,7 +186,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 				string.Format(
 					"[c72229]{0} {1}{2}[-]",
 					StringGetter.Get("word/pebble"),
-					selectedItem.Pebble,
+					selectedItem.ChoiceCount,
 					StringGetter.Get("word/priceending")
 				),
 				string.Format(
@@ -212,7 +212,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 				}
 			};
 			confirm.Show(
-				Confirm.BackgroundKind.Input,
+				Confirm.BackgroundKind.Warning,
 				StringGetter.Get("message/lackpebble")
 			);
 		}

@@ -31,8 +31,8 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 		}
 
 		private void Start() {
-			TabPebble.Title = StringGetter.Get("word/pebble2");
-			TabCharacter.Title = StringGetter.Get("word/character/title");
+			TabPebble.text = StringGetter.Get("word/pebble2");
+			TabCharacter.text = StringGetter.Get("word/character/title");
 
 			TabPebble.SelectedChanged = TabPebble_SelectedChanged;
 			TabCharacter.SelectedChanged = TabCharacter_SelectedChanged;
@@ -40,7 +40,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			// The character tab is disabled when the page is opened from the game view scene.
 			if (Application.loadedLevelName.Equals(SceneMng.Instance.GetSceneName(SceneKind.GameView))) {
 				//게임 상에서 접속하는 경우에는 캐릭터 뷰를 사용하지 못한다!
-				TabCharacter.SelectedInteractable = false;
+				TabCharacter.tabEnabled = false;
 			}
 		}
 
@@ -53,13 +53,13 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 
 			// If the pebble tab is already selected, setting Selected again may not raise the
 			// event, so the handler is called directly to refresh.
-			if (TabPebble.Selected) {
+			if (TabPebble.IsSelected) {
 				//윙에 의한 갱신 입장
 				TabPebble_SelectedChanged(true);
 			}
 			else {
 				//직접 갱신 입장
-				TabPebble.Selected = true;
+				TabPebble.IsSelected = true;
 			}
 
 			UserInfoControl.ChangeLook(LookKind.Happy);

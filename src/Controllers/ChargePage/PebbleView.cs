@@ -62,7 +62,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 					item.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
 					item.SetData(chargeItemList[i]);
 					
-					item.Selected += chargeItem_Selected;
+					item.Buying += chargeItem_Selected;
 				}
 			}
 			LsvView.ItemReposition();
@@ -91,11 +91,11 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			popup.Show(
 				string.Format(
 					"[231f20]{0}[-]",
-					chargeInfo.Desc
+					chargeInfo.itemGoogleDesc
 				),
 				string.Format(
 					"[c72229]{0}{1}[-]\n[777777]{2}[-]",
-					chargeInfo.Price,
+					chargeInfo.itemPrice,
 					StringGetter.Get("word/chargeending"),
 					StringGetter.Get("word/networkadvice")
 				)
@@ -114,7 +114,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			}
 			else {
 				//Android
-				DeviceMng.Device.InAppBuyItem(chargeInfo.CashItem);
+				DeviceMng.Device.InAppBuyItem(chargeInfo.itemId);
 				// Polls once a second until the device finishes the purchase query.
 				while (DeviceMng.Device.IsBusy) {
 					yield return new WaitForSeconds(1f);

@@ -17,7 +17,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 		#region event
 
 		private void Awake() {
-			TBtnBack.Title = StringGetter.Get("word/back");
+			TBtnBack.text = StringGetter.Get("word/back");
 			TBtnBack.Clicked = Back_Clicked;
 		}
 

@@ -33,15 +33,15 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			GameInfoCtrl.SetScoreType(2);
 
 			// 통계 보기 여부
-			this.viewStatistics = GameMng.Inst.connectInfo.ViewStatisticsCount > 0;
+			this.viewStatistics = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
 
 			// 돌 소리 Off
 			GameInfoCtrl.PlayPebbleEffect(false, false);
 
 			// [Predict]
-			this.Shortcut.canPredict = false;
-			this.Shortcut.isShowResult = false;
-			this.Shortcut.isDefenceClicked = false;
+			this.Shortcut.TBtnOk_Enabled = false;
+			this.Shortcut.TBtnResult_Enabled = false;
+			this.Shortcut.CkbIsViewHint_Enabled = false;
 
 			// 예측 정하기 버튼 이벤트
 			this.Shortcut.Predicted = new Action(this.Predict_Clicked);
@@ -101,7 +101,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				// succeeded.
 				case 0:
 					// 로딩 보이기
-					yield return StartCoroutine(SceneMng.Inst.ShowLoading(this));
+					yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 					break;
 				case 1:
 					// 진행된 수순
@@ -109,7 +109,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 					if (this.remainThisGame)
 					{
-						SceneMng.Inst.CloseLoading(this);
+						SceneMng.Instance.CloseLoading(this);
 					}
 					break;
 				case 2:
@@ -128,7 +128,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 						if (this.remainThisGame)
 						{
 							this.Board.EftMessage.ShowEffect(EffectKind.Challenge);
-							this.Board.EftSound.Play(EffectKind.PredictEnd);
+							this.Board.EftSound.Play(EffectKind.Start);
 							this.readyPredict();
 						}
 					}
@@ -160,13 +160,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			{
 				case 0:
 					// Button Invisible
-					this.Shortcut.isDefenceClicked = false;
+					this.Shortcut.CkbIsViewHint_Enabled = false;
 
 					// Predict Board
 					this.Board.PredictState = PredictStatus.Pause;
 
 					// 예측돌 정하기 버튼 막기
-					this.Shortcut.canPredict = false;
+					this.Shortcut.TBtnOk_Enabled = false;
 					break;
 				case 1:
 					// 예측돌 가져오기
@@ -289,7 +289,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				case 0:
 					// Board Setting
 					this.Board.PredictState = PredictStatus.Stop;
-					this.Shortcut.canPredict = false;
+					this.Shortcut.TBtnOk_Enabled = false;
 					this.Board.VisibleEdge(false);
 					this.Board.ClearReceiver();
 
@@ -305,10 +305,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 					if (this.remainThisGame)
 					{ 
-						// nextTurn pushes CurrentTurn one past LastTurn before the game ends, and
+						// nextTurn pushes ProgressedTurn one past LastTurn before the game ends, and
 						// this steps it back for display. For example, with LastTurn 120, turn 121
 						// triggers finish and is shown as 120 again.
-						this.game.CurrentTurn--;
+						this.game.ProgressedTurn--;
 						this.bindGameInfo();
 					}
 					break;
@@ -345,7 +345,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 					var popup = AbstractPopup.Get<Confirm>();
 					// Retry reruns the same step number that failed rather than the next one.
 					popup.Ok1Clicked += () => { StartCoroutine(callName, SEQ); };
-					popup.Show(Confirm.BackgroundKind.WhiteBanTwoBtn, StringGetter.NetworkXStrRetry());
+					popup.Show(Confirm.BackgroundKind.Error, StringGetter.NetworkXStrRetry());
 				}
 				else
 				{
@@ -364,11 +364,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 			List<Sequence> sequences = null;
 			var qc = new QueryJob();
-			qc.OnQuery = delegate()
+			qc.Working = delegate()
 			{
-				return QueryMng.Inst.ExternalTransCtrller.GetProgressedScript(this.game.ctk, this.game.PebbleColor, out sequences);
+				return QueryMng.Instance.NotationAccess.GetProgressedScript(this.game.GameNo, this.game.PebbleColor, out sequences);
 			};
-			qc.OnComplete = delegate(ResultCode rc)
+			qc.OnSucceeded = delegate(ResultCode rc)
 			{
 				// An empty or missing list leaves the turn at 0. nextTurn later moves it to the
 				// first turn still to be played.
@@ -378,10 +378,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 						: 0;
 				
 				// This must be set before nextTurn runs below, because the board and the hints are
-				// keyed by CurrentTurn.
-				this.game.CurrentTurn = maxOrder;
+				// keyed by ProgressedTurn.
+				this.game.ProgressedTurn = maxOrder;
 			};
-			qc.OnFault = delegate(ResultCode rc)
+			qc.Finished = delegate(ResultCode rc)
 			{
 				this.qryRslt = rc;
 				this.busy = false;
@@ -396,10 +396,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				// 돌 놓기
 				for (int i = 0; i < sequences.Count; i++)
 				{
-					this.Board.SetPebble(sequences[i], false);
+					this.Board.SetPebble(sequences[i], false, false, false);
 				}
 				this.nextTurn();
-				this.Board.VisiblePebbleNumber();
+				this.Board.VisiblePebbleNumber(null);
 				this.Board.VisibleEdge(true);
 				this.bindGameInfo();
 			}
@@ -415,24 +415,24 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 			List<Sequence> sequences = null;
 			var qc = new QueryJob();
-			qc.OnQuery = delegate()
+			qc.Working = delegate()
 			{
-				return QueryMng.Inst.ExternalTransCtrller.GetHint(this.game.ctk, this.game.CurrentTurn, out sequences);
+				return QueryMng.Instance.NotationAccess.GetHint(this.game.GameNo, this.game.ProgressedTurn, out sequences);
 			};
-			qc.OnComplete = delegate(ResultCode rc)
+			qc.OnSucceeded = delegate(ResultCode rc)
 			{
 				// The hints list is kept on the board as well as drawn, so it can be toggled
 				// later.
-				this.Board.hints = sequences;
+				this.Board.ReadyHints = sequences;
 				// 힌트 만들기
 				this.Board.CreateHintObjects(sequences);
 				// 힌트돌 숨김
-				if (!this.Shortcut.hintVisible)
+				if (!this.Shortcut.CkbIsViewHint_Checked)
 				{
 					this.Board.ChangeVisibleHint(false);
 				}
 			};
-			qc.OnFault = delegate(ResultCode rc)
+			qc.Finished = delegate(ResultCode rc)
 			{
 				this.qryRslt = rc;
 				this.busy = false;
@@ -452,23 +452,23 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 			List<StatisticsOfTurn> statistics = null;
 			var qc = new QueryJob();
-			qc.OnQuery =
+			qc.Working =
 				() =>
 				{
 					// The predicted and defence positions currently on the board are sent for the
 					// current turn.
-					return QueryMng.Inst.ExternalTransCtrller.PredictPebble(
-						this.game.ctk, this.game.CurrentTurn, this.Board.predict, this.Board.defence, out statistics);
+					return QueryMng.Instance.NotationAccess.PredictPebble(
+						this.game.GameNo, this.game.ProgressedTurn, this.Board.CursorX, this.Board.CursorY, out statistics);
 				};
-			qc.OnComplete = delegate(ResultCode rc)
+			qc.OnSucceeded = delegate(ResultCode rc)
 			{
 				// 통계
 				if (this.viewStatistics)
 				{
-					this.Board.CreateStatisticsObjects(statistics, this.game.CurrentTurn);
+					this.Board.CreateStatisticsObjects(statistics, this.game.ProgressedTurn);
 				}
 			};
-			qc.OnFault = delegate(ResultCode rc)
+			qc.Finished = delegate(ResultCode rc)
 			{
 				this.qryRslt = rc;
 				this.busy = false;
@@ -489,20 +489,20 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			bool isVertical = false;
 			Sequence sequence = null;
 			var qc = new QueryJob();
-			qc.OnQuery = () =>
+			qc.Working = () =>
 			{
-				return QueryMng.Inst.ExternalTransCtrller.GetPebble(this.game, out sequence, out isVertical);
+				return QueryMng.Instance.NotationAccess.GetPebble(this.game, out sequence, out isVertical);
 			};
-			qc.OnComplete = delegate(ResultCode rc)
+			qc.OnSucceeded = delegate(ResultCode rc)
 			{
 				// 결과연출
 				if (this.isMe)
 				{
-					// The effect kind is 0 for a non-vertical result and 1 for a vertical one.
-					this.Board.ShowTurnResultEffect((isVertical == false) ? 0 : 1, 0, sequence);
+					// A won prediction shows Success and a lost one Failed.
+					this.Board.ShowTurnResultEffect(isVertical ? ResultCode.SUCCESS : ResultCode.FAILED, sequence);
 				}
 			};
-			qc.OnFault = delegate(ResultCode rc)
+			qc.Finished = delegate(ResultCode rc)
 			{
 				this.qryRslt = rc;
 				this.busy = false;
@@ -530,11 +530,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.busy = true;
 
 			QueryJob qc = new QueryJob();
-			qc.OnQuery = () =>
+			qc.Working = () =>
 			{
-				return QueryMng.Inst.ExternalTransCtrller.EndGame(this.game);
+				return QueryMng.Instance.NotationAccess.EndGame(this.game);
 			};
-			qc.OnFault = delegate(ResultCode rc)
+			qc.Finished = delegate(ResultCode rc)
 			{
 				this.qryRslt = rc;
 				this.busy = false;
@@ -547,13 +547,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			if (this.remainThisGame)
 			{
 				// 결과보기 활성화
-				this.Shortcut.isShowResult = true;
+				this.Shortcut.TBtnResult_Enabled = true;
 
 				// 종국판
 				yield return StartCoroutine(showEndGamePopup());
 
 				// 종국 이펙트 재생
-				this.Board.EftSound.Play(EffectKind.Impressive, .5f);
+				this.Board.EftSound.Play(EffectKind.Finish, .5f);
 			}
 		}
 
@@ -577,7 +577,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		IEnumerator delay()
 		{
 			// 돌의 소리만큼 기다리기
-			float sec = GameMng.Inst.connectInfo.PlaySec;
+			float sec = GameMng.Instance.currentSetting.PlaySec;
 			// A PlaySec of zero or less waits just one frame before the turn changes.
 			if (sec > 0)
 			{
@@ -596,7 +596,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		private void nextTurn()
 		{
 			// 순서를 차례에 맞게 증가시킴
-			bool isMy = (++this.game.CurrentTurn) % 2 == 0;
+			bool isMy = (++this.game.ProgressedTurn) % 2 == 0;
 			GameInfoCtrl.PlayPebbleEffect(!isMy, isMy);
 		}
 
@@ -609,10 +609,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.Board.PredictState = PredictStatus.Predict;
 
 			// 예측돌 정하기버튼 보여줌
-			this.Shortcut.canPredict = true;
+			this.Shortcut.TBtnOk_Enabled = true;
 
 			// 예측버튼 보여줌
-			this.Shortcut.isDefenceClicked = true;
+			this.Shortcut.CkbIsViewHint_Enabled = true;
 		}
 
 		/// <summary>
@@ -622,7 +622,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		{
 			GameInfoCtrl.SetGameScore(game);
 
-			GameInfoCtrl.SetTaken(this.Board.isMyTaken, this.Board.TakenCount);
+			GameInfoCtrl.SetTaken(this.Board.WCountOfTaken, this.Board.BCountOfTaken);
 		}
 
 		/// <summary>
@@ -662,7 +662,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 				// Even turns are White and odd turns are Black, matching the parity used in
 				// nextTurn.
-				if (game.CurrentTurn % 2 == 0)
+				if (game.ProgressedTurn % 2 == 0)
 				{
 					return (game.PebbleColor == PebbleColor.White);
 				}
@@ -677,7 +677,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			get {
 				// True once the turn counter passes the last turn, which sends init and next into
 				// finish instead of another move.
-				return game.CurrentTurn > game.LastTurn;
+				return game.ProgressedTurn > game.LastTurn;
 			}
 		}
 		#endregion

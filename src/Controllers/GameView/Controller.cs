@@ -1,14 +1,10 @@
 using UnityEngine;
 using Veltafen.Client.HandTalk.Models;
-using Veltafen.Client.HandTalk.Helpers;
 using Veltafen.Client.HandTalk.Managers;
 using Veltafen.Client.Communicator;
 using Veltafen.Client.HandTalk.Popups;
-using Veltafen.Client.HandTalk.Controllers.Main;
 using Veltafen.Client.HandTalk.DataAccess;
-using Veltafen.Client.CorrespondenceGames.ValueObjects;
 
-using Veltafen.Client.HandTalk.Controllers.Go;
 
 namespace Veltafen.Client.HandTalk.Controllers.GameView
 {
@@ -24,46 +20,46 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		private void Awake() {	
 			// Both the kind and the data are type-checked before any view is switched on; if
 			// either fails, no view is activated and the critical error popup is shown instead.
-			if(SceneMng.Instance.SceneKind is GameKind &&
-				SceneMng.Instance.SceneData  is MatchInfo ) {
-				GameKind kind = (GameKind) SceneMng.Instance.SceneKind;
+			if(SceneMng.Instance.Parameter is GameKind &&
+				SceneMng.Instance.Result  is MatchInfo ) {
+				GameKind kind = (GameKind) SceneMng.Instance.Parameter;
 
-				this.Shortcut.Kind = kind;
+				this.Shortcut.gameKind = kind;
 				
 				// A kind with no case here activates no view and raises no error.
 				switch(kind) {
 					case GameKind.Next:
 						// SetActive runs before the data is assigned, so the view's Awake and
-						// OnEnable see no GameInfo yet; it is only set by the time its Start runs.
+						// OnEnable see no data yet; it is only set by the time its Start runs.
 						NGUITools.SetActive(CtrlNext.gameObject,	true);
-						CtrlNext.GameInfo     = (GameInfo)  SceneMng.Instance.SceneData;
+						CtrlNext.Info         = (GameInfo)  SceneMng.Instance.Result;
 						break;
 					case GameKind.Time:
 						NGUITools.SetActive(CtrlTime.gameObject,	true);
-						CtrlTime.GameInfo     = (GameInfo)  SceneMng.Instance.SceneData;
+						CtrlTime.GameInfo     = (GameInfo)  SceneMng.Instance.Result;
 						break;
 					case GameKind.Live:
 						NGUITools.SetActive(CtrlLive.gameObject,			true);
-						CtrlLive.GameInfo    = (GameInfo)  SceneMng.Instance.SceneData;
+						CtrlLive.Model       = (GameInfo)  SceneMng.Instance.Result;
 						break;
 					case GameKind.WatchLive:
 						NGUITools.SetActive(CtrlWatchLive.gameObject,	true);
-						CtrlWatchLive.GameInfo= (GameInfo) SceneMng.Instance.SceneData;
+						CtrlWatchLive.GameInfo= (GameInfo) SceneMng.Instance.Result;
 						break;
 					case GameKind.Contest:
 						NGUITools.SetActive(CtrlContest.gameObject,	true);
-						CtrlContest.GameInfo  = (GameInfo)  SceneMng.Instance.SceneData;
+						CtrlContest.game      = (GameInfo)  SceneMng.Instance.Result;
 						break;
 					case GameKind.Local:
 					// Both local kinds share the local view, which takes the MatchInfo itself.
 					case GameKind.LocalContest:
 						NGUITools.SetActive(CtrlLocal.gameObject,	true);
-						CtrlLocal.MatchInfo  = (MatchInfo)  SceneMng.Instance.SceneData;
+						CtrlLocal.RMatch     = (MatchInfo)  SceneMng.Instance.Result;
 						break;
 				}
 			}
 			else {
-				Confirm.OnCriticalX(ResultCode.UNKNOWN);
+				StartCoroutine(Confirm.OnCriticalX(ResultCode.UNKNOWN));
 			}
 		}
 	}

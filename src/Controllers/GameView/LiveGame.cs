@@ -70,12 +70,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             GameInfoCtrl.SetTurnType(2);
             GameInfoCtrl.SetScoreType(1);
 
-            _showModifiedPopup = GameMng.Instance.Config.ViewStatisticsCount > 0;
+            _showModifiedPopup = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
 
             GameInfoCtrl.PlayPebbleEffect(false, false);
 
-            Shortcut.PredictEnabled = false;
-            Shortcut.run = false;
+            Shortcut.TBtnOk_Enabled = false;
+            Shortcut.TBtnResult_Enabled = false;
 
             Shortcut.Predicted = Predict_Clicked;
             Shortcut.ShowResult = () => { StartCoroutine(showEndGamePopup()); };
@@ -166,9 +166,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             {
                 case 0:
                     if (_queryType) //예측에 의한 완료 쿼리
-                        Board.PredictStatus = PredictStatus.Pause;
+                        Board.PredictState = PredictStatus.Pause;
                     else //도전자에 의한 완료 쿼리
-                        Board.PredictStatus = PredictStatus.Stop;
+                        Board.PredictState = PredictStatus.Stop;
                     break;
                 case 1:
                     yield return StartCoroutine(loadPebble());
@@ -222,11 +222,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 switch (kind)
                 {
                     case 0:
-                        Board.PredictStatus = PredictStatus.Pause;
+                        Board.PredictState = PredictStatus.Pause;
                         StartCoroutine(CameraCtrller.MoveCamera(false));
                         Shortcut.ChangeVisibleCameraBtn(true);
-                        Shortcut.PredictEnabled = false;
-                        _showModifiedPopup = GameMng.Instance.Config.ViewStatisticsCount > 0;
+                        Shortcut.TBtnOk_Enabled = false;
+                        _showModifiedPopup = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
                         break;
                     case 1:
                         yield return StartCoroutine(predictPebble());
@@ -342,8 +342,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             {
                 case 0:
                     _isCounting = false;
-                    Board.PredictStatus = PredictStatus.Stop;
-                    Shortcut.PredictEnabled = false;
+                    Board.PredictState = PredictStatus.Stop;
+                    Shortcut.TBtnOk_Enabled = false;
                     Board.VisibleEdge(false);
                     Board.ClearReceiver();
                     StartCoroutine(CameraCtrller.MoveCamera(true));
@@ -355,7 +355,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     if (IsNet)
                     {
                         //게임이 완료되까지 한 턴 시간을 소모했기 때문에, 복구로직. 
-                        Model.Time -= 1;
+                        Model.ProgressedTurn -= 1;
                         bindGameInfo();
                     }
                     break;
@@ -365,8 +365,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         }
 
         /// <summary>
-        /// The _result field is never cleared back to NONE here, so after a retry IsNet still reads
-        /// the old error unless a later query resets it.
+        /// The _result field is not cleared here; every query's Finished stores its result, so the
+        /// query of a retried step sets it again.
         /// </summary>
         private IEnumerator stepFinish(int kind, int step, string funcCall)
         {
@@ -394,7 +394,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     {
                         StartCoroutine(funcCall, kind);
                     };                   
-                    confirm.Show(Confirm.BackgroundKind.Orange,
+                    confirm.Show(Confirm.BackgroundKind.Error,
                         StringGetter.NetworkXStrRetry());
                     yield break;
                 }
@@ -415,23 +415,23 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.StartChallengeLive(Model.MatchNo, 1,
+                Working = () => QueryMng.Instance.ChallengeAccess.StartChallengeLive(Model.MatchNo, 1,
                     out count, out sequenceList),
-                complete = (a)  =>
+                OnSucceeded = (a)  =>
                 {
-                    Model.PebbleCount = count;
+                    Model.GameNo = count;
 
                     var time = 0;
 
                     if (sequenceList != null && sequenceList.Count > 0)
                         time = sequenceList.Max(s => s.Order);
 
-                    // Time is the highest move order received, so nextTurn below moves it one past
-                    // the last stone. For example, orders 1 to 12 give Time 12, and nextTurn makes
-                    // it 13.
-                    Model.Time = time;
+                    // ProgressedTurn is the highest move order received, so nextTurn below moves it
+                    // one past the last stone. For example, orders 1 to 12 give ProgressedTurn 12,
+                    // and nextTurn makes it 13.
+                    Model.ProgressedTurn = time;
                 },
-                error = (a) =>
+                Finished = (a) =>
                 {
                     _result = a;
                     _queryResult = false;
@@ -440,9 +440,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             JobMng.Start(query);
 
-            // The flag is only cleared in the error callback, so the wait loop ends early only on
-            // failure. On success it depends on the job system ending the wait through the
-            // complete path.
+            // The flag is cleared in Finished, which runs after every outcome, so the wait loop
+            // ends whether the query succeeded or failed.
             while (_queryResult)
                 yield return null;
 
@@ -471,13 +470,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.GetNextCount(
-                    Model.PebbleCount,
-                    Model.Time,
+                Working = () => QueryMng.Instance.ChallengeAccess.GetNextCount(
+                    Model.GameNo,
+                    Model.ProgressedTurn,
                     out _next,
                     out _modified),
-                complete = (resultCode) => LogMng.Log(string.Format("next:{0}, modified:{1}", _next, _modified)),
-                error = (resultCode) =>
+                OnSucceeded = (resultCode) => LogMng.Log(string.Format("next:{0}, modified:{1}", _next, _modified)),
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -504,14 +503,14 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.PredictPebble(
-                    Model.PebbleCount,
-                    Model.Time,
-                    Board.Cursor,
-                    Board.PebbleType,
+                Working = () => QueryMng.Instance.ChallengeAccess.PredictPebble(
+                    Model.GameNo,
+                    Model.ProgressedTurn,
+                    Board.CursorX,
+                    Board.CursorY,
                     out sender,
                     out cResult),
-                complete = (resultCode) =>
+                OnSucceeded = (resultCode) =>
                 {
                     _resultPredict = cResult;
                     Board.ForceMoveCursor(sender.CoorX, sender.CoorY);
@@ -519,7 +518,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     if (_resultPredict == ResultCode.TIMEOUT)
                         Board.ShowTurnResultEffect(_resultPredict, sender);
                 },
-                error = (resultCode) =>
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -545,16 +544,16 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.GetModifiedPebbleList(Model.PebbleCount, out modifiedList),
-                complete = (a) =>
+                Working = () => QueryMng.Instance.ChallengeAccess.GetModifiedPebbleList(Model.GameNo, out modifiedList),
+                OnSucceeded = (a) =>
                 {
                     if (modifiedList != null && modifiedList.Count > 0)
                     {
-                        // Moves from the earliest corrected order up to the last placed one (Time
-                        // - 1) are undone newest first. Only the run of corrected moves with
+                        // Moves from the earliest corrected order up to the last placed one
+                        // (ProgressedTurn - 1) are undone newest first. Only the run of corrected moves with
                         // consecutive orders starting at min is then placed again.
                         var min = modifiedList.Min(a1 => a1.Order);
-                        var last = Model.Time - 1;
+                        var last = Model.ProgressedTurn - 1;
 
                         // If the earliest corrected move comes after the last placed one, there is
                         // nothing to undo and the board is left unchanged.
@@ -574,9 +573,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                                 if (!min.Equals(sequence.Order)) break;
 
                                 Board.SetPebble(sequence, true, false, false);
-                                // Time ends at the last replayed order, and nextTurn below moves
-                                // it one past that order.
-                                Model.Time = min;
+                                // ProgressedTurn ends at the last replayed order, and nextTurn
+                                // below moves it one past that order.
+                                Model.ProgressedTurn = min;
 
                                 min++;
                             }
@@ -590,7 +589,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                         }
                     }
                 },
-                error = (resultCode) =>
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -615,20 +614,20 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.GetPredictList(
-                    Model.PebbleCount,
-                    Model.Time,
+                Working = () => QueryMng.Instance.ChallengeAccess.GetPredictList(
+                    Model.GameNo,
+                    Model.ProgressedTurn,
                     out predictList,
                     out _next,
                     out _modified),
-                complete = (resultCode) =>
+                OnSucceeded = (resultCode) =>
                 {
                     LogMng.Log(string.Format("next:{0}, modified:{1}", _next, _modified));
 
                     if (_showModifiedPopup)
-                        Board.CreateStatisticsObjects(predictList, Model.Time);
+                        Board.CreateStatisticsObjects(predictList, Model.ProgressedTurn);
                 },
-                error = (resultCode) =>
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -662,7 +661,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.GetPebble(
+                Working = () => QueryMng.Instance.ChallengeAccess.GetPebble(
                     Model,
                     out sequence,
                     out challenge,
@@ -674,7 +673,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     out level,
                     out news,
                     out _modified),
-                complete = (a) =>
+                OnSucceeded = (a) =>
                 {
                     LogMng.Log(string.Format("next:{0}, modified:{1}", _next, _modified));
 
@@ -687,28 +686,28 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                         // own prediction, not when it only catches up on a challenger move.
                         if (_queryType)
                         {
-                            Model.ResultCode = turnResult;
+                            Model.WinPointForRound = turnResult;
                             Board.ShowTurnResultEffect(challenge, lottery, sequence);
                         }
 
                         nextTurn();
 
-                        GameMng.Instance.User.ExpPoint = exp;
-                        GameMng.Instance.User.ExpPercent = per;
+                        GameMng.Instance.currentUser.ExpPoint = exp;
+                        GameMng.Instance.currentUser.ExpPercent = per;
 
                         // The level-up popup is shown only when the level string from the server
                         // differs from the current one.
-                        if (!GameMng.Instance.User.LevelStr.Equals(level))
+                        if (!GameMng.Instance.currentUser.LevelStr.Equals(level))
                         {
                             update = true;
-                            GameMng.Instance.User.SetLevel(level);
+                            GameMng.Instance.currentUser.SetLevel(level);
                         }
 
                         UserInfo.SetData();
                         SignBoarder.SetNews(news);
                     }
                 },
-                error = (resultCode) =>
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -730,7 +729,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     var levelUp = AbstractPopup.Get<LevelUp>();
                     levelUp.Show();
 
-                    Board.EftSound.Play(EffectKind.LevelUp, 0.5f);
+                    Board.EftSound.Play(EffectKind.Levelup, 0.5f);
                 }
 
                 bindGameInfo();
@@ -744,8 +743,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             var query = new QueryJob
             {
-                doWork = () => QueryMng.Instance.RequestQuery.EndGame(Model),
-                error = (resultCode) =>
+                Working = () => QueryMng.Instance.ChallengeAccess.EndGame(Model),
+                Finished = (resultCode) =>
                 {
                     _result = resultCode;
                     _queryResult = false;
@@ -759,16 +758,16 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (IsNet)
             {
-                Shortcut.run = true;
+                Shortcut.TBtnResult_Enabled = true;
                 yield return StartCoroutine(showEndGamePopup());
 
-                Board.EftSound.Play(EffectKind.Success, 0.5f);
+                Board.EftSound.Play(EffectKind.Finish, 0.5f);
             }
         }
 
         private void Predict_Clicked()
         {
-            if (Board.PredictStatus.Equals(PredictStatus.Predict))
+            if (Board.PredictState.Equals(PredictStatus.Predict))
             {
                 stopWaiting();
                 StartCoroutine("predict", 0);
@@ -777,13 +776,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
         private void MoveCamera_Clicked()
         {
-            var b = CameraCtrller.isControl;
+            var b = CameraCtrller.IsLand;
             StartCoroutine(CameraCtrller.MoveCamera(!b));
 
-            Board.ChangeVisibleStatistics(b, Model.Time);
+            Board.ChangeVisibleStatistics(b, Model.ProgressedTurn);
             // Statistics are kept on only while the camera was in control mode and the config
             // allows at least one statistics count.
-            _showModifiedPopup = b && GameMng.Instance.Config.ViewStatisticsCount > 0;          
+            _showModifiedPopup = b && GameMng.Instance.currentSetting.ViewStatisticsCount > 0;          
         }
 
         /// <summary>
@@ -792,7 +791,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// <returns></returns>
         private IEnumerator delay()
         {
-            var per = GameMng.Instance.Config.PlaySec;
+            var per = GameMng.Instance.currentSetting.PlaySec;
 
             // With zero or a negative PlaySec the wait lasts one frame.
             if (per > 0)
@@ -803,9 +802,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
         private void nextTurn()
         {
-            // After the increment, an odd Time lights the first pebble effect and an even Time
-            // lights the second one.
-            var isEven = (++Model.Time) % 2 == 0;
+            // After the increment, an odd ProgressedTurn lights the first pebble effect and an
+            // even one lights the second.
+            var isEven = (++Model.ProgressedTurn) % 2 == 0;
             GameInfoCtrl.PlayPebbleEffect(!isEven, isEven);
         }
 
@@ -815,8 +814,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         private void readyPredict()
         {
             Board.InitCursor();
-            Board.PredictStatus = PredictStatus.Predict;
-            Shortcut.PredictEnabled = true;
+            Board.PredictState = PredictStatus.Predict;
+            Shortcut.TBtnOk_Enabled = true;
             _queryType = false;
             startWaiting();
         }
@@ -846,15 +845,15 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             var key = index;
 
             LogMng.Log("back! " + key);
-            if (Board.ListLivePebbles.ContainsKey(key))
+            if (Board.PebbleObjects.ContainsKey(key))
             {
-                // Stones whose Next points at the removed move are put back on the board and their
-                // Next link is cleared. This undoes the captures that move made.
-                var revers = Board.ListLivePebbles.Where(w => w.Value.Next == key);
+                // Stones whose DeadOrder points at the removed move are put back on the board and
+                // their DeadOrder is cleared. This undoes the captures that move made.
+                var revers = Board.PebbleObjects.Where(w => w.Value.DeadOrder == key);
                 foreach (var kv in revers)
                 {
                     Board.AttachPebbleObject(kv.Key);
-                    kv.Value.Next = 0;
+                    kv.Value.DeadOrder = 0;
                 }
 
                 Board.DetachPebbleObject(key);
@@ -875,7 +874,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // Update counts this value down and then starts the next poll: predict step 2 after
             // the player's own prediction, otherwise standby step 0.
-            _time = GameMng.Instance.Config.QueryInterval;
+            _time = GameMng.Instance.currentSetting.QueryInterval;
             _isWatting = true;
         }
 
@@ -900,7 +899,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             {
                 // The elapsed time shows only the Hours part of the TimeSpan, so after 24 hours
                 // the display wraps back to 00 and the days are dropped.
-                _interval = DateTime.Now - Model.StartTime;
+                _interval = DateTime.Now - Model.MatchStartTime;
                 GameInfoCtrl.SetInfo(string.Format("{0:D2}:{1:D2}:{2:D2}",
                     _interval.Hours,
                     _interval.Minutes,

@@ -95,8 +95,6 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.GameInfoCtrl.PlayPebbleEffect(false, false);
 
 			#region Bind buttons
-			Shortcut.IsLiveGame = false;
-			Shortcut.IsReplay = true;
 			Shortcut.Play = this.Play_Clicked;
 			Shortcut.Pause = this.Pause_Clicked;
 			Shortcut.ShowResult = () =>
@@ -227,12 +225,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			// Waits one frame so that Start finishes binding before loading begins.
 			yield return null;
 
-			yield return StartCoroutine(SceneMng.instance.ShowLoading(this));
+			yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
-			this._sequence = LocalRepository.instance.LoadSequence(this.RMatch.MatchNo);
+			this._sequence = LocalRepository.Instance.LoadSequence(this.RMatch.MatchNo);
 			checkTurn();
 
-			SceneMng.instance.CloseLoading(this);
+			SceneMng.Instance.CloseLoading(this);
 		}
 
 		/// <summary>
@@ -273,17 +271,18 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		{
 			var c_turn = a;
 
-			// Pebbles whose Turn equals the undone turn are restored here by clearing their Turn,
-			// and each one moves a capture count back by one.
-			foreach (var seq in this.Board.Pebbles.Where(_ => _.Value.Turn == c_turn))
+			// Pebbles whose DeadOrder equals the undone turn are restored here by clearing their
+			// DeadOrder, and each one moves a capture count back by one.
+			foreach (var seq in this.Board.PebbleObjects.Where(_ => _.Value.DeadOrder == c_turn))
 			{
-				seq.Value.Turn = 0;
+				seq.Value.DeadOrder = 0;
 
-				// A white pebble coming back lowers BlackCap and any other colour lowers WhiteCap.
-				if (seq.Value.YPModel.Color == PebbleColor.White)
-					this.Board.BlackCap--;
+				// A white pebble coming back lowers WCountOfTaken and any other colour lowers
+				// BCountOfTaken.
+				if (seq.Value.CurrentSequence.Color == PebbleColor.White)
+					this.Board.WCountOfTaken--;
 				else
-					this.Board.WhiteCap--;
+					this.Board.BCountOfTaken--;
 
 				Board.AttachPebbleObject(seq.Key);
 			}
@@ -300,13 +299,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		void enableDirections(bool is_able)
 		{
 			// next
-			this.TBtnPPPrev.Enabled = 
-			this.TBtnNNNext.Enabled =
-			this.TBtnNNext.Enabled =
-			this.TBtnNext.Enabled =
+			this.TBtnPPPrev.btnEnabled = 
+			this.TBtnNNNext.btnEnabled =
+			this.TBtnNNext.btnEnabled =
+			this.TBtnNext.btnEnabled =
 			// prev
-			this.TBtnPrev.Enabled =
-			this.TBtnPPrev.Enabled = is_able;
+			this.TBtnPrev.btnEnabled =
+			this.TBtnPPrev.btnEnabled = is_able;
 
 			// play twenening num
 			for (var i = 0; i < _twenen_num.Length; i++)
@@ -323,7 +322,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		/// </summary>
 		IEnumerator delay()
 		{
-			float _sec = GameMng.instance.GameSetting.PlaySec;
+			float _sec = GameMng.Instance.currentSetting.PlaySec;
 
 			// A PlaySec of zero or below skips the wait, so moves are placed one per frame.
 			if (_sec > 0)
@@ -362,7 +361,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		void bindGameInfo()
 		{
 			this.GameInfoCtrl.SetTurn(this.CurrentTurn);
-			this.GameInfoCtrl.SetTaken(this.Board.BlackCap, this.Board.WhiteCap);
+			this.GameInfoCtrl.SetTaken(this.Board.WCountOfTaken, this.Board.BCountOfTaken);
 		}
 
 		/// <summary>

@@ -43,19 +43,19 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 		/// <summary>
 		/// True when the player predicts this turn. With Both or None, every turn is the player's;
-		/// otherwise an even TurnCount is White's turn and an odd one is Black's.
+		/// otherwise an even ProgressedTurn is White's turn and an odd one is Black's.
 		/// </summary>
 		bool turn
 		{
 			get
 			{
-				if (this.Info.PresentColor == PebbleColor.Both || this.Info.PresentColor == PebbleColor.None)
+				if (this.Info.PebbleColor == PebbleColor.Both || this.Info.PebbleColor == PebbleColor.None)
 					return true;
 
-				if (this.Info.TurnCount % 2 == 0)
-					return (this.Info.PresentColor == PebbleColor.White);
+				if (this.Info.ProgressedTurn % 2 == 0)
+					return (this.Info.PebbleColor == PebbleColor.White);
 
-				return (this.Info.PresentColor == PebbleColor.Black);
+				return (this.Info.PebbleColor == PebbleColor.Black);
 			}
 		}
 
@@ -66,11 +66,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 			// Statistics are shown only when ViewStatisticsCount is positive; this is read once at
 			// start.
-			this.isViewStatistics = (GameMng.Instance.Config.ViewStatisticsCount > 0);
+			this.isViewStatistics = (GameMng.Instance.currentSetting.ViewStatisticsCount > 0);
 			this.GameInfoCtrl.PlayPebbleEffect(false, false); //turn off
 
-			this.Shortcut.IsPossible = false;
-			this.Shortcut.IsResultEnabled = false;
+			this.Shortcut.TBtnOk_Enabled = false;
+			this.Shortcut.TBtnResult_Enabled = false;
 			this.Shortcut.Predicted = this.Predict_Clicked;
 			// Lets the result button reopen the end popup and purchase offer after the game has
 			// finished.
@@ -151,8 +151,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			switch (step)
 			{
 				case 0:
-					this.Board.UiMode = PredictStatus.Pause;
-					this.Shortcut.IsPossible = false;
+					this.Board.PredictState = PredictStatus.Pause;
+					this.Shortcut.TBtnOk_Enabled = false;
 					break;
 				case 1:
 					yield return StartCoroutine(this.predictPebble());
@@ -183,10 +183,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				case 0:
 					if (this.succeedPredict == true)
 					{
-						this.Board.UiMode = PredictStatus.Pause;
+						this.Board.PredictState = PredictStatus.Pause;
 					}
 					else
-						this.Board.UiMode = PredictStatus.Stop;
+						this.Board.PredictState = PredictStatus.Stop;
 					break;
 				case 1:
 					yield return StartCoroutine(this.loadPebble());
@@ -253,8 +253,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			switch (step)
 			{
 				case 0:
-					this.Board.UiMode = PredictStatus.Stop;
-					this.Shortcut.IsPossible = false;
+					this.Board.PredictState = PredictStatus.Stop;
+					this.Shortcut.TBtnOk_Enabled = false;
 					this.Board.VisibleEdge(false);
 					this.Board.ClearReceiver();
 					StartCoroutine(this.CameraCtrller.MoveCamera(true));
@@ -266,7 +266,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 					{
 						// Undoes the nextTurn advance past the last move, so the score shows the
 						// final played turn.
-						this.Info.TurnCount = this.Info.TurnCount - 1;
+						this.Info.ProgressedTurn = this.Info.ProgressedTurn - 1;
 						this.bindGameInfo();
 					}
 					break;
@@ -314,29 +314,29 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.isQuerying = true;
 			List<Sequence> sequenceList = null;
 			QueryJob query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
-				var result = QueryMng.Instance.Stub.StartChallengeNext(this.Info.ChallengeKey, this.Info.TurnCount, this.Info.PresentColor, out sequenceList);
+				var result = QueryMng.Instance.ChallengeAccess.StartChallengeNext(this.Info.GameNo, this.Info.ProgressedTurn, this.Info.PebbleColor, out sequenceList);
 				return result;
 			};
-			query.OnSuccess = (ResultCode result) => 
+			query.OnSucceeded = (ResultCode result) => 
 			{
 				// An empty or null list leaves max at 0.
 				int max = 0;
 				if (sequenceList != null && sequenceList.Count > 0)
 					max = sequenceList.Max<Sequence>((Sequence a) => a.Order);
-				// The match continues only if the last recorded order is exactly TurnCount - 1.
-				// Example: TurnCount 10 with orders up to 9 gives endStatus 1; any other max gives
+				// The match continues only if the last recorded order is exactly ProgressedTurn - 1.
+				// Example: ProgressedTurn 10 with orders up to 9 gives endStatus 1; any other max gives
 				// -1, which routes to finish.
-				if (max.Equals(this.Info.TurnCount - 1))
+				if (max.Equals(this.Info.ProgressedTurn - 1))
 					this.endStatus = 1;
 				else
 					this.endStatus = -1;
 				// Set to the last played order; nextTurn below then moves it to the first unplayed
 				// turn.
-				this.Info.TurnCount = max;
+				this.Info.ProgressedTurn = max;
 			};
-			query.OnError = (ResultCode a) => 
+			query.Finished = (ResultCode a) => 
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -362,17 +362,17 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.isQuerying = true;
 			List<Sequence> hintList = null;
 			QueryJob query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
-				var result = QueryMng.Instance.Stub.GetHint(this.Info.ChallengeKey, this.Info.TurnCount, out hintList);
+				var result = QueryMng.Instance.ChallengeAccess.GetHint(this.Info.GameNo, this.Info.ProgressedTurn, out hintList);
 				return result;
 			};
-			query.OnSuccess = (ResultCode a) => 
+			query.OnSucceeded = (ResultCode a) => 
 			{
-				this.Board.Hint = hintList;
+				this.Board.ReadyHints = hintList;
 				this.Board.CreateHintObjects(hintList);
 			};
-			query.OnError = (ResultCode a) => 
+			query.Finished = (ResultCode a) => 
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -388,11 +388,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			ResultCode result = ResultCode.NONE;
 			Sequence predictPebble = null;
 			QueryJob query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
-				return QueryMng.Instance.Stub.PredictPebble(this.Info.ChallengeKey, this.Info.TurnCount, this.Board.CoorX, this.Board.CoorY, out predictPebble, out result);
+				return QueryMng.Instance.ChallengeAccess.PredictPebble(this.Info.GameNo, this.Info.ProgressedTurn, this.Board.CursorX, this.Board.CursorY, out predictPebble, out result);
 			};
-			query.OnSuccess = (ResultCode a) => 
+			query.OnSucceeded = (ResultCode a) => 
 			{
 				this.resultEndPlay = result;
 				this.Board.ForceMoveCursor(predictPebble.CoorX, predictPebble.CoorY);
@@ -401,7 +401,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				if (this.resultEndPlay == ResultCode.TIMEOUT)
 					this.Board.ShowTurnResultEffect(this.resultEndPlay, predictPebble);
 			};
-			query.OnError = (ResultCode a) => 
+			query.Finished = (ResultCode a) => 
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -416,20 +416,20 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			this.isQuerying = true;
 			List<StatisticsOfTurn> statisticsList = null;
 			QueryJob query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
 				// The server also refreshes endStatus here, which next reads to decide whether to
 				// finish.
-				var result = QueryMng.Instance.Stub.GetPredictList(this.Info.ChallengeKey, this.Info.TurnCount, out statisticsList, out this.endStatus);
+				var result = QueryMng.Instance.ChallengeAccess.GetPredictList(this.Info.GameNo, this.Info.ProgressedTurn, out statisticsList, out this.endStatus);
 				return result;
 			};
-			query.OnSuccess = (ResultCode a) => 
+			query.OnSucceeded = (ResultCode a) => 
 			{
 				LogMng.Log(string.Format("next:{0}", this.endStatus));
 				if (this.isViewStatistics == true)
-					this.Board.CreateStatisticsObjects(statisticsList, this.Info.TurnCount);
+					this.Board.CreateStatisticsObjects(statisticsList, this.Info.ProgressedTurn);
 			};
-			query.OnError = delegate(ResultCode a)
+			query.Finished = delegate(ResultCode a)
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -452,36 +452,36 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			string newChallengeTitle = null;
 			bool isNewTitle = false;
 			QueryJob query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
 				// endStatus is overwritten by every fetched move; it decides whether next goes to
 				// finish.
-				var match = QueryMng.Instance.Stub.GetPebble(this.Info, out pebble, out result, out this.endStatus, out coin, out addPoint, out exp, out expPercent, out level, out newChallengeTitle);
+				var match = QueryMng.Instance.ChallengeAccess.GetPebble(this.Info, out pebble, out result, out this.endStatus, out coin, out addPoint, out exp, out expPercent, out level, out newChallengeTitle);
 				return match;
 			};
-			query.OnSuccess = (ResultCode a) => 
+			query.OnSucceeded = (ResultCode a) => 
 			{
 				LogMng.Log(string.Format("next:{0}", this.endStatus));
 				// Coins and the turn result effect apply only to a real prediction, not to turns
 				// the player did not guess.
 				if(this.succeedPredict){
-					this.Info.PassTurnCount = coin;
+					this.Info.WinPointForRound = coin;
 					this.Board.ShowTurnResultEffect(result, addPoint, pebble);
 				}
 
-				GameMng.Instance.LocalUser.ExpPoint = exp;
-				GameMng.Instance.LocalUser.ExpPercent = expPercent;
+				GameMng.Instance.currentUser.ExpPoint = exp;
+				GameMng.Instance.currentUser.ExpPercent = expPercent;
 				// A changed level string counts as a new level and triggers the level-up popup
 				// after the move is placed.
-				if (!GameMng.Instance.LocalUser.LevelStr.Equals(level))
+				if (!GameMng.Instance.currentUser.LevelStr.Equals(level))
 				{
 					isNewTitle = true;
-					GameMng.Instance.LocalUser.SetLevel(level);
+					GameMng.Instance.currentUser.SetLevel(level);
 				}
 				this.UserInfo.SetData();
 				this.SignBoarder.SetNews(newChallengeTitle);
 			};
-			query.OnError = delegate(ResultCode a)
+			query.Finished = delegate(ResultCode a)
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -499,7 +499,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 					yield return StartCoroutine(AbstractPopup.Attach(PopupKind.LevelUp));
 					LevelUp levelup = AbstractPopup.Get<LevelUp>();
 					levelup.Show();
-					this.Board.EftSound.Play(EffectKind.LevelUp, 0.5f);
+					this.Board.EftSound.Play(EffectKind.Levelup, 0.5f);
 				}
 				this.bindGameInfo();
 			}
@@ -509,12 +509,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		{
 			this.isQuerying = true;
 			var query = new QueryJob();
-			query.Query = () => 
+			query.Working = () => 
 			{
-				var result = QueryMng.Instance.Stub.EndGame(this.Info);
+				var result = QueryMng.Instance.ChallengeAccess.EndGame(this.Info);
 				return result;
 			};
-			query.OnError = delegate(ResultCode a)
+			query.Finished = delegate(ResultCode a)
 			{
 				this.lastResult = a;
 				this.isQuerying = false;
@@ -525,7 +525,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
 			if (this.isSuccess) {
 				// The result button is enabled only once EndGame succeeds.
-				this.Shortcut.IsResultEnabled = true;
+				this.Shortcut.TBtnResult_Enabled = true;
 				this.GameInfoCtrl.SetPlayer(this.Info);
 				this.SignBoarder.ClearNews();
 				this.SignBoarder.SetTitle(this.Info.MatchTitle);
@@ -538,13 +538,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		{
 			// Ignores clicks unless the board is waiting for a guess, so a guess cannot be sent
 			// twice while a query is running.
-			if (this.Board.UiMode == PredictStatus.Predict)
+			if (this.Board.PredictState == PredictStatus.Predict)
 				StartCoroutine("predict", 0);
 		}
 
 		IEnumerator  delay() {
 			// A PlaySec of zero or less waits a single frame instead of a timed pause.
-			float delay = GameMng.Instance.Config.PlaySec;
+			float delay = GameMng.Instance.currentSetting.PlaySec;
 			if (delay > 0)
 				yield return new WaitForSeconds(delay);
 			else
@@ -552,35 +552,35 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 		}
 		
 		/// <summary>
-		/// Advances TurnCount before testing parity, so the effect reflects the new turn. Example:
+		/// Advances ProgressedTurn before testing parity, so the effect reflects the new turn. Example:
 		/// 4 becomes 5, black is false, and the effect plays as (true, false).
 		/// </summary>
 		void nextTurn()
 		{
 			var info = this.Info;
-			var black = ((info.TurnCount += 1) % 2) == 0;
+			var black = ((info.ProgressedTurn += 1) % 2) == 0;
 			this.GameInfoCtrl.PlayPebbleEffect(!black, black);
 		}
 
 		void readyPredict()
 		{
 			this.Board.InitCursor();
-			this.Board.UiMode = PredictStatus.Predict;
-			this.Shortcut.IsPossible = true;
+			this.Board.PredictState = PredictStatus.Predict;
+			this.Shortcut.TBtnOk_Enabled = true;
 		}
 
 		void bindGameInfo()
 		{
 			this.GameInfoCtrl.SetGameScore(this.Info);
-			this.GameInfoCtrl.SetTaken(this.Board.Score, this.Board.SideScore);
+			this.GameInfoCtrl.SetTaken(this.Board.WCountOfTaken, this.Board.BCountOfTaken);
 		}
 
 		IEnumerator showEndGamePopup()
 		{
 			yield return StartCoroutine(AbstractPopup.Attach(PopupKind.GameFinish));
 			GameFinish popup = AbstractPopup.Get<GameFinish>();
-			// Assigned with = rather than +=, so only one handler runs when the popup closes.
-			popup.Closed = delegate()
+			// Assigned with = rather than +=, so only one handler runs when Save is pressed.
+			popup.SaveClicked = delegate()
 			{
 				this.StartCoroutine(this.showUsePebble());
 			};
@@ -601,17 +601,17 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 			popup.ShowToPurchase (
 				string.Format("[c72229]{0} {1}{2}[-]", StringGetter.Get("word/pebble"), gameInfo.Price, StringGetter.Get("word/priceending")),
 				string.Format("[231f20]{0}[-]", StringGetter.Get("message/saveconfirm")),
-				this.gameInfo.ChallengeKey,
+				this.gameInfo.GameNo,
 			    this.gameInfo.Price,
 				this.UserInfo,
-				UsePebbleKind.EndPlay);
+				UsePebbleKind.Challenge);
 		}
 
 		IEnumerator download()
 		{
 			yield return StartCoroutine(AbstractPopup.Attach(PopupKind.ScriptDownloader));
 			ScriptDownloader popup = AbstractPopup.Get<ScriptDownloader>();
-			popup.Show (this.Info.ChallengeKey, DownloadKind.Purchase);
+			popup.Show (this.Info.GameNo, DownloadKind.Challenge);
 		}
 	}
 }

@@ -65,11 +65,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             get
             {
-                return TBtnOk.Enabled;
+                return TBtnOk.btnEnabled;
             }
             set
             {
-                TBtnOk.Enabled = value;
+                TBtnOk.btnEnabled = value;
             }
         }
 
@@ -77,11 +77,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             get
             {
-                return TBtnResult.Enabled;
+                return TBtnResult.btnEnabled;
             }
             set
             {
-                TBtnResult.Enabled = value;
+                TBtnResult.btnEnabled = value;
             }
         }
 
@@ -89,11 +89,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             get
             {
-                return CkbIsViewHint.Enabled;
+                return CkbIsViewHint.ToggleActivation;
             }
             set
             {
-                CkbIsViewHint.Enabled = value;
+                CkbIsViewHint.ToggleActivation = value;
             }
         }
 
@@ -101,23 +101,23 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             get
             {
-                return CkbIsViewHint.IsChecked;
+                return CkbIsViewHint.Selected;
             }
             set
             {
-                CkbIsViewHint.IsChecked = value;
+                CkbIsViewHint.Selected = value;
             }
         }
 
         void Awake()
         {
-            TBtnOk.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/predict");
-            TBtnMenu.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/menu");
-            TBtnTool.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/tool");
-            TBtnLeave.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/leave");
-            TBtnResult.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/finishtitle");
-            TBtnNum.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/number");
-            TBtnRef.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/refgameboard");
+            TBtnOk.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/predict");
+            TBtnMenu.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/menu");
+            TBtnTool.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/tool");
+            TBtnLeave.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/leave");
+            TBtnResult.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/finishtitle");
+            TBtnNum.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/number");
+            TBtnRef.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/refgameboard");
             CkbIsViewHint.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/viewhint");
 
             TBtnOk.Clicked = Ok_Clicked;
@@ -149,7 +149,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (gameKind == GameKind.WatchLive)
             {
-                TBtnOk.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/watching");
+                TBtnOk.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/watching");
                 TBtnOk_Enabled = false;
             }
 
@@ -322,7 +322,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 }
             };
 
-            popup.Show(Confirm.BackgroundKind.OkCancel, true, bodyX, StringGetter.Get("word/confirm"));
+            popup.Show(Confirm.BackgroundKind.Normal, true, bodyX, StringGetter.Get("word/confirm"));
         }
 
         IEnumerator showRef()
@@ -331,9 +331,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             RefGame pageX = AbstractPage.Get<RefGame>(PageKind.RefGame);
 
-            // TakeWhile stops at the first stone that is not important, so important stones after
-            // it are left out; the result depends on PebbleList keeping important stones first.
-            pageX.Show(Board.PebbleList.Values.TakeWhile(a => a.IsImportant));
+            // TakeWhile stops at the first stone that is not placed, so placed stones after it are
+            // left out; the result depends on PebbleObjects keeping placed stones first.
+            pageX.Show(Board.PebbleObjects.Values.TakeWhile(a => a.IsPlaced));
         }
     }
 }

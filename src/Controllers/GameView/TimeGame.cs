@@ -116,11 +116,11 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             GameInfoCtrl.SetScoreType(1);
             // Statistics are used only while the viewing allowance is above zero. This is re-read
             // on every prediction.
-            useStatistics = GameMng.ࡃ.ࢌ.ViewStatisticsCount > 0;
+            useStatistics = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
 
             GameInfoCtrl.PlayPebbleEffect(false, false);
-            Shortcut.css = false;
-            Shortcut.ࡐ = false;
+            Shortcut.TBtnOk_Enabled = false;
+            Shortcut.TBtnResult_Enabled = false;
 
             Shortcut.Predicted = new Action(Predict_Clicked);
             // The result button opens the end-game popup directly, independent of the step chain.
@@ -163,7 +163,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             // Step 0 shows loading. Steps 1 and 2 restore placed moves and read the next count,
             // and loading closes only if that query succeeded. Step 3 starts play.
             if (step == 0)
-                yield return StartCoroutine(SceneMng.ࢴ.ShowLoading(this));
+                yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
             else if (step == 1)
                 yield return StartCoroutine(loadProgressedTurn());
             else if (step == 2)
@@ -171,7 +171,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 yield return StartCoroutine(checkNextCount());
 
                 if (isSucceeded)
-                    SceneMng.ࢴ.CloseLoading(this);
+                    SceneMng.Instance.CloseLoading(this);
             }
             else if (step == 3)
             {
@@ -211,9 +211,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 // A Pause state is kept if the player already predicted this turn; otherwise the
                 // board is stopped.
                 if (isPredicted)
-                    Board.csg = PredictStatus.Pause;
+                    Board.PredictState = PredictStatus.Pause;
                 else
-                    Board.csg = PredictStatus.Stop;
+                    Board.PredictState = PredictStatus.Stop;
 
                 stopWaiting_Clock();
             }
@@ -270,12 +270,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (step == 0)
             {
-                Board.csg = PredictStatus.Pause;
+                Board.PredictState = PredictStatus.Pause;
                 StartCoroutine(CameraCtrller.MoveCamera(false));
 
                 Shortcut.ChangeVisibleCameraBtn(true);
-                Shortcut.css = false;
-                useStatistics = GameMng.ࡃ.ࢌ.ViewStatisticsCount > 0;
+                Shortcut.TBtnOk_Enabled = false;
+                useStatistics = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
             }
             else if (step == 1)
                 yield return StartCoroutine(predictPebble());
@@ -358,9 +358,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (step == 0)
             {
-                Board.csg = PredictStatus.Stop;
+                Board.PredictState = PredictStatus.Stop;
 
-                Shortcut.css = false;
+                Shortcut.TBtnOk_Enabled = false;
                 Board.VisibleEdge(false);
                 Board.ClearReceiver();
 
@@ -377,7 +377,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 {
                     // Undoes one turn increment once the end-game query has succeeded, before the
                     // score is re-bound.
-                    GameInfo.ࡱ -= 1;
+                    GameInfo.ProgressedTurn -= 1;
                     bindGameInfo();
                 }
             }
@@ -427,26 +427,27 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             int gameNo = 0;
             List<Sequence> sequences = null;
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.StartChallengeTime(GameInfo.MatchNo, out gameNo, out sequences);
+                return QueryMng.Instance.ChallengeAccess.StartChallengeTime(GameInfo.MatchNo, out gameNo, out sequences);
             };
 
-            job.ࢊ = (result) =>
+            job.OnSucceeded = (result) =>
             {
-                GameInfo.ctk = gameNo;
+                GameInfo.GameNo = gameNo;
                 // With no returned sequences the last order stays 0. The nextTurn call after the
-                // query raises GameInfo.ࡱ to one past the highest order, e.g. orders 1..7 give 8.
+                // query raises GameInfo.ProgressedTurn to one past the highest order, e.g. orders
+                // 1..7 give 8.
                 int lastOrder = 0;
 
                 if (sequences != null)
                     if (sequences.Count > 0)
                         lastOrder = sequences.Max(sequence => sequence.Order);
 
-                GameInfo.ࡱ = lastOrder;
+                GameInfo.ProgressedTurn = lastOrder;
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -479,17 +480,17 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             isQuerying = true;
 
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.GetNextCount(GameInfo.ctk, GameInfo.ࡱ, out nextCount);
+                return QueryMng.Instance.ChallengeAccess.GetNextCount(GameInfo.GameNo, GameInfo.ProgressedTurn, out nextCount);
             };
 
-            job.ࢊ = (result) =>
+            job.OnSucceeded = (result) =>
             {
                 LogMng.Log(string.Format("next:{0}", nextCount));
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -511,12 +512,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             Sequence sequence = null;
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.PredictPebble(GameInfo.ctk, GameInfo.ࡱ, Board.ࢿ, Board.ࢅ, out sequence, out predictResult);
+                return QueryMng.Instance.ChallengeAccess.PredictPebble(GameInfo.GameNo, GameInfo.ProgressedTurn, Board.CursorX, Board.CursorY, out sequence, out predictResult);
             };
 
-            job.ࢊ = (result) =>
+            job.OnSucceeded = (result) =>
             {
                 returnResult = predictResult;
                 Board.ForceMoveCursor(sequence.CoorX, sequence.CoorY);
@@ -527,7 +528,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     Board.ShowTurnResultEffect(returnResult, sequence);
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -548,22 +549,22 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             List<StatisticsOfTurn> statistics = null;
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.GetPredictList(GameInfo.ctk, GameInfo.ࡱ, out statistics, out nextCount);
+                return QueryMng.Instance.ChallengeAccess.GetPredictList(GameInfo.GameNo, GameInfo.ProgressedTurn, out statistics, out nextCount);
             };
 
-            job.ࢊ = (result) =>
+            job.OnSucceeded = (result) =>
             {
                 LogMng.Log(string.Format("next:{0}", nextCount));
 
                 // The flag is read again when the query completes, so a camera toggle during the
                 // query decides whether statistics objects are created.
                 if (useStatistics)
-                    Board.CreateStatisticsObjects(statistics, GameInfo.ࡱ);
+                    Board.CreateStatisticsObjects(statistics, GameInfo.ProgressedTurn);
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -591,39 +592,39 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             bool isLevelUp = false;
 
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.GetPebble(GameInfo, out sequence, out earnedPoint, out nextCount, out turnValue, out resultRatio, out expPoint, out expPercent, out level, out news);
+                return QueryMng.Instance.ChallengeAccess.GetPebble(GameInfo, out sequence, out earnedPoint, out nextCount, out turnValue, out resultRatio, out expPoint, out expPercent, out level, out news);
             };
 
-            job.ࢊ = (result) =>
+            job.OnSucceeded = (result) =>
             {
                 LogMng.Log(string.Format("next:{0}", nextCount));
 
                 if (isPredicted)
                 {
-                    GameInfo.ctq = turnValue;
+                    GameInfo.WinPointForRound = turnValue;
                     Board.ShowTurnResultEffect(earnedPoint, resultRatio, sequence);
                 }
 
                 nextTurn();
 
-                GameMng.ࡃ.csy.ExpPoint = expPoint;
-                GameMng.ࡃ.csy.ExpPercent = expPercent;
+                GameMng.Instance.currentUser.ExpPoint = expPoint;
+                GameMng.Instance.currentUser.ExpPercent = expPercent;
 
                 // A level string that differs from the stored one counts as a level-up. The popup
                 // is shown only after the query finishes and the pebble is placed.
-                if (!GameMng.ࡃ.csy.LevelStr.Equals(level))
+                if (!GameMng.Instance.currentUser.LevelStr.Equals(level))
                 {
                     isLevelUp = true;
-                    GameMng.ࡃ.csy.SetLevel(level);
+                    GameMng.Instance.currentUser.SetLevel(level);
                 }
 
                 UserInfo.SetData();
                 SignBoarder.SetNews(news);
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -644,7 +645,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
                     var levelUp = AbstractPopup.Get<LevelUp>();
                     levelUp.Show();
-                    Board.EftSound.Play(EffectKind.LevelUp, 0.5f);
+                    Board.EftSound.Play(EffectKind.Levelup, 0.5f);
                 }
 
                 bindGameInfo();
@@ -659,12 +660,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             isQuerying = true;
 
             var job = new QueryJob();
-            job.ࠃ = () =>
+            job.Working = () =>
             {
-                return QueryMng.ࠨ.cta.EndGame(GameInfo);
+                return QueryMng.Instance.ChallengeAccess.EndGame(GameInfo);
             };
 
-            job.ࠄ = (result) =>
+            job.Finished = (result) =>
             {
                 queryResult = result;
                 isQuerying = false;
@@ -677,13 +678,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (isSucceeded)
             {
-                Shortcut.ࡐ = true;
+                Shortcut.TBtnResult_Enabled = true;
                 GameInfoCtrl.SetPlayer(GameInfo);
                 SignBoarder.ClearNews();
                 SignBoarder.SetTitle(GameInfo.MatchTitle);
 
                 yield return StartCoroutine(showEndGamePopup());
-                Board.EftSound.Play(EffectKind.GameEnd, 0.5f);
+                Board.EftSound.Play(EffectKind.Finish, 0.5f);
             }
         }
 
@@ -694,7 +695,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // Only accepted while the board is in Predict state. The pending poll wait is cleared
             // first so that Update cannot restart predict or standby on top of this run.
-            if (Board.csg == PredictStatus.Predict)
+            if (Board.PredictState == PredictStatus.Predict)
             {
                 stopWaiting();
                 StartCoroutine("predict", 0);
@@ -708,12 +709,12 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // The camera flag is read before the move toggles it. Statistics stay in use only when
             // the view was visible and the viewing allowance is above zero.
-            var visible = CameraCtrller.cug;
+            var visible = CameraCtrller.IsLand;
 
             StartCoroutine(CameraCtrller.MoveCamera(!visible));
-            Board.ChangeVisibleStatistics(visible, GameInfo.ࡱ);
+            Board.ChangeVisibleStatistics(visible, GameInfo.ProgressedTurn);
 
-            useStatistics = visible && GameMng.ࡃ.ࢌ.ViewStatisticsCount > 0;
+            useStatistics = visible && GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
         }
 
         /// <summary>
@@ -721,7 +722,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// </summary>
         private IEnumerator delay()
         {
-            var playSec = GameMng.ࡃ.ࢌ.PlaySec;
+            var playSec = GameMng.Instance.currentSetting.PlaySec;
 
             // A PlaySec of zero or less just yields one frame.
             if (playSec > 0)
@@ -737,7 +738,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // The turn counter is incremented before its parity is tested. For example, 4 becomes
             // 5, which is odd, so the first effect flag is set and the second cleared.
-            var isODD = (GameInfo.ࡱ += 1) % 2 != 0;
+            var isODD = (GameInfo.ProgressedTurn += 1) % 2 != 0;
             GameInfoCtrl.PlayPebbleEffect(isODD, !isODD);
         }
 
@@ -747,8 +748,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         private void readyPredict()
         {
             Board.InitCursor();
-            Board.csg = PredictStatus.Predict;
-            Shortcut.css = true;
+            Board.PredictState = PredictStatus.Predict;
+            Shortcut.TBtnOk_Enabled = true;
 
             isPredicted = false;
             startWaiting();
@@ -761,7 +762,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         private void bindGameInfo()
         {
             GameInfoCtrl.SetGameScore(GameInfo);
-            GameInfoCtrl.SetTaken(Board.ࡾ, Board.csf);
+            GameInfoCtrl.SetTaken(Board.WCountOfTaken, Board.BCountOfTaken);
         }
 
         /// <summary>
@@ -772,7 +773,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             yield return StartCoroutine(AbstractPopup.Attach(PopupKind.GameFinish));
 
             var init = AbstractPopup.Get<GameFinish>();
-            init.ࡋ = () => StartCoroutine(showUsePebble());
+            init.SaveClicked = () => StartCoroutine(showUsePebble());
             init.Show(GameInfo, GameInfo.Price);
         }
 
@@ -793,7 +794,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             };
 
             usePebble.ShowToPurchase(string.Format("[c72229]{0} {1}{2}[-]", StringGetter.Get("word/pebble"), GameInfo.Price, StringGetter.Get("word/priceending")),
-                string.Format("[231f20]{0}[-]", StringGetter.Get("message/saveconfirm")), GameInfo.ctk, GameInfo.Price, UserInfo, UsePebbleKind.Analysis);
+                string.Format("[231f20]{0}[-]", StringGetter.Get("message/saveconfirm")), GameInfo.GameNo, GameInfo.Price, UserInfo, UsePebbleKind.Challenge);
         }
 
         /// <summary>
@@ -804,7 +805,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             yield return StartCoroutine(AbstractPopup.Attach(PopupKind.ScriptDownloader));
 
             var downloader = AbstractPopup.Get<ScriptDownloader>();
-            downloader.Show(GameInfo.ctk, DownloadKind.Sequence);
+            downloader.Show(GameInfo.GameNo, DownloadKind.Challenge);
         }
 
         /// <summary>
@@ -824,7 +825,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         private void startWaiting()
         {
             // Each wait lasts one QueryInterval, after which Update triggers the next poll.
-            waitingTime = GameMng.ࡃ.ࢌ.QueryInterval;
+            waitingTime = GameMng.Instance.currentSetting.QueryInterval;
             isWaiting = true;
         }
 
@@ -842,8 +843,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// </summary>
         private void startWaiting_Clock()
         {
-            // The clock counts down from GameInfo.cts rather than up.
-            elapsedTime = GameInfo.cts;
+            // The clock counts down from GameInfo.MoveTimeouInterval rather than up.
+            elapsedTime = GameInfo.MoveTimeouInterval;
             isClockRunning = true;
         }
 

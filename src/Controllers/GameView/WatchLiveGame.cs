@@ -108,8 +108,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// </summary>
         private bool Successful
         {
-            // Any non-NONE code is sticky: nothing in this class resets result, so after one error
-            // every later Successful check stays false until the object is recreated.
+            // result holds the code of the last finished query: every query's Finished stores it,
+            // whatever the outcome.
             get { return result == ResultCode.NONE; }
         }
 
@@ -125,10 +125,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             GameInfoCtrl.SetScoreType(2);
             // Statistics are shown only when the configured view count is positive;
             // MoveCamera_Clicked recomputes this flag with the same rule plus the camera view.
-            visibleStatistics_ = GameMng.Instance.Info.ViewStatisticsCount > 0;
+            visibleStatistics_ = GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
             GameInfoCtrl.PlayPebbleEffect(false, false);
 
-            Shortcut.VisibleChat = false;
+            Shortcut.TBtnResult_Enabled = false;
             Shortcut.ShowResult = () => StartCoroutine(showEndGamePopup());
             Shortcut.MoveCamera = MoveCamera_Clicked;
 
@@ -148,7 +148,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             // Start()가 초기화될 때와 바둑판의 초기화 시기가 화면을 전환했을 때와 자신이 속한 곳이 겹쳐서
             // 테스크 조절이 제대로 되지 않는다. 따라서 앞에 끼어드는 현상이 발생한다.
             // 이를 피하기 위해서 도움말을 표시한 후에 작업을 진행하도록 처리.
-            if (HelpSlide.IsFirstEnter(HelpSlide.ContentType.WatchGameLive))
+            if (HelpSlide.IsFirstEnter(3))
             {
                 // init is started only after the help slide closes, or at once when the slide was
                 // already seen, so the loading cover and board setup never run underneath the help
@@ -161,7 +161,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     // the phase argument and stepFinish can restart the same routine by name.
                     StartCoroutine("init", 0);
                 };
-                popup.Show(HelpSlide.ContentType.WatchGameLive);
+                popup.Show(3);
             }
             else
             {
@@ -225,7 +225,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     else
                     {
                         Board.EftMessage.ShowEffect(EffectKind.Start);
-                        Board.EftSound.Play(EffectKind.GameStart);
+                        Board.EftSound.Play(EffectKind.Start);
                         StartCoroutine(CameraCtrller.MoveCamera(false));
                         Shortcut.ChangeVisibleCameraBtn(true);
                         proceedTiming_ = true;
@@ -417,7 +417,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     {
                         // The turn count is decreased here because nextTurn advanced it one step
                         // past the last move actually played.
-                        GameInfo.TurnCount -= 1;
+                        GameInfo.ProgressedTurn -= 1;
                         bindGameInfo();
                     }
                     break;
@@ -448,10 +448,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             {
                 yield return StartCoroutine(AbstractPopup.Attach(PopupKind.Confirm));
                 var popup = AbstractPopup.Get<Confirm>();
-                // Retrying reuses nphase before the increment, so the failed phase runs again;
-                // result is not reset, so on its own this retry still sees Successful as false.
+                // Retrying reuses nphase before the increment, so the failed phase runs again and
+                // its query stores a new result.
                 popup.Ok1Clicked += () => StartCoroutine(next, nphase);
-                popup.Show(Confirm.BackgroundKind.Original, StringGetter.NetworkXStrRetry());
+                popup.Show(Confirm.BackgroundKind.Normal, StringGetter.NetworkXStrRetry());
             }
             else
             {
@@ -475,25 +475,25 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             var ticks = 0;
             var sequences = default(Llist); // Sequences of the played turns
 
-            task.handleQuery = () => QueryMng.Instance.Manager.StartChallengeLive(
+            task.Working = () => QueryMng.Instance.ChallengeAccess.StartChallengeLive(
                 GameInfo.MatchNo,
                 2,
                 out ticks,
                 out sequences);
 
-            task.handleQueryFinish = (ResultCode _1) =>
+            task.OnSucceeded = (ResultCode _1) =>
             {
-                GameInfo.Ticks = ticks;
+                GameInfo.GameNo = ticks;
 
                 var lastTurn = 0;
                 // An empty or null list leaves the turn count at 0, for example when no move has
                 // been played yet.
                 if (sequences != null && sequences.Count > 0)
                     lastTurn = sequences.Max(a => a.Order);
-                GameInfo.TurnCount = lastTurn; // 현재 턴수 설정
+                GameInfo.ProgressedTurn = lastTurn; // 현재 턴수 설정
             };
 
-            task.handleQueryError = (ResultCode result) =>
+            task.Finished = (ResultCode result) =>
             {
                 this.result = result;
                 executing = false;
@@ -502,8 +502,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             JobMng.Start(task);
             #endregion
 
-            // executing is cleared only in the error handler shown here, so the loop relies on the
-            // job clearing it on completion through code not in this class.
+            // executing is cleared in Finished, which runs after every outcome, so the loop ends
+            // whether the query succeeded or failed.
             while (executing) { yield return null; }
 
             if (Successful)
@@ -514,8 +514,8 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     Board.SetPebble(sequences[i]);
                 }
 
-                // TurnCount becomes one more than the highest played order, which is the turn now
-                // awaited. For example, with moves 1 to 12 played it becomes 13.
+                // ProgressedTurn becomes one more than the highest played order, which is the turn
+                // now awaited. For example, with moves 1 to 12 played it becomes 13.
                 nextTurn();
                 Board.VisiblePebbleNumber(null);
                 Board.VisibleEdge(true);
@@ -533,16 +533,16 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             executing = true;
             var task = new QueryJob();
 
-            task.handleQuery = () => QueryMng.Instance.Manager.GetNextCount(
-                GameInfo.Ticks,
-                GameInfo.TurnCount,
+            task.Working = () => QueryMng.Instance.ChallengeAccess.GetNextCount(
+                GameInfo.GameNo,
+                GameInfo.ProgressedTurn,
                 out nextOrder_,
                 out nextOrderp_,
                 out updateCount_);
             // The three counters are written straight into fields by the query, so every caller
             // reads them right after this coroutine finishes.
-            task.handleQueryFinish = (_) => LogMng.Log(string.Format("next:{0}, predict:{1}, modified:{2}", nextOrder_, nextOrderp_, updateCount_));
-            task.handleQueryError = (ResultCode a) =>
+            task.OnSucceeded = (_) => LogMng.Log(string.Format("next:{0}, predict:{1}, modified:{2}", nextOrder_, nextOrderp_, updateCount_));
+            task.Finished = (ResultCode a) =>
             {
                 result = a;
                 executing = false;
@@ -571,19 +571,19 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             var task = new QueryJob();
             var sequences = default(Llist);
 
-            task.handleQuery = () => QueryMng.Instance.Manager.GetModifiedPebbleList(
-                GameInfo.Ticks,
+            task.Working = () => QueryMng.Instance.ChallengeAccess.GetModifiedPebbleList(
+                GameInfo.GameNo,
                 out sequences);
 
-            task.handleQueryFinish = (_) =>
+            task.OnSucceeded = (_) =>
             {
                 if (sequences != null && sequences.Count > 0)
                 {
-                    var lastest = GameInfo.TurnCount;
+                    var lastest = GameInfo.ProgressedTurn;
                     var oldest = sequences.Min(a => a.Order);
-                    // The front is the last turn actually on the board, because TurnCount already
-                    // points at the next turn. For example, with TurnCount 13 and oldest 9, turns
-                    // 12 down to 9 are removed newest first.
+                    // The front is the last turn actually on the board, because ProgressedTurn
+                    // already points at the next turn. For example, with ProgressedTurn 13 and
+                    // oldest 9, turns 12 down to 9 are removed newest first.
                     var front = lastest - 1;
 
                     // A correction only to the turn not yet played needs no rollback, so it
@@ -609,13 +609,13 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                             if (oldest.Equals(aSequence.Order))
                             {
                                 Board.SetPebble(aSequence, isLastPebble: true);
-                                GameInfo.TurnCount = oldest;
+                                GameInfo.ProgressedTurn = oldest;
                                 ++oldest;
                             }
                             else
                                 break;
                         }
-                        // nextTurn then moves TurnCount to one past the last re-placed order.
+                        // nextTurn then moves ProgressedTurn to one past the last re-placed order.
                         nextTurn();
 
                         Board.VisiblePebbleNumber(null);
@@ -625,7 +625,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 }
             };
 
-            task.handleQueryError = (ResultCode a) =>
+            task.Finished = (ResultCode a) =>
             {
                 result = a;
                 executing = false;
@@ -652,21 +652,21 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             var task = new QueryJob();
             var statisticsOfTurn = default(LSoSO);
 
-            task.handleQuery = () => QueryMng.Instance.Manager.GetPredictList(
-                GameInfo.Ticks,
-                GameInfo.TurnCount,
+            task.Working = () => QueryMng.Instance.ChallengeAccess.GetPredictList(
+                GameInfo.GameNo,
+                GameInfo.ProgressedTurn,
                 out statisticsOfTurn,
                 out nextOrder_,
                 out updateCount_);
 
-            task.handleQueryFinish = (_) =>
+            task.OnSucceeded = (_) =>
             {
                 LogMng.Log(string.Format("next:{0}, modified:{1}", nextOrder_, updateCount_));
                 if (visibleStatistics_)
-                    Board.CreateStatisticsObjects(statisticsOfTurn, GameInfo.TurnCount);
+                    Board.CreateStatisticsObjects(statisticsOfTurn, GameInfo.ProgressedTurn);
             };
 
-            task.handleQueryError = (ResultCode a) =>
+            task.Finished = (ResultCode a) =>
             {
                 result = a;
                 executing = false;
@@ -699,7 +699,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             string notice = default(string); // Notification
             bool isOnLevelUp = false; // Whether it is on level up which makes the text representation of level change.
 
-            task.handleQuery = () => QueryMng.Instance.Manager.GetPebble(
+            task.Working = () => QueryMng.Instance.ChallengeAccess.GetPebble(
                 GameInfo,
                 out sequence,
                 out isFinished,
@@ -712,7 +712,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 out notice,
                 out updateCount_);
 
-            task.handleQueryFinish = (_) =>
+            task.OnSucceeded = (_) =>
             {
                 // A nonzero update count means a correction is pending; the move and experience
                 // data are skipped so that the correction phase runs first.
@@ -720,15 +720,15 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 {
                     GameInfo.LastTurn = lastTurn;
                     nextTurn();
-                    GameMng.Instance.User.ExpPoint = exp;
-                    GameMng.Instance.User.ExpPercent = remainderExp;
+                    GameMng.Instance.currentUser.ExpPoint = exp;
+                    GameMng.Instance.currentUser.ExpPercent = remainderExp;
 
                     // The level string is compared to the server's value, and a difference is
                     // treated as a level-up, which shows the popup after the board update.
-                    if (!GameMng.Instance.User.LevelStr.Equals(strLevel))
+                    if (!GameMng.Instance.currentUser.LevelStr.Equals(strLevel))
                     {
                         isOnLevelUp = true;
-                        GameMng.Instance.User.SetLevel(strLevel);
+                        GameMng.Instance.currentUser.SetLevel(strLevel);
                     }
 
                     UserInfo.SetData();
@@ -736,7 +736,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                 }
             };
 
-            task.handleQueryError = (result) =>
+            task.Finished = (result) =>
             {
                 this.result = result;
                 executing = false;
@@ -762,7 +762,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                         yield return StartCoroutine(AbstractPopup.Attach(PopupKind.LevelUp));
                         var popup = AbstractPopup.Get<LevelUp>();
                         popup.Show();
-                        Board.EftSound.Play(EffectKind.LevelUp, 0.5f);
+                        Board.EftSound.Play(EffectKind.Levelup, 0.5f);
                     }
                     bindGameInfo();
                 }
@@ -781,9 +781,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             // 대국에 대한 정보를 불러온다.
             var task = new QueryJob();
 
-            task.handleQuery = () => QueryMng.Instance.Manager.EndGame(GameInfo);
+            task.Working = () => QueryMng.Instance.ChallengeAccess.EndGame(GameInfo);
 
-            task.handleQueryError = (ResultCode a) =>
+            task.Finished = (ResultCode a) =>
             {
                 result = a;
                 executing = false;
@@ -799,9 +799,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (Successful)
             {
-                Shortcut.VisibleChat = true;
+                Shortcut.TBtnResult_Enabled = true;
                 yield return StartCoroutine(showEndGamePopup());
-                Board.EftSound.Play(EffectKind.EndGame, 0.5f);
+                Board.EftSound.Play(EffectKind.Finish, 0.5f);
             }
         }
 
@@ -812,10 +812,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // In earth view the press returns to the normal view, and statistics become visible
             // only in the normal view.
-            bool requestNormal = CameraCtrller.IsEarthView;
+            bool requestNormal = CameraCtrller.IsLand;
             StartCoroutine(CameraCtrller.MoveCamera(!requestNormal)); // Move Camera
-            Board.ChangeVisibleStatistics(requestNormal, GameInfo.TurnCount);
-            visibleStatistics_ = requestNormal && GameMng.Instance.Info.ViewStatisticsCount > 0;
+            Board.ChangeVisibleStatistics(requestNormal, GameInfo.ProgressedTurn);
+            visibleStatistics_ = requestNormal && GameMng.Instance.currentSetting.ViewStatisticsCount > 0;
         }
 
         /// <summary>
@@ -824,7 +824,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// <returns>작업을 완료하기까지 시간</returns>
         private IEnumerator delay()
         {
-            float delay = GameMng.Instance.Info.PlaySec;
+            float delay = GameMng.Instance.currentSetting.PlaySec;
             if (delay > 0)
                 yield return new WaitForSeconds(delay);
             else
@@ -838,7 +838,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             // The count is incremented first; an even result means black moves next. For example,
             // 13 after the increment gives white, 14 gives black.
-            var turns = GameInfo.TurnCount += 1;
+            var turns = GameInfo.ProgressedTurn += 1;
             bool isBlackTurn = turns % 2 == 0; // 0이면 흑의 순서 주기 직전, 1이면 흰의 순서
             GameInfoCtrl.PlayPebbleEffect(!isBlackTurn, isBlackTurn);
         }
@@ -849,7 +849,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         private void bindGameInfo()
         {
             GameInfoCtrl.SetGameScore(GameInfo);
-            GameInfoCtrl.SetTaken(Board.SelfTakenCount, Board.OpponentTakenCount);
+            GameInfoCtrl.SetTaken(Board.WCountOfTaken, Board.BCountOfTaken);
         }
         #endregion
 
@@ -882,17 +882,17 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         {
             var turn = order;
             LogMng.Log("back! " + turn);
-            // This checks the key equal to the order, but then matches entries by their stored
-            // Order value, so both must refer to the same turn.
-            if (Board.PebbleList.ContainsKey(turn))
+            // The stone of this order is taken off, and the stones it captured (DeadOrder equal to
+            // the order) are put back.
+            if (Board.PebbleObjects.ContainsKey(turn))
             {
-                var items = Board.PebbleList.Where(a => a.Value.Order == turn);
+                var items = Board.PebbleObjects.Where(a => a.Value.DeadOrder == turn);
 
                 foreach (var item in items)
                 {
                     Board.AttachPebbleObject(item.Key);
-                    // Resetting Order to 0 marks these entries as not placed in any turn.
-                    item.Value.Order = 0;
+                    // Resetting DeadOrder to 0 marks these stones as not captured.
+                    item.Value.DeadOrder = 0;
                 }
                 Board.DetachPebbleObject(turn);
                 Board.ResetPebbleObject(turn);
@@ -916,7 +916,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
         /// </summary>
         private void startWaiting()
         {
-            remainder_ = GameMng.Instance.Info.QueryInterval; // Query interval
+            remainder_ = GameMng.Instance.currentSetting.QueryInterval; // Query interval
             turnUping_ = true;
         }
 
@@ -943,9 +943,9 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             }
             if (proceedTiming_) // Display time since start
             {
-                // The elapsed time uses local clock time against CreationTime, and Hours drops
+                // The elapsed time uses local clock time against MatchStartTime, and Hours drops
                 // whole days, so 25 hours shows as 01.
-                var duration = DateTime.Now - GameInfo.CreationTime;
+                var duration = DateTime.Now - GameInfo.MatchStartTime;
                 GameInfoCtrl.SetInfo(string.Format("{0:D2}:{1:D2}:{2:D2}", duration.Hours, duration.Minutes, duration.Seconds));
             }
         }

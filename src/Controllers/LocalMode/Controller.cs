@@ -16,7 +16,7 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
         
         void Awake()
         {
-            TabSave.Text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/savedscript");
+            TabSave.text = Veltafen.Client.HandTalk.Utils.StringGetter.Get("word/savedscript");
             TabSave.SelectedChanged = TabSave_SelectedChanged;
 
             UserInfo.HideFundage();
@@ -26,7 +26,7 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
         {
             // Re-selecting the save tab each time the page is enabled keeps it as the active tab
             // whenever the page returns.
-            TabSave.Selected = true;
+            TabSave.IsSelected = true;
         }
         
         void TabSave_SelectedChanged(bool arg1)

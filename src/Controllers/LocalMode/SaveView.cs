@@ -44,18 +44,18 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
                 LsvView.ItemSizing(225);
             }
 
-            var id = GameMng.Instance.SignInfo.UserCode;
+            var id = GameMng.Instance.currentUser.UserCode;
 
             List<MatchInfo> data = null;
 
-            // Loading runs as a job; data is only read in Completed, after Enqueued has filled it.
+            // Loading runs as a job; data is only read in Finished, after Working has filled it.
             var job = new SimpleJob()
             {
-                Enqueued = () =>
+                Working = () =>
                 {
                     data = LocalRepository.Instance.LoadMatchList(page, id);
                 },
-                Completed = () =>
+                Finished = () =>
                 {
                     // The list's page only advances when the load returned items, so an empty page
                     // leaves it on the last page that had data.
@@ -89,7 +89,7 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
                     var item = go
                         .GetComponent<LocalItem>();
 
-                    item.SetSize(this.LsvView.Width, this.LsvView.ItemHeight);
+                    item.SetSize(this.LsvView.ItemWidth, this.LsvView.ItemHeight);
                     item.SetData(data[i]);
                     item.Clicked += Script_Clicked;
                 }
@@ -112,8 +112,8 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
             {
                 // The game kind and match are set on SceneMng before the scene load so the game
                 // view can read them.
-                SceneMng.Instance.GameObject = GameView.GameKind.Local;
-                SceneMng.Instance.Match = obj;
+                SceneMng.Instance.Parameter = GameView.GameKind.Local;
+                SceneMng.Instance.Result = obj;
                 SceneMng.Instance.LoadScene(SceneKind.GameView);
             };
 

@@ -14,7 +14,7 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
         
         void Awake()
         {
-            TBtnSetting.TextColor = string.Empty;
+            TBtnSetting.text = string.Empty;
             TBtnSetting.Clicked = this.SettingClicked;
         }
         
@@ -50,7 +50,7 @@ namespace Veltafen.Client.HandTalk.Controllers.LocalMode
             popup.Ok1Clicked += Confirm_Ok1Clicked;
 
             // The exit message is wrapped in a colour tag ending with [-].
-            popup.Show(Confirm.BackgroundKind.Type1, true, string.Format("[231f20]{0}[-]", StringGetter.Get("message/exit")), StringGetter.Get("word/confirm"));
+            popup.Show(Confirm.BackgroundKind.Normal, true, string.Format("[231f20]{0}[-]", StringGetter.Get("message/exit")), StringGetter.Get("word/confirm"));
         }
 
         private static void Confirm_Ok1Clicked()

@@ -46,7 +46,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			
 			SprLoadingIcon.spriteName = UserInfoControl.GetCharacterSpriteName();
 			
-			LblVersion.text = string.Format("server ver {0}", GameMng.Instance.Environments.ServerVersion);
+			LblVersion.text = string.Format("server ver {0}", GameMng.Instance.currentSetting.ServerVersion);
 
 			// These calls are made only to touch the singletons so they are created here, before
 			// the device init and any query.
@@ -57,9 +57,9 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			
 			// The client version is available only after DeviceMng.Init completes, so it is set
 			// after the yield.
-			GameMng.Instance.Environments.ClientVersion = DeviceMng.Device.VersionPrefix + DeviceMng.Device.GetVersion();
+			GameMng.Instance.currentSetting.ClientVersion = DeviceMng.Device.VersionPrefix + DeviceMng.Device.GetVersion();
 			
-			LblVersion.text = string.Format("{0}\nclient ver {1}", LblVersion.text, GameMng.Instance.Environments.ClientVersion);
+			LblVersion.text = string.Format("{0}\nclient ver {1}", LblVersion.text, GameMng.Instance.currentSetting.ClientVersion);
 
 			if(DeviceMng.Device.IsNeedCheckApp) {
 				StartCoroutine(checkAppInfo());
@@ -79,7 +79,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 			LblMessage.text = StringGetter.Get ("message/login");
 
-			if (string.IsNullOrEmpty (GameMng.Instance.UserRef.UserCode) == false) {
+			if (string.IsNullOrEmpty (GameMng.Instance.currentUser.UserCode) == false) {
 				StartCoroutine( login() );
 			} else {
 				SceneMng.Instance.LoadScene (SceneKind.Join);			
@@ -90,9 +90,9 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 		{
 			yield return StartCoroutine( SceneMng.Instance.ShowLoading( this ) );
 
-			string userCode = GameMng.Instance.UserRef.UserCode;
-			string serverVersion = GameMng.Instance.Environments.ServerVersion;
-			string clientVersion = GameMng.Instance.Environments.ClientVersion;
+			string userCode = GameMng.Instance.currentUser.UserCode;
+			string serverVersion = GameMng.Instance.currentSetting.ServerVersion;
+			string clientVersion = GameMng.Instance.currentSetting.ClientVersion;
 			string ip = Utils.Util.GetIPExternal ();
 			string gcmId = DeviceMng.Device.GCMRegId;
 
@@ -101,11 +101,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 			var job = new QueryJob();
 			
-			job.Query = delegate() {
-				return QueryMng.Instance.Worker.Login( userCode, ip, serverVersion, clientVersion, gcmId, out signedUser, out setting );
+			job.Working = delegate() {
+				return QueryMng.Instance.UserAccess.Login( userCode, ip, serverVersion, clientVersion, gcmId, out signedUser, out setting );
 			};
 			
-			job.Success = delegate(ResultCode result) {
+			job.OnSucceeded = delegate(ResultCode result) {
 
 				GameMng.Instance.SetCurrentUser( signedUser );
 				GameMng.Instance.SetCurrentSetting(setting);
@@ -114,11 +114,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				SceneMng.Instance.LoadScene (SceneKind.Lobby);
 			};
 			
-			job.Failed = delegate() {
+			job.NetworkXCatcher = delegate() {
 				StartCoroutine(networkFailed("login"));
 			};
 			
-			job.Error = delegate(ResultCode result) {
+			job.OnFailed = delegate(ResultCode result) {
 				// An unknown user code on the server sends the user to sign-up instead of showing
 				// an error.
 				if (result == ResultCode.USERCODEX) {
@@ -128,7 +128,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				}
 			};
 			
-			job.Complete = delegate(ResultCode result) {
+			job.Finished = delegate(ResultCode result) {
 				SceneMng.Instance.CloseLoading( this );
 			};
 			
@@ -146,11 +146,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 			var job = new QueryJob();
 			
-			job.Query = delegate() {
-				return QueryMng.Instance.Worker.CheckAppInfo ( signature, packageSize, out enableAccess );
+			job.Working = delegate() {
+				return QueryMng.Instance.UserAccess.CheckAppInfo ( signature, packageSize, out enableAccess );
 			};
 			
-			job.Success = delegate(ResultCode result) {
+			job.OnSucceeded = delegate(ResultCode result) {
 				// A successful query can still deny access; that case is reported as a version
 				// error, and the agreement step never runs.
 				if( enableAccess == true ) {
@@ -160,11 +160,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				}
 			};
 			
-			job.Failed = delegate() {
+			job.NetworkXCatcher = delegate() {
 				StartCoroutine(networkFailed("checkAppInfo"));
 			};
 			
-			job.Error = delegate(ResultCode result) {
+			job.OnFailed = delegate(ResultCode result) {
 				StartCoroutine( Confirm.OnCriticalX( result ) );
 			};
 			
@@ -187,8 +187,8 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				
 				// When both version stamps match the stored ones the terms were already accepted,
 				// so the full texts are not downloaded and the page becomes ready at once.
-				if (GameMng.Instance.Environments.AgreementVersion.Equals (wwwAgreementVersion.text) &&
-				    GameMng.Instance.Environments.PersonalInfoVersion.Equals (wwwPersonalInfoVersion.text)) {
+				if (GameMng.Instance.currentSetting.AgreementVersion.Equals (wwwAgreementVersion.text) &&
+				    GameMng.Instance.currentSetting.PersonalInfoVersion.Equals (wwwPersonalInfoVersion.text)) {
 					
 					wwwAgreementVersion.Dispose ();
 					wwwPersonalInfoVersion.Dispose ();
@@ -256,16 +256,16 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			
 			// Offline mode is offered only when a user code is stored, since there is no local
 			// account to open otherwise.
-			if( string.IsNullOrEmpty(GameMng.Instance.UserRef.UserCode) == false ) {
+			if( string.IsNullOrEmpty(GameMng.Instance.currentUser.UserCode) == false ) {
 				confirm.Ok2Clicked += delegate() {
 					GameMng.Instance.IsLocalMode = true;
 					SceneMng.Instance.LoadScene (SceneKind.LocalMode);
 				};
 				
-				confirm.Show(Confirm.BackgroundKind.Orange3, false,
+				confirm.Show(Confirm.BackgroundKind.Error, false,
 				             StringGetter.NetworkXStr(), StringGetter.Get("word/retry"), StringGetter.Get("word/offlinemode") );
 			} else {
-				confirm.Show(Confirm.BackgroundKind.Orange3, false,
+				confirm.Show(Confirm.BackgroundKind.Error, false,
 				             StringGetter.NetworkXStr(), StringGetter.Get("word/retry") );
 			}
 		}

@@ -25,21 +25,21 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 		void Awake()
 		{
-			IpiUserName.Title = Utils.StringGetter.Get("word/userinfo/username");
-			IpiGrade.Title = Utils.StringGetter.Get("word/userinfo/grade");
-			IpiInviter.Title = Utils.StringGetter.Get("word/userinfo/inviter");
-			IpiEmail.Title = Utils.StringGetter.Get("word/userinfo/email");
-			IpiPwd1.Title = Utils.StringGetter.Get("word/userinfo/pwd1");
-			IpiPwd2.Title = Utils.StringGetter.Get("word/userinfo/pwd2");
-			IpiFavorite.Title = Utils.StringGetter.Get("word/userinfo/favorite");
-			TBtnSubmit.Text = Utils.StringGetter.Get("word/confirm");
-			TBtnAccount.Text = Utils.StringGetter.Get("word/linkid");
+			IpiUserName.title = Utils.StringGetter.Get("word/userinfo/username");
+			IpiGrade.title = Utils.StringGetter.Get("word/userinfo/grade");
+			IpiInviter.title = Utils.StringGetter.Get("word/userinfo/inviter");
+			IpiEmail.title = Utils.StringGetter.Get("word/userinfo/email");
+			IpiPwd1.title = Utils.StringGetter.Get("word/userinfo/pwd1");
+			IpiPwd2.title = Utils.StringGetter.Get("word/userinfo/pwd2");
+			IpiFavorite.title = Utils.StringGetter.Get("word/userinfo/favorite");
+			TBtnSubmit.text = Utils.StringGetter.Get("word/confirm");
+			TBtnAccount.text = Utils.StringGetter.Get("word/linkid");
 
 			LblNameGuide.text = Utils.StringGetter.Get("message/namedesc");
 			LblInviterGuide.text = Utils.StringGetter.Get("message/inviterdesc");
 			LblEmailGuide.text = Utils.StringGetter.Get("message/emaildesc");
 			LblEvent.text = Utils.StringGetter.Get("message/inviterevent");
-			IpiInviter.InputValue = Utils.StringGetter.Get("message/inviterdefault");
+			IpiInviter.value = Utils.StringGetter.Get("message/inviterdefault");
 		}
 
 		void Start()
@@ -101,19 +101,19 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			nickname = this.User.UserName;
 			bool validName = false;
 			Managers.QueryJob job = new Managers.QueryJob();
-			// The query result arrives through the out variable, which OnSuccess reads after the
+			// The query result arrives through the out variable, which OnSucceeded reads after the
 			// job has run.
-			job.Query = () => Managers.QueryMng.Instance.Service.ConfirmName(nickname, out validName);
-			job.OnSuccess = r =>
+			job.Working = () => Managers.QueryMng.Instance.UserAccess.ConfirmName(nickname, out validName);
+			job.OnSucceeded = r =>
 			{
 				if (validName)
 					StartCoroutine(Popups.Confirm.ShowSuccess(Utils.StringGetter.Get("message/nickok")));
 				else
 					StartCoroutine(Popups.Confirm.ShowFailed(Utils.StringGetter.Get("message/nickno")));
 			};
-			// OnComplete closes the loading overlay that was opened at the start of this
+			// Finished closes the loading overlay that was opened at the start of this
 			// coroutine, both on success and on failure.
-			job.OnComplete = r => Managers.SceneMng.Instance.CloseLoading(this);
+			job.Finished = r => Managers.SceneMng.Instance.CloseLoading(this);
 			Managers.JobMng.StartWithCatcher(job);
 		}
 
@@ -132,15 +132,15 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			strEmail = this.User.Email;
 			bool validEmail = false;
 			Managers.QueryJob job = new Managers.QueryJob();
-			job.Query = () => Managers.QueryMng.Instance.Service.ConfirmEmail(strEmail, out validEmail);
-			job.OnSuccess = _ =>
+			job.Working = () => Managers.QueryMng.Instance.UserAccess.ConfirmEmail(strEmail, out validEmail);
+			job.OnSucceeded = _ =>
 			{
 				if (validEmail)
 					StartCoroutine(Popups.Confirm.ShowSuccess(Utils.StringGetter.Get("message/emailok")));
 				else
 					StartCoroutine(Popups.Confirm.ShowFailed(Utils.StringGetter.Get("message/emailno")));
 			};
-			job.OnComplete = _ => Managers.SceneMng.Instance.CloseLoading(this);
+			job.Finished = _ => Managers.SceneMng.Instance.CloseLoading(this);
 			Managers.JobMng.StartWithCatcher(job);
 		}
 
@@ -160,14 +160,14 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			this.setInputValue();
 
 			string addr = Utils.Util.GetIPExternal();
-			string serverVer = Managers.GameMng.Instance.AppInfo.ServerVersion;
+			string serverVer = Managers.GameMng.Instance.currentSetting.ServerVersion;
 			string gcmRegId = Managers.DeviceMng.Device.GCMRegId;
 			Models.User savedUserData = null;
 			Models.Setting appSetting = null;
 			Managers.QueryJob job = new Managers.QueryJob();
-			job.Query = () => Managers.QueryMng.Instance.Service.CreateUser(this.User, this.Pwd, addr, serverVer, gcmRegId,
+			job.Working = () => Managers.QueryMng.Instance.UserAccess.CreateUser(this.User, this.Pwd, addr, serverVer, gcmRegId,
 				out savedUserData, out appSetting);
-			job.OnSuccess = _ =>
+			job.OnSucceeded = _ =>
 			{
 				Managers.GameMng.Instance.SetCurrentUser(savedUserData);
 				Managers.GameMng.Instance.SetCurrentSetting(appSetting);
@@ -176,18 +176,18 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				DataAccess.LocalRepository.Instance.RemoveFiles();
 				Utils.UserConfig.SaveUserCode(savedUserData.UserCode);
 				Utils.UserConfig.SaveUserInfoRef(savedUserData);
-				// The scene switch happens inside OnSuccess, so the lobby opens only when the
+				// The scene switch happens inside OnSucceeded, so the lobby opens only when the
 				// server has created the account.
 				Managers.SceneMng.Instance.LoadScene(Managers.SceneKind.Lobby);
 			};
-			job.OnComplete = _ => Managers.SceneMng.Instance.CloseLoading(this);
+			job.Finished = _ => Managers.SceneMng.Instance.CloseLoading(this);
 			Managers.JobMng.StartWithCatcher(job);
 		}
 
 		private bool userNameValid()
 		{
 			// set values
-			this.User.UserName = this.IpiUserName.InputValue;
+			this.User.UserName = this.IpiUserName.value;
 			// Names shorter than two characters are rejected before any character filtering, so
 			// the length is checked against the raw input.
 			if (this.User.UserName.Length < 2)
@@ -219,7 +219,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 			if (!validUserName)
 			{
-				this.IpiUserName.InputValue = this.User.UserName;
+				this.IpiUserName.value = this.User.UserName;
 				StartCoroutine(Popups.Confirm.ShowFailed(Utils.StringGetter.Get("message/nicknotvalid")));
 				return false;
 			}
@@ -230,7 +230,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 		private bool emailValid()
 		{
 			// set values
-			this.User.Email = this.IpiEmail.InputValue;
+			this.User.Email = this.IpiEmail.value;
 			bool isMatch = false;
 			if (!string.IsNullOrEmpty(this.User.Email))
 			{
@@ -248,7 +248,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 		private bool pwdValid()
 		{
-			this.Pwd = this.IpiPwd1.InputValue;
+			this.Pwd = this.IpiPwd1.value;
 			// Only the first field is checked for length. The second field just has to be exactly
 			// equal, using ordinal, case-sensitive comparison.
 			if (this.Pwd.Length < 8)
@@ -257,7 +257,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 					Utils.StringGetter.Get("message/pwdlength"))));
 				return false;
 			}
-			if (!this.Pwd.Equals(this.IpiPwd2.InputValue))
+			if (!this.Pwd.Equals(this.IpiPwd2.value))
 			{
 				StartCoroutine(Popups.Confirm.ShowFailed(string.Format("[231f20]{0}[-]",
 					Utils.StringGetter.Get("message/pwdnotequals"))));
@@ -269,7 +269,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
 		private void setInputValue()
 		{
-			var gradeSelector = this.IpiGrade.Input.GetComponent<UIs.GradeSelector>();
+			var gradeSelector = this.IpiGrade.content.GetComponent<UIs.GradeSelector>();
 			// Without a GradeSelector on the input, the first entry of GradeBeginList is used as
 			// the grade.
 			if (gradeSelector != null)
@@ -278,7 +278,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 				this.User.SetGrade(Models.User.GradeBeginList[0]);
 
 			// validate invitor
-			string inputInvitor = this.IpiInviter.InputValue;
+			string inputInvitor = this.IpiInviter.value;
 			string invitor = string.Empty;
 			// The inviter gets the same jamo and middle-dot filter as the nickname, but it never
 			// fails. Removed characters are dropped silently, and the cleaned text is written back
@@ -293,9 +293,9 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			}
 			// The field is prefilled in Awake, so if it is left untouched, the default text is
 			// sent as the inviter.
-			this.User.Inviter = this.IpiInviter.InputValue = invitor;
+			this.User.Inviter = this.IpiInviter.value = invitor;
 
-			var favoriteSelector = this.IpiFavorite.Input.GetComponent<UIs.FavoriteSelector>();
+			var favoriteSelector = this.IpiFavorite.content.GetComponent<UIs.FavoriteSelector>();
 			if (favoriteSelector != null)
 				this.User.Favorites = favoriteSelector.GetSelectedList();
 			else

@@ -28,10 +28,10 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
         void Awake()
         {
-            IpiUserName.Title = StringGetter.Get("word/userinfo/username");
-            TBtnSubmit.Text = StringGetter.Get("word/start");
-            TBtnAccount.Text = StringGetter.Get("word/linkid");
-            TBtnIdCheck.Text = StringGetter.Get("word/userinfo/overlapcheck");
+            IpiUserName.title = StringGetter.Get("word/userinfo/username");
+            TBtnSubmit.text = StringGetter.Get("word/start");
+            TBtnAccount.text = StringGetter.Get("word/linkid");
+            TBtnIdCheck.text = StringGetter.Get("word/userinfo/overlapcheck");
 
             LblTitle.text = StringGetter.Get("word/userinfo/hello");
             LblInfo.text = StringGetter.Get("message/namedesc");
@@ -81,14 +81,14 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
             // Read after userNameValid, because validation rewrites the input with the stripped
             // text.
-            var username = IpiUserName.Material;
+            var username = IpiUserName.value;
             var isValid = false;
 
             QueryJob job = new QueryJob();
-            // The query sets isValid through the out parameter, and Succeeded reads the same
+            // The query sets isValid through the out parameter, and OnSucceeded reads the same
             // captured variable afterwards.
-            job.Query = () => QueryMng.Instance.Service.ConfirmName(username, out isValid);
-            job.Succeeded = (code) =>
+            job.Working = () => QueryMng.Instance.UserAccess.ConfirmName(username, out isValid);
+            job.OnSucceeded = (code) =>
             {
                 if (isValid)
                 {
@@ -118,18 +118,18 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
             }
 
             var ip = Util.GetIPExternal();
-            var serverVersion = GameMng.Instance.Info.ServerVersion;
-            var clientVersion = GameMng.Instance.Info.ClientVersion;
+            var serverVersion = GameMng.Instance.currentSetting.ServerVersion;
+            var clientVersion = GameMng.Instance.currentSetting.ClientVersion;
             var gcmRemId = DeviceMng.Device.GCMRegId;
             // Read after validation so the name sent to the server is the stripped one.
-            var username = IpiUserName.Material;
+            var username = IpiUserName.value;
 
             User user = null;
             Setting setting = null;
 
             QueryJob job = new QueryJob();
-            job.Query = () => QueryMng.Instance.Service.CreateUser(username, ip, serverVersion, clientVersion, gcmRemId, out user, out setting);
-            job.Succeeded = (code) =>
+            job.Working = () => QueryMng.Instance.UserAccess.CreateUser(username, ip, serverVersion, clientVersion, gcmRemId, out user, out setting);
+            job.OnSucceeded = (code) =>
             {
                 GameMng.Instance.SetCurrentUser(user);
                 GameMng.Instance.SetCurrentSetting(setting);
@@ -142,11 +142,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
                 SceneMng.Instance.LoadScene(SceneKind.Lobby);
             };
-            job.Failed = (code) =>
+            job.OnFailed = (code) =>
             {
                 LblMessage.text = StringGetter.GetError(code);
             };
-            job.NetworkFailed = () =>
+            job.NetworkXCatcher = () =>
             {
                 StartCoroutine(Popups.Confirm.OnNetworkX());
             };
@@ -172,7 +172,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
         /// </summary>
         private bool userNameValid()
         {
-            var str = IpiUserName.Material;
+            var str = IpiUserName.value;
 
             //입력길이가 몇이하는 에러 표시
             if (str.Length < 2)
@@ -204,7 +204,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
             // The stripped text is written back even when the check fails, so the user sees what
             // would be kept.
-            IpiUserName.Material = filtering;
+            IpiUserName.value = filtering;
 
             if (!isOk)
             {

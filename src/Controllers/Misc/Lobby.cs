@@ -33,10 +33,10 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
       private void Awake()
       {
-         LblChallenge.Text = StringGetter.Get("word/challenge");
-         LblStudy.Text = StringGetter.Get("word/study");
-         LblFight.Text = StringGetter.Get("word/block");
-         LblMessage.Text = StringGetter.Get("message/lobbymessage");
+         LblChallenge.text = StringGetter.Get("word/challenge");
+         LblStudy.text = StringGetter.Get("word/study");
+         LblFight.text = StringGetter.Get("word/block");
+         LblMessage.text = StringGetter.Get("message/lobbymessage");
          
          NGUITools.SetActive(GbjPostN, false);
 
@@ -50,7 +50,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       {
          yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
-         LogMng.Log(QueryMng.Instance.ServerKind.ToString());
+         LogMng.Log(ContentConfig.LoadServiceUrl());
 
          // 도움말 실행
          if (HelpSlide.IsFirstEnter(1))
@@ -61,7 +61,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
             // Init runs only once the help slideshow is closed, so the post count and notices
             // never appear on top of the help.
             helpSlide.Closed += (go) => StartCoroutine(Init());
-            helpSlide.Show(HelpSlide.Page.Lobby);
+            helpSlide.Show(1);
          }
 
          else
@@ -159,43 +159,39 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
          noticeItems = null;
 
          var job = new QueryJob();
-         job.Work = () => QueryMng.Instance.Connector.GetNoticeList(out noticeItems);
-         job.Done = (ResultCode _) =>
+         job.Working = () => QueryMng.Instance.UserAccess.GetNoticeList(out noticeItems);
+         job.OnSucceeded = (ResultCode _) =>
          {
             isQueryDone = true;
          };
-         job.Fail = (ResultCode _) =>
+         job.Finished = (ResultCode _) =>
          {
             isLoading = false;
          };
 
          JobMng.StartWithCatcher(job);
 
-         // The Fail handler is the only thing that clears isLoading, so this loop exits either by
-         // the break after a successful query or by a failed query; on failure no notice is shown.
+         // Finished clears isLoading on every outcome, in the same frame as OnSucceeded, so the
+         // result is checked after the wait; on failure no notice is shown.
          while (isLoading)
+            yield return null;
+
+         // The chain of notice popups starts from the first remaining item.
+         noticeCounter = 0;
+
+         if (isQueryDone)
          {
-            // Reset every frame so the chain of notice popups always starts from the first
-            // remaining item.
-            noticeCounter = 0;
-
-            if (isQueryDone)
+            // 그만보기 공지사항은 제외
+            if (!isManual)
             {
-               // 그만보기 공지사항은 제외
-               if (!isManual)
+               var checkNotice = UserConfig.LoadCheckNotice();
+               for (int i = 0; i < checkNotice.Count; i++)
                {
-                  var checkNotice = UserConfig.LoadCheckNotice();
-                  for (int i = 0; i < checkNotice.Count; i++)
-                  {
-                     noticeItems.RemoveAll(a => a.Id.Equals(checkNotice[i]));
-                  }
+                  noticeItems.RemoveAll(a => MyConvert.ToInt(a.no) == checkNotice[i]);
                }
-
-               yield return StartCoroutine(showNotice());
-               break;
             }
 
-            yield return null;
+            yield return StartCoroutine(showNotice());
          }
 
          SceneMng.Instance.CloseLoading(this);
@@ -210,13 +206,13 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
          var postCount = 0;
          var job = new QueryJob();
-         job.Work = () => QueryMng.Instance.Connector.GetPostCount(out postCount);
-         job.Done = (_) =>
+         job.Working = () => QueryMng.Instance.UserAccess.GetPostCount(out postCount);
+         job.OnSucceeded = (_) =>
          {
             NGUITools.SetActive(GbjPostN, (postCount > 0));
             isQueryDone = true;
          };
-         job.Fail = (_) =>
+         job.Finished = (_) =>
          {
             isLoading = false;
          };
@@ -241,9 +237,9 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
          List<Post> posts = null;
 
          var job = new QueryJob();
-         job.Work = () => QueryMng.Instance.Connector.GetPostList(out posts);
-         job.Done = (_) => StartCoroutine(showPost(posts));
-         job.Fail = (_) => SceneMng.Instance.CloseLoading(this);
+         job.Working = () => QueryMng.Instance.UserAccess.GetPostList(out posts);
+         job.OnSucceeded = (_) => StartCoroutine(showPost(posts));
+         job.Finished = (_) => SceneMng.Instance.CloseLoading(this);
 
          JobMng.StartWithCatcher(job);
       }
@@ -252,13 +248,13 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       {
          yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
-         // Filled by ConfirmPost through the out parameter and read only in Done, after the query
-         // has finished.
+         // Filled by ConfirmPost through the out parameter and read only in OnSucceeded, after the
+         // query has finished.
          var isConfirmed = false;
 
          var job = new QueryJob();
-         job.Work = () => QueryMng.Instance.Connector.ConfirmPost(targetItem.Data.Id, out isConfirmed);
-         job.Done = (_) =>
+         job.Working = () => QueryMng.Instance.UserAccess.ConfirmPost(targetItem.PostType.no, out isConfirmed);
+         job.OnSucceeded = (_) =>
          {
             if (isConfirmed)
             {
@@ -278,7 +274,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
                StartCoroutine(Confirm.ShowFailed(StringGetter.Get("message/receivefailed")));
             }
          };
-         job.Fail = (_) => SceneMng.Instance.CloseLoading(this);
+         job.Finished = (_) => SceneMng.Instance.CloseLoading(this);
 
          JobMng.StartWithCatcher(job);
       }
@@ -290,17 +286,18 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
          User user = null;
 
          var job = new QueryJob();
-         job.Work = () => QueryMng.Instance.Connector.GetUserInformation(out user);
+         job.Working = () => QueryMng.Instance.UserAccess.GetUserInformation(out user);
          // The player's funds are refreshed before afterLoaded runs, so the next mode starts with
          // the server's amount.
-         job.Done = (_) =>
+         job.OnSucceeded = (_) =>
          {
-            // This dereferences user, so the Done path requires GetUserInformation to fill it.
-            GameMng.Instance.Save.Fundage = user.Fundage;
+            // This dereferences user, so the OnSucceeded path requires GetUserInformation to fill
+            // it.
+            GameMng.Instance.currentUser.Fundage = user.Fundage;
             if (afterLoaded != null)
                afterLoaded();
          };
-         job.Fail = (_) => SceneMng.Instance.CloseLoading(this);
+         job.Finished = (_) => SceneMng.Instance.CloseLoading(this);
 
          JobMng.StartWithCatcher(job);
       }
@@ -329,7 +326,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
          // Waiting one frame lets the popup's Show take effect before the list view is filled.
          yield return null;
 
-         createitems(posts, popup.ListView);
+         createitems(posts, popup.LsvOptions);
       }
 
       private void createitems(List<Post> posts, ListView listView)
@@ -350,11 +347,11 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
                listView.AddItem(item);
 
                var postItem = item.GetComponent<PostItem>();
-               postItem.SetSize(listView.Bounds, listView.RecycleOffset);
+               postItem.SetSize(listView.ItemWidth, listView.ItemHeight);
 
                postItem.SetData(posts[i]);
                // setup the click event callback
-               postItem.ClickCallback = (p) =>
+               postItem.OnConfirm = (p) =>
                {
                   StartCoroutine(confirmPost(p, listView));
                };

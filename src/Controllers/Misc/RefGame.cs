@@ -34,14 +34,14 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
     private int CurrentOrder
     {
-      get { return this.Board.csd; }
-      set { this.Board.csd = value; }
+      get { return this.Board.ViewStart; }
+      set { this.Board.ViewStart = value; }
     }
 
     private bool PlacementEnabled
     {
-      get { return this.TBtnOk.ࢷ; }
-      set { this.TBtnOk.ࢷ = value; }
+      get { return this.TBtnOk.btnEnabled; }
+      set { this.TBtnOk.btnEnabled = value; }
     }
 
     #endregion
@@ -50,10 +50,10 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
     private void Start()
     {
-      this.TBtnClose.cuq = StringGetter.Get("word/close");
-      this.TBtnRest.cuq = StringGetter.Get("word/reset");
-      this.TBtnNumber.cuq = StringGetter.Get("word/number");
-      this.TBtnOk.cuq = StringGetter.Get("word/setpebble");
+      this.TBtnClose.text = StringGetter.Get("word/close");
+      this.TBtnRest.text = StringGetter.Get("word/reset");
+      this.TBtnNumber.text = StringGetter.Get("word/number");
+      this.TBtnOk.text = StringGetter.Get("word/setpebble");
 
       // Stepping is guarded by isBusy, so a click that arrives while a step is running is ignored.
       this.TBtnClose.Clicked = btn => Close();
@@ -77,7 +77,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       this.progressedPebbles = pebbles.ToList();
 
       StartCoroutine(this.showRoutine());
-      this.Board.csg = PredictStatus.Predict;
+      this.Board.PredictState = PredictStatus.Predict;
     }
 
     public override void Close()
@@ -146,14 +146,14 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
     private IEnumerator showRoutine()
     {
-      yield return StartCoroutine(SceneMng.ࢴ.ShowLoading(this));
+      yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
       this.setProgressedPebbles();
       this.turnApply();
 
       yield return null;
 
-      SceneMng.ࢴ.CloseLoading(this);
+      SceneMng.Instance.CloseLoading(this);
     }
 
     private IEnumerator closeRoutine()
@@ -167,14 +167,14 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
     private IEnumerator resetRoutine()
     {
-      yield return StartCoroutine(SceneMng.ࢴ.ShowLoading(this));
+      yield return StartCoroutine(SceneMng.Instance.ShowLoading(this));
 
       this.reset();
       this.turnApply();
 
       yield return null;
 
-      SceneMng.ࢴ.CloseLoading(this);
+      SceneMng.Instance.CloseLoading(this);
     }
 
     #endregion
@@ -190,8 +190,8 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
         {
           // lastOrder ends as the order of the last pebble in the list, or 0 when the list is null
           // or empty.
-          this.lastOrder = this.progressedPebbles[i].ࡲ.Order;
-          this.Board.SetPebble(this.progressedPebbles[i].ࡲ, false, false, false);
+          this.lastOrder = this.progressedPebbles[i].CurrentSequence.Order;
+          this.Board.SetPebble(this.progressedPebbles[i].CurrentSequence, false, false, false);
         }
 
       this.maxOrder = this.CurrentOrder = this.lastOrder;
@@ -204,7 +204,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       if (this.progressedPebbles != null)
         for (int i = 0; i < this.progressedPebbles.Count; i++)
         {
-          this.Board.SetPebble(this.progressedPebbles[i].ࡲ, false, false, false);
+          this.Board.SetPebble(this.progressedPebbles[i].CurrentSequence, false, false, false);
         }
 
       // lastOrder is kept from Show, so a reset also brings back moves that a placed stone had cut
@@ -220,13 +220,15 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       {
         for (int i = this.maxOrder; i > this.CurrentOrder; i--)
         {
-          this.Board.ResetPebbleObject(i);
+          // Stepping back already took these stones off and cleared their points, so only their
+          // sequences go: clearing the point again would wipe a stone now standing there (a ko).
+          this.Board.PebbleObjects[i].Init(null);
         }
 
-        // csh values that point past the new position are zeroed, so the dropped moves leave no
-        // trace on the remaining pebbles.
-        foreach (var c in this.Board.csc.Where(kv => kv.Value.csh > this.CurrentOrder))
-          c.Value.csh = 0;
+        // DeadOrder values that point past the new position are zeroed, so the dropped moves leave
+        // no trace on the remaining pebbles.
+        foreach (var c in this.Board.PebbleObjects.Where(kv => kv.Value.DeadOrder > this.CurrentOrder))
+          c.Value.DeadOrder = 0;
       }
 
       // The new stone takes the next order and becomes the end of the game. At order 3, it becomes
@@ -236,8 +238,8 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       Sequence seq = new Sequence()
       {
         Order = this.maxOrder,
-        CoorX = this.Board.ࢿ,
-        CoorY = this.Board.ࢅ,
+        CoorX = this.Board.CursorX,
+        CoorY = this.Board.CursorY,
       };
 
       // Order 1 is always black; after that, each stone takes the opposite colour of the stone at
@@ -245,7 +247,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
       if (this.maxOrder == 1)
         seq.Color = PebbleColor.Black;
       else
-        seq.Color = this.Board.csc[this.maxOrder - 1].ࡲ.Color == PebbleColor.Black ?
+        seq.Color = this.Board.PebbleObjects[this.maxOrder - 1].CurrentSequence.Color == PebbleColor.Black ?
                     PebbleColor.White : PebbleColor.Black;
 
       this.Board.SetPebble(seq, false, false, true);
@@ -259,46 +261,46 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 
       if (enable)
       {
-        this.Board.csg = PredictStatus.Predict;
+        this.Board.PredictState = PredictStatus.Predict;
         this.Board.InitCursor(this.CurrentOrder);
       }
       else
       {
-        this.Board.csg = PredictStatus.Stop;
+        this.Board.PredictState = PredictStatus.Stop;
       }
     }
 
     /// <summary>
-    /// Pebbles whose csh equals this order are detached. The pebble itself is attached only when
-    /// its csh is 0 or later than the current order.
+    /// Pebbles whose DeadOrder equals this order are detached. The pebble itself is attached only
+    /// when its DeadOrder is 0 or later than the current order.
     /// </summary>
     private void turnNext(int targetOrder)
     {
       int order = targetOrder;
 
-      if (this.Board.csc.ContainsKey(order))
+      if (this.Board.PebbleObjects.ContainsKey(order))
       {
-        Pebble p = this.Board.csc[order];
+        Pebble p = this.Board.PebbleObjects[order];
 
-        foreach (var i in this.Board.csc.Where(kv => kv.Value.csh == order))
+        foreach (var i in this.Board.PebbleObjects.Where(kv => kv.Value.DeadOrder == order))
           this.Board.DetachPebbleObject(i.Key);
 
-        if (p.csh == 0 || p.csh > this.CurrentOrder)
+        if (p.DeadOrder == 0 || p.DeadOrder > this.CurrentOrder)
           this.Board.AttachPebbleObject(order);
       }
     }
 
     /// <summary>
-    /// This is the reverse of turnNext: pebbles with csh equal to this order are reattached before
-    /// the pebble at this order is detached.
+    /// This is the reverse of turnNext: pebbles with DeadOrder equal to this order are reattached
+    /// before the pebble at this order is detached.
     /// </summary>
     private void turnPrev(int targetOrder)
     {
       int order = targetOrder;
 
-      if (this.Board.csc.ContainsKey(order))
+      if (this.Board.PebbleObjects.ContainsKey(order))
       {
-        foreach (var i in this.Board.csc.Where(kv => kv.Value.csh == order))
+        foreach (var i in this.Board.PebbleObjects.Where(kv => kv.Value.DeadOrder == order))
           this.Board.AttachPebbleObject(i.Key);
 
         this.Board.DetachPebbleObject(order);
@@ -306,17 +308,17 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
     }
 
     /// <summary>
-    /// The edge is shown only when the pebble at the current order exists and has a csh of 0 or
-    /// later than the current order.
+    /// The edge is shown only when the pebble at the current order exists and has a DeadOrder of 0
+    /// or later than the current order.
     /// </summary>
     private void turnApply()
     {
       this.Board.VisiblePebbleNumber(this.CurrentOrder);
       this.Board.InitCursor(this.CurrentOrder);
 
-      if (this.Board.csc.ContainsKey(this.CurrentOrder))
+      if (this.Board.PebbleObjects.ContainsKey(this.CurrentOrder))
       {
-        if (this.Board.csc[this.CurrentOrder].csh == 0 || this.Board.csc[this.CurrentOrder].csh > this.CurrentOrder)
+        if (this.Board.PebbleObjects[this.CurrentOrder].DeadOrder == 0 || this.Board.PebbleObjects[this.CurrentOrder].DeadOrder > this.CurrentOrder)
           this.Board.VisibleEdge(true);
         else
           this.Board.VisibleEdge(false);

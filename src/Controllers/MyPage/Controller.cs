@@ -8,7 +8,7 @@ namespace Veltafen.Client.HandTalk.Controllers.MyPage
 	public class Controller : AbstractPage
 	{
 		public TabControl TabMyInfo;
-		public MyInfoView InfoView;
+		public ChallengeMode.RankMineView InfoView;
 
 		private UserInfoControl userInfo;
 		#region Property
@@ -21,7 +21,7 @@ namespace Veltafen.Client.HandTalk.Controllers.MyPage
 
 		private void Start ()
 		{
-			this.TabMyInfo.cuo = StringGetter.Get("word/myinfo/mychllange");
+			this.TabMyInfo.text = StringGetter.Get("word/myinfo/mychllange");
 			this.TabMyInfo.SelectedChanged = this.TabMyInfo_SelectedChanged;
 		}
 
@@ -34,8 +34,8 @@ namespace Veltafen.Client.HandTalk.Controllers.MyPage
 
 			// When the tab is already selected, the handler is called directly, so the info view
 			// refreshes every time the page opens.
-			if (this.TabMyInfo.cup == false)
-        this.TabMyInfo.cup = true;
+			if (this.TabMyInfo.IsSelected == false)
+        this.TabMyInfo.IsSelected = true;
 			else
 				TabMyInfo_SelectedChanged(true);
 

@@ -38,23 +38,23 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
         /// <summary>
         /// Waits on isWaiting because JobMng runs the query asynchronously. The caller's step only
-        /// moves on after OnFinish has stored resultCode.
+        /// moves on after Finished has stored resultCode.
         /// </summary>
         private IEnumerator changeReceivePush(bool receivePush)
         {
             this.isWaiting = true;
             bool accepted = false;
             QueryJob job = new QueryJob();
-            // accepted is filled by the API call through out. It is read only in OnSuccess, after
+            // accepted is filled by the API call through out. It is read only in OnSucceeded, after
             // the query has run.
-            job.Query = () => QueryMng.Instance.Api.ChangeGCMFlag(receivePush, out accepted);
-            job.OnSuccess = delegate (ResultCode result) {
+            job.Working = () => QueryMng.Instance.UserAccess.ChangeGCMFlag(receivePush, out accepted);
+            job.OnSucceeded = delegate (ResultCode result) {
                 if (accepted)
                 {
                     // The checkbox and the cached setting change only when the server accepts the
                     // change, so the screen shows the stored value.
-                    this.CkbPush.IsChecked = receivePush;
-                    GameMng.Instance.Setting.ReceivePush = receivePush;
+                    this.CkbPush.Selected = receivePush;
+                    GameMng.Instance.currentSetting.ReceivePush = receivePush;
                     this.isChanged = true;
                 }
                 else
@@ -62,8 +62,13 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     this.resultCode = ResultCode.UNKNOWN;
                 }
             };
-            job.OnFinish = delegate (ResultCode result) {
-                this.resultCode = result;
+            job.Finished = delegate (ResultCode result) {
+                // A refusal recorded by OnSucceeded (UNKNOWN) is kept, so it is not reported as
+                // success.
+                if (result != ResultCode.NONE)
+                {
+                    this.resultCode = result;
+                }
                 this.isWaiting = false;
             };
             JobMng.Start(job);
@@ -80,13 +85,13 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             QueryJob job = new QueryJob();
             // The server returns the count it actually stored. That value, not the requested one,
             // is shown and cached.
-            job.Query = () => QueryMng.Instance.Api.ChangeViewStatisticsCount(count, out newCount);
-            job.OnSuccess = delegate (ResultCode result) {
+            job.Working = () => QueryMng.Instance.UserAccess.ChangeViewStatisticsCount(count, out newCount);
+            job.OnSucceeded = delegate (ResultCode result) {
                 this.SldStatistics.SetSelectedValue(newCount);
-                GameMng.Instance.Setting.ViewStatisticsCount = newCount;
+                GameMng.Instance.currentSetting.ViewStatisticsCount = newCount;
                 this.isChanged = true;
             };
-            job.OnFinish = delegate (ResultCode result) {
+            job.Finished = delegate (ResultCode result) {
                 this.resultCode = result;
                 this.isWaiting = false;
             };
@@ -102,24 +107,24 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             this.LblStatistics.text = StringGetter.Get("word/setting/statistics");
             this.LblInterval.text = StringGetter.Get("word/setting/playsec");
             this.LblSensitivity.text = StringGetter.Get("word/setting/sensitivity");
-            this.CkbSoundEffect.Label = StringGetter.Get("word/setting/soundeffect");
-            this.CkbVibrate.Label = StringGetter.Get("word/setting/vibrate");
-            this.CkbPush.Label = StringGetter.Get("word/setting/push");
-            this.CkbMatch.Label = StringGetter.Get("word/setting/receivematch");
+            this.CkbSoundEffect.Text = StringGetter.Get("word/setting/soundeffect");
+            this.CkbVibrate.Text = StringGetter.Get("word/setting/vibrate");
+            this.CkbPush.Text = StringGetter.Get("word/setting/push");
+            this.CkbMatch.Text = StringGetter.Get("word/setting/receivematch");
             // These values are placeholders until load() replaces them with the stored settings.
             this.SldStatistics.SetItems(ContentConfig.SplitNodeText("strings/word/setting/statistics-list"));
-            this.SldStatistics.ToggleCount = 0;
+            this.SldStatistics.dumpingValue = 0;
             this.SldStatistics.SetSelectedValue(3);
             this.SldInterval.SetItems(ContentConfig.SplitNodeText("strings/word/setting/playsec-list"));
-            this.SldInterval.ToggleCount = -1;
+            this.SldInterval.dumpingValue = -1;
             this.SldInterval.SetSelectedValue(3);
             this.SldSensitivity.SetItems(ContentConfig.SplitNodeText("strings/word/setting/sensitivity-list"));
-            this.SldSensitivity.ToggleCount = -1;
+            this.SldSensitivity.dumpingValue = -1;
             this.SldSensitivity.SetSelectedValue(2);
             NGUITools.SetActive(this.CkbMatch.gameObject, false);
             // Covers are shown only for guests, hiding the server-backed options they cannot
             // change.
-            NGUITools.SetActive(this.GbjCovers, GameMng.Instance.IsGuest);
+            NGUITools.SetActive(this.GbjCovers, GameMng.Instance.IsLocalMode);
         }
 
         /// <summary>
@@ -138,11 +143,11 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     break;
 
                 case 1:
-                    this.SldInterval.SetSelectedValue(GameMng.Instance.Setting.PlaySec);
-                    this.SldSensitivity.SetSelectedValue(GameMng.Instance.Setting.CursorSensitivity);
-                    this.CkbSoundEffect.IsChecked = GameMng.Instance.Setting.IsSoundEffect;
-                    this.CkbVibrate.IsChecked = GameMng.Instance.Setting.IsVibrateEffect;
-                    if (GameMng.Instance.IsGuest)
+                    this.SldInterval.SetSelectedValue(GameMng.Instance.currentSetting.PlaySec);
+                    this.SldSensitivity.SetSelectedValue(GameMng.Instance.currentSetting.CursorSensitivity);
+                    this.CkbSoundEffect.Selected = GameMng.Instance.currentSetting.IsSoundEffect;
+                    this.CkbVibrate.Selected = GameMng.Instance.currentSetting.IsVibrateEffect;
+                    if (GameMng.Instance.IsLocalMode)
                     {
                         // stepFinish adds one, so a guest goes from here straight to step 3 and
                         // skips the server values.
@@ -151,9 +156,9 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     break;
 
                 case 2:
-                    this.SldStatistics.SetSelectedValue(GameMng.Instance.Setting.ViewStatisticsCount);
-                    this.CkbPush.IsChecked = GameMng.Instance.Setting.ReceivePush;
-                    this.CkbMatch.IsChecked = GameMng.Instance.Setting.ReceiveMatch;
+                    this.SldStatistics.SetSelectedValue(GameMng.Instance.currentSetting.ViewStatisticsCount);
+                    this.CkbPush.Selected = GameMng.Instance.currentSetting.ReceivePush;
+                    this.CkbMatch.Selected = GameMng.Instance.currentSetting.ReceiveMatch;
                     break;
 
                 case 3:
@@ -199,35 +204,35 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     // Slider items are display text. Removing every non-digit turns a label such
                     // as "15 sec" into 15.
                     int playSec = MyConvert.ToInt(Regex.Replace(interval, @"\D", string.Empty));
-                    if (GameMng.Instance.Setting.PlaySec != playSec)
+                    if (GameMng.Instance.currentSetting.PlaySec != playSec)
                     {
                         UserConfig.SavePlaySec(playSec);
-                        GameMng.Instance.Setting.PlaySec = playSec;
+                        GameMng.Instance.currentSetting.PlaySec = playSec;
                         this.isChanged = true;
                     }
                     string sensitivityText = this.SldSensitivity.GetCurrentValue();
                     int sensitivity = MyConvert.ToInt(Regex.Replace(sensitivityText, @"\D", string.Empty));
-                    if (GameMng.Instance.Setting.CursorSensitivity != sensitivity)
+                    if (GameMng.Instance.currentSetting.CursorSensitivity != sensitivity)
                     {
                         UserConfig.SaveSensitivity(sensitivity);
-                        GameMng.Instance.Setting.CursorSensitivity = sensitivity;
+                        GameMng.Instance.currentSetting.CursorSensitivity = sensitivity;
                         this.isChanged = true;
                     }
-                    bool soundEffect = this.CkbSoundEffect.IsChecked;
-                    if (GameMng.Instance.Setting.IsSoundEffect != soundEffect)
+                    bool soundEffect = this.CkbSoundEffect.Selected;
+                    if (GameMng.Instance.currentSetting.IsSoundEffect != soundEffect)
                     {
                         UserConfig.SaveIsUseSoundEffect(soundEffect);
-                        GameMng.Instance.Setting.IsSoundEffect = soundEffect;
+                        GameMng.Instance.currentSetting.IsSoundEffect = soundEffect;
                         this.isChanged = true;
                     }
-                    bool vibrate = this.CkbVibrate.IsChecked;
-                    if (GameMng.Instance.Setting.IsVibrateEffect != vibrate)
+                    bool vibrate = this.CkbVibrate.Selected;
+                    if (GameMng.Instance.currentSetting.IsVibrateEffect != vibrate)
                     {
                         UserConfig.SaveIsUseVibrateEffect(vibrate);
-                        GameMng.Instance.Setting.IsVibrateEffect = vibrate;
+                        GameMng.Instance.currentSetting.IsVibrateEffect = vibrate;
                         this.isChanged = true;
                     }
-                    if (GameMng.Instance.IsGuest)
+                    if (GameMng.Instance.IsLocalMode)
                     {
                         // stepFinish adds one, so a guest goes on to step 5 and skips the
                         // statistics, push and match server calls.
@@ -240,7 +245,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                 {
                     string statistics = this.SldStatistics.GetCurrentValue();
                     int statisticsCount = MyConvert.ToInt(Regex.Replace(statistics, @"\D", string.Empty));
-                    if (GameMng.Instance.Setting.ViewStatisticsCount != statisticsCount)
+                    if (GameMng.Instance.currentSetting.ViewStatisticsCount != statisticsCount)
                     {
                         // Called only when the value differs, so an unchanged setting makes no
                         // server request.
@@ -251,8 +256,8 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
                 case 3:
                 {
-                    bool receivePush = this.CkbPush.IsChecked;
-                    if (GameMng.Instance.Setting.ReceivePush != receivePush)
+                    bool receivePush = this.CkbPush.Selected;
+                    if (GameMng.Instance.currentSetting.ReceivePush != receivePush)
                     {
                         yield return this.StartCoroutine(this.changeReceivePush(receivePush));
                     }
@@ -261,8 +266,8 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
                 case 4:
                 {
-                    bool receiveMatch = this.CkbMatch.IsChecked;
-                    if (GameMng.Instance.Setting.ReceiveMatch != receiveMatch)
+                    bool receiveMatch = this.CkbMatch.Selected;
+                    if (GameMng.Instance.currentSetting.ReceiveMatch != receiveMatch)
                     {
                         yield return this.StartCoroutine(this.changeReceiveMatch(receiveMatch));
                     }
@@ -300,7 +305,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
         /// </summary>
         private IEnumerator stepFinish(int step, int lastStep, string methodName)
         {
-            if (this.resultCode == ResultCode.OK)
+            if (this.resultCode == ResultCode.NONE)
             {
                 if (++step <= lastStep)
                 {
@@ -315,7 +320,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                 // step has not been incremented on this path, so Retry starts the failed step
                 // again.
                 confirm.Ok1Clicked += () => this.StartCoroutine(methodName, step);
-                confirm.Show(Confirm.BackgroundKind.RETRY_CANCEL, StringGetter.NetworkXStrRetry());
+                confirm.Show(Confirm.BackgroundKind.Error, StringGetter.NetworkXStrRetry());
                 yield break;
             }
             this.StartCoroutine(Confirm.OnCriticalX(this.resultCode));

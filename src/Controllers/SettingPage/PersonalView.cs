@@ -31,13 +31,13 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
         private void Awake()
         {
-            this.LblGrade.Text = StringGetter.Get("word/userinfo/grade");
-            this.LblFavorite.Text = StringGetter.Get("word/userinfo/favorite");
-            this.LblAccountTitle.Text = StringGetter.Get("word/userinfo/account");
-            this.LblAccountDesc.Text = StringGetter.Get("message/accountneed");
-            this.TBtnAccountSet.Label = StringGetter.Get("word/userinfo/setting");
-            this.TBtnLogout.Label = StringGetter.Get("word/userinfo/logout");
-            this.TBtnDropout.Label = StringGetter.Get("word/userinfo/dropout");
+            this.LblGrade.text = StringGetter.Get("word/userinfo/grade");
+            this.LblFavorite.text = StringGetter.Get("word/userinfo/favorite");
+            this.LblAccountTitle.text = StringGetter.Get("word/userinfo/account");
+            this.LblAccountDesc.text = StringGetter.Get("message/accountneed");
+            this.TBtnAccountSet.text = StringGetter.Get("word/userinfo/setting");
+            this.TBtnLogout.text = StringGetter.Get("word/userinfo/logout");
+            this.TBtnDropout.text = StringGetter.Get("word/userinfo/dropout");
             this.TBtnAccountSet.Clicked = this.AccoutnSet_Clicked;
             this.TBtnLogout.Clicked = this.Logout_Clicked;
             this.TBtnDropout.Clicked = this.Dropout_Clicked;
@@ -64,7 +64,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
         {
             // A user with no e-mail is sent through dropout after the logout warning. Here the
             // account is deleted, not just logged out.
-            if (string.IsNullOrEmpty(GameMng.Instance.User.Email))
+            if (string.IsNullOrEmpty(GameMng.Instance.currentUser.Email))
             {
                 StartCoroutine(this.showNoneUserLogout());
             }
@@ -92,7 +92,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             {
                 this.StartCoroutine(this.dropout());
             };
-            popup.Show(Confirm.BackgroundKind.Ok2Cancel, true, StringGetter.Get("message/logoutwarnning"), StringGetter.Get("word/confirm"));
+            popup.Show(Confirm.BackgroundKind.Normal, true, StringGetter.Get("message/logoutwarnning"), StringGetter.Get("word/confirm"));
         }
 
         private System.Collections.IEnumerator showLogout()
@@ -104,7 +104,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             {
                 this.StartCoroutine(this.logout());
             };
-            popup.Show(Confirm.BackgroundKind.Ok2Cancel, true, StringGetter.Get("message/logoutdesc"), StringGetter.Get("word/confirm"));
+            popup.Show(Confirm.BackgroundKind.Normal, true, StringGetter.Get("message/logoutdesc"), StringGetter.Get("word/confirm"));
         }
 
         private System.Collections.IEnumerator showDropoutConfirm()
@@ -116,7 +116,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             {
                 this.StartCoroutine(this.dropout());
             };
-            popup.Show(Confirm.BackgroundKind.Ok2Cancel, true, StringGetter.Get("message/dropoutwarnning"), StringGetter.Get("word/confirm"));
+            popup.Show(Confirm.BackgroundKind.Normal, true, StringGetter.Get("message/dropoutwarnning"), StringGetter.Get("word/confirm"));
         }
 
         private System.Collections.IEnumerator showAccountPopup()
@@ -128,9 +128,9 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             // popup left there.
             popup.PreviewClosed += (popupObject) =>
             {
-                this.LblAccountVal.Text = GameMng.Instance.User.Email;
-                // Result and Increment are read when the popup closes, not when it opens.
-                this.StartCoroutine(this.showEmailReulst(popup.Result, popup.Increment));
+                this.LblAccountVal.text = GameMng.Instance.currentUser.Email;
+                // RegisterCode and Time are read when the popup closes, not when it opens.
+                this.StartCoroutine(this.showEmailReulst(popup.RegisterCode, popup.Time));
             };
             popup.Show(Account.Mode.Email);
         }
@@ -149,7 +149,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                 // The count and the two suffix words go inside NGUI colour markup, which [-]
                 // closes. With count 2 the text ends in "(2" followed by both suffix words and
                 // ")".
-                popup.Show(Confirm.BackgroundKind.Ok1,
+                popup.Show(Confirm.BackgroundKind.Normal,
                     string.Format("{0} [231f20]({1}{2}{3})[-]", StringGetter.Get("message/emailconfirmrequestok"),
                     count, StringGetter.Get("word/count2"), StringGetter.Get("word/count3")));
                 popup.Closed += (a) =>
@@ -159,11 +159,11 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             }
             else if (result == 4)
             {
-                popup.Show(Confirm.BackgroundKind.Ok1Back, StringGetter.Get("message/emailconfirmrequestfull"));
+                popup.Show(Confirm.BackgroundKind.Normal, StringGetter.Get("message/emailconfirmrequestfull"));
             }
             else if (result == 3)
             {
-                popup.Show(Confirm.BackgroundKind.Ok1Back, StringGetter.Get("message/emailconfirmrequestno"));
+                popup.Show(Confirm.BackgroundKind.Normal, StringGetter.Get("message/emailconfirmrequestno"));
             }
         }
 
@@ -187,7 +187,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             }
             else if(count == 1)
             {
-                this.SltGrade.SetValue(GameMng.Instance.User.GradeStr);
+                this.SltGrade.SetValue(GameMng.Instance.currentUser.GradeStr);
             }
             else if(count == 2)
             {
@@ -224,7 +224,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             else if (count == 1)
             {
                 var grade = this.SltGrade.GetGrade();
-                if (GameMng.Instance.User.GradeStr != grade)
+                if (GameMng.Instance.currentUser.GradeStr != grade)
                 {
                     yield return this.StartCoroutine(this.changeGrade(grade));
                 }
@@ -284,7 +284,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     // steps are not repeated, and the loading screen from step 0 stays up.
                     this.StartCoroutine(method, index);
                 };
-                popup.Show(Confirm.BackgroundKind.Ok1Back, StringGetter.NetworkXStrRetry());
+                popup.Show(Confirm.BackgroundKind.Normal, StringGetter.NetworkXStrRetry());
             }
             else
             {
@@ -297,9 +297,9 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
         private IEnumerator loadFavoritePlayers()
         {
-            // Polled every frame, so the query only starts once the selector reports AutoSelect as
+            // Polled every frame, so the query only starts once the selector reports Initialized as
             // true.
-            while (this.SltFavorite.AutoSelect == false)
+            while (this.SltFavorite.Initialized == false)
             {
                 yield return null;
             }
@@ -309,18 +309,18 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.GetFavoritePlayerList(out playerList);
+                    return QueryMng.Instance.UserAccess.GetFavoritePlayerList(out playerList);
                 },
-                OnSuccess = (arg) =>
+                OnSucceeded = (arg) =>
                 {
                     this.SltFavorite.SetSelected(playerList);
                     // Stores the selector's own string form, so the comparison in save uses the
                     // same format as GetSelectedList.
                     this.selectedFavorite = this.SltFavorite.GetSelectedList();
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     this.result = arg;
                     this.running = false;
@@ -343,26 +343,26 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.GetEmail(out email, out emailStatus);
+                    return QueryMng.Instance.UserAccess.GetEmail(out email, out emailStatus);
                 },
-                OnSuccess = (arg) =>
+                OnSucceeded = (arg) =>
                 {
-                    User user = GameMng.Instance.User;
+                    User user = GameMng.Instance.currentUser;
                     string address = email;
-                    this.LblAccountVal.Text = address;
+                    this.LblAccountVal.text = address;
                     user.Email = address;
-                    GameMng.Instance.User.EmailStatus = emailStatus;
+                    GameMng.Instance.currentUser.EmailStatus = emailStatus;
                     // An empty address leaves the description text set in Awake. A present address
                     // clears it only when emailStatus is 2; any other status shows the
                     // not-confirmed message.
                     if (string.IsNullOrEmpty(email) == false)
                     {
-                        this.LblAccountDesc.Text = emailStatus == 2 ? string.Empty : StringGetter.Get("message/accountnotconfirm");
+                        this.LblAccountDesc.text = emailStatus == 2 ? string.Empty : StringGetter.Get("message/accountnotconfirm");
                     }
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     this.result = arg;
                     this.running = false;
@@ -384,19 +384,19 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.ChangeGrade(cgrade, out grade);
+                    return QueryMng.Instance.UserAccess.ChangeGrade(cgrade, out grade);
                 },
-                OnSuccess = (arg) =>
+                OnSucceeded = (arg) =>
                 {
                     // The grade returned by the server is applied to both the selector and the
                     // user model, not the value that was requested.
                     this.SltGrade.SetValue(grade);
-                    GameMng.Instance.User.SetGrade(grade);
+                    GameMng.Instance.currentUser.SetGrade(grade);
                     this.changed = true;
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     this.result = arg;
                     this.running = false;
@@ -418,11 +418,11 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.ChangeFavoritePlayerList(favorite, out favorites);
+                    return QueryMng.Instance.UserAccess.ChangeFavoritePlayerList(favorite, out favorites);
                 },
-                OnSuccess = (arg) =>
+                OnSucceeded = (arg) =>
                 {
                     // The selector is reset to the server's returned list, and the comparison
                     // snapshot is taken again.
@@ -430,7 +430,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
                     this.selectedFavorite = this.SltFavorite.GetSelectedList();
                     this.changed = true;
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     this.result = arg;
                     this.running = false;
@@ -452,11 +452,11 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.Logout(out result);
+                    return QueryMng.Instance.UserAccess.Logout(out result);
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     // Local files, stored user info and the session are cleared before
                     // Application.Quit.
@@ -476,11 +476,11 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
 
             QueryJob job = new QueryJob
             {
-                Query = () =>
+                Working = () =>
                 {
-                    return QueryMng.Instance.Query.Dropout(out result);
+                    return QueryMng.Instance.UserAccess.Dropout(out result);
                 },
-                OnFail = (arg) =>
+                Finished = (arg) =>
                 {
                     // Local data is deleted and the app quits only when the reported code is NONE.
                     // Any other code just closes the loading screen and keeps the user signed in.

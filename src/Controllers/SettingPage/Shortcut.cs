@@ -18,8 +18,8 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
         /// </summary>
         private void Awake()
         {
-            TBtnBack.Label = StringGetter.Get("word/back");
-            TBtnSave.Label = StringGetter.Get("word/save");
+            TBtnBack.text = StringGetter.Get("word/back");
+            TBtnSave.text = StringGetter.Get("word/save");
 
             TBtnBack.Clicked = Back_Clicked;
             TBtnSave.Clicked = Save_Clicked;

@@ -49,8 +49,12 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 
         private IEnumerator loadCategoryList(int currentPage)
         {
-            // Only page 1 shows loading and clears the list; later pages are appended to the rows
-            // already shown.
+            // The category query takes no page number, so page 1 already holds the whole list and
+            // a later page would only repeat it: only page 1 loads, after showing loading and
+            // clearing the list.
+            if (currentPage > 1)
+                yield break;
+
             if (currentPage <= 1)
             {
                 //顯示 loading
@@ -62,15 +66,14 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
                 LsvView.ItemSizing(152);
             }
 
-            // The category query takes no page number, so each request returns the whole list.
             var list = (List<Category>)null;
 
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetCategoryList(out list),
-                Finished = result => createCategoryItems(list),
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetCategoryList(out list),
+                OnSucceeded = result => createCategoryItems(list),
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
@@ -93,15 +96,19 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetPlayerList(category1.CategoryId, currentPage, out list),
-                Finished = result => { if (list.Count > 0) LsvView.NextPage = currentPage; createCategoryItems(list); },
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetPlayerList(category1.No, currentPage, out list),
+                OnSucceeded = result => { if (list.Count > 0) LsvView.Page = currentPage; createCategoryItems(list); },
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
 
         private IEnumerator loadChampionshipList(int currentPage, Category category1)
         {
+            // The championship query takes no page number either: only page 1 loads.
+            if (currentPage > 1)
+                yield break;
+
             if (currentPage <= 1)
             {
                 //顯示 loading
@@ -117,9 +124,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetChampionshipList(category1.CategoryId, out list),
-                Finished = result => createCategoryItems(list),
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetChampionshipList(category1.No, out list),
+                OnSucceeded = result => createCategoryItems(list),
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
@@ -142,9 +149,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetPlayerScriptList(category2.ParentCategoryId, currentPage, out list),
-                Finished = result => { if (list.Count > 0) LsvView.NextPage = currentPage; createScriptItems(list); },
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetPlayerScriptList(category2.List, currentPage, out list),
+                OnSucceeded = result => { if (list.Count > 0) LsvView.Page = currentPage; createScriptItems(list); },
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
@@ -167,9 +174,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetChampionshipScriptList(category2.ParentCategoryId, currentPage, out list),
-                Finished = result => { if (list.Count > 0) LsvView.NextPage = currentPage; createScriptItems(list); },
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetChampionshipScriptList(category2.List, currentPage, out list),
+                OnSucceeded = result => { if (list.Count > 0) LsvView.Page = currentPage; createScriptItems(list); },
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
@@ -192,9 +199,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             //Query  
             var job = new QueryJob()
             {
-                Func = () => QueryMng.Instance.ctb.GetScriptList(category1.CategoryId, currentPage, out list),
-                Finished = result => { if (list.Count > 0) LsvView.NextPage = currentPage; createScriptItems(list); },
-                Failed = result => SceneMng.Instance.CloseLoading(this)
+                Working = () => QueryMng.Instance.NotationAccess.GetScriptList(category1.No, currentPage, out list),
+                OnSucceeded = result => { if (list.Count > 0) LsvView.Page = currentPage; createScriptItems(list); },
+                Finished = result => SceneMng.Instance.CloseLoading(this)
             };
             JobMng.StartWithCatcher(job);
         }
@@ -213,7 +220,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
                     LsvView.AddItem(item);
 
                     var comp = item.GetComponent<UIs.ContestCategoryItem>();
-                    comp.SetSize((int)LsvView.ItemSize, LsvView.ItemHeight);
+                    comp.SetSize((int)LsvView.ItemWidth, LsvView.ItemHeight);
                     comp.SetData(list[i]);
                     comp.Clicked = Category_Clicked;
                 }
@@ -234,11 +241,11 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
                     LsvView.AddItem(item);
 
                     var comp = item.GetComponent<UIs.ContestScriptItem>();
-                    comp.SetSize((int)LsvView.ItemSize, LsvView.ItemHeight);
+                    comp.SetSize((int)LsvView.ItemWidth, LsvView.ItemHeight);
                     comp.SetData(list[i]);
                     // Script taps and saves go to the Controller, not to this view.
                     comp.Clicked = Control.Script_Clicked;
-                    comp.Saved = Control.Save_Clicked;
+                    comp.PebbleClicked = Control.Save_Clicked;
                 }
             }
 
@@ -301,15 +308,15 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
         #endregion
 
         /// <summary>
-        /// Chooses the loader from the depth reached and mCategory1.Data; a Data value other than
+        /// Chooses the loader from the depth reached and mCategory1.Kind; a Kind value other than
         /// 1, 2 or 3 starts no load.
         /// </summary>
         private void query(int currentPage)
         {
             #region 參數說明(mCategory1)
-            //Category.Data=1(範本庫)
-            //Category.Data=2(選手影片庫)
-            //Category.Data=3(賽事影片庫)
+            //Category.Kind=1(範本庫)
+            //Category.Kind=2(選手影片庫)
+            //Category.Kind=3(賽事影片庫)
             #endregion
 
             if (mCategory1 == null)
@@ -318,9 +325,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
             }
             else
             {
-                switch (mCategory1.Data)
+                switch (mCategory1.Kind)
                 {
-                    // Data 1 goes straight to scripts with no second level, so mCategory2 is never
+                    // Kind 1 goes straight to scripts with no second level, so mCategory2 is never
                     // used there.
                     case 1: StartCoroutine(loadScripList(currentPage, mCategory1)); break;
                     case 2:

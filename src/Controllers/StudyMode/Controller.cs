@@ -32,9 +32,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 		#region " Methods "
 		void Awake()
 		{
-			this.TabCategory.Text = StringGetter.Get("word/category");
-			this.TabSearch.Text = StringGetter.Get("word/search");
-			this.TabSave.Text = StringGetter.Get("word/savedscript");
+			this.TabCategory.text = StringGetter.Get("word/category");
+			this.TabSearch.text = StringGetter.Get("word/search");
+			this.TabSave.text = StringGetter.Get("word/savedscript");
 		}
 
 		/// <summary>
@@ -76,13 +76,13 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			// details.
 			this.info = new GameInfo(match);
 			QueryJob job = new QueryJob();
-			job.Executer = new Func<ResultCode>(()=> {
-				return QueryMng.Instance.ServiceCenter.GetSavedGame(this.info);
+			job.Working = new Func<ResultCode>(()=> {
+				return QueryMng.Instance.NotationAccess.GetSavedGame(this.info);
 			});
-			job.Succeed = new Action<ResultCode>(rst=> {
+			job.OnSucceeded = new Action<ResultCode>(rst=> {
 				this.succeed = true;
 			});
-			job.Failed = new Action<ResultCode>(rst=> {
+			job.Finished = new Action<ResultCode>(rst=> {
 				this.busy = false;
 			});
 			JobMng.StartWithCatcher(job);
@@ -98,13 +98,13 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			this.record = null;
 
 			QueryJob job = new QueryJob();
-			job.Executer = new Func<ResultCode>(()=> {
-				return QueryMng.Instance.ServiceCenter.GetPredictStatistics(match.MatchNo, out this.record);
+			job.Working = new Func<ResultCode>(()=> {
+				return QueryMng.Instance.NotationAccess.GetPredictStatistics(match.MatchNo, out this.record);
 			});
-			job.Succeed = new Action<ResultCode>(rst=> {
+			job.OnSucceeded = new Action<ResultCode>(rst=> {
 				this.succeed = true;
 			});
-			job.Failed = new Action<ResultCode>(rst=> {
+			job.Finished = new Action<ResultCode>(rst=> {
 				this.busy = false;
 			});
 			JobMng.StartWithCatcher(job);
@@ -115,9 +115,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 
 		public void Script_Clicked(ContestInfo contest)
 		{
-			// An IsFree value of 0 marks a locked script. That script goes through the purchase
-			// popup instead of being opened directly.
-			if(contest.IsFree == 0)
+			// A SavedMatch value of 0 marks a script not yet saved. That script goes through the
+			// purchase popup instead of being opened directly.
+			if(contest.SavedMatch == 0)
 				StartCoroutine(this.showSavePopup(contest));
 			else
 				StartCoroutine(this.showViewPopup(contest, false));
@@ -158,7 +158,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 				// These fields are set after the service call so that values taken from the list
 				// entry take precedence in what the popup shows.
 				this.info.LastTurn = match.LastTurn;
-				this.info.MatchResult = MyConvert.ToLongMatchResult(match.LastTurn, match.Turn, match.Score);
+				this.info.MatchResult = MyConvert.ToLongMatchResult(match.LastTurn, match.WinColor, match.WinPiece);
 				// The list is refreshed on close only when the popup was opened right after a
 				// download, because the script has just changed state.
 				if(ignorable)
@@ -181,7 +181,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			                     string.Format("[231f20]{0}[-]", StringGetter.Get("message/saveconfirm")),
 			                     info.MatchNo,
 			                     info.Price,
-			                     UsePebbleKind.DownPhoto);
+			                     UsePebbleKind.Study);
 		}
 		
 		IEnumerator download(ContestInfo match, bool ignorable)
@@ -197,7 +197,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 				else
 					this.Refresh();
 			};
-			popup.Show(match.MatchNo, DownloadKind.Photo);
+			popup.Show(match.MatchNo, DownloadKind.Study);
 		}
 		#endregion
 	}

@@ -61,17 +61,17 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			List<ContestInfo> list = null;
 
 			QueryJob job = new QueryJob();
-			job.Executer = new System.Func<ResultCode>(()=> {
-				return QueryMng.Instance.ServiceCenter.GetSavedList(index, out list);
+			job.Working = new System.Func<ResultCode>(()=> {
+				return QueryMng.Instance.NotationAccess.GetSavedList(index, out list);
 			});
-			job.Succeed = new System.Action<ResultCode>(rst=> {
+			job.OnSucceeded = new System.Action<ResultCode>(rst=> {
 				// The page index advances only when the page returned items. An empty page keeps
 				// the current index, so the same page number is asked for again next time.
 				if(list.Count > 0)
-					this.LsvView.Index = index;
+					this.LsvView.Page = index;
 				this.createitems(list);
 			});
-			job.Failed = new System.Action<ResultCode>(rst=> {
+			job.Finished = new System.Action<ResultCode>(rst=> {
 				SceneMng.Instance.CloseLoading(this);
 			});
 			JobMng.StartWithCatcher(job);
@@ -90,7 +90,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 					go = (GameObject)Instantiate(Resources.Load(key));
 					this.LsvView.AddItem(go);
 					control = go.GetComponent<ContestSavedItem>();
-					control.SetSize(this.LsvView.Width, this.LsvView.ItemWidth);
+					control.SetSize(this.LsvView.ItemWidth, this.LsvView.ItemHeight);
 					control.SetData(list[i]);
 					control.Clicked += this.Control.Script_Clicked;
 				}

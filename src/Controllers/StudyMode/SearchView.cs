@@ -30,7 +30,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			ShortCut.ChangeVisible(false);
 			bkg = InpSearch.value = string.Empty;
 			LsvView.ClearItems();
-			BtnSearch.Enable = true;
+			BtnSearch.btnEnabled = true;
 		}
 		
 		public void Refresh()
@@ -54,17 +54,16 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 					
 				List<ContestInfo> list = null;
 				QueryJob qj = new QueryJob();
-				qj.Query = () => {return QueryMng.Instance.ctb.SearchNotationList(bkg, page, out list);};
-				qj.OnSuccess = (rc) => {
-					// LastPage only advances when the page returned rows, so an empty page leaves
+				qj.Working = () => {return QueryMng.Instance.NotationAccess.SearchNotationList(bkg, page, out list);};
+				qj.OnSucceeded = (rc) => {
+					// Page only advances when the page returned rows, so an empty page leaves
 					// paging at the last page that had data.
 					if (list.Count > 0)
-						LsvView.LastPage = page;
+						LsvView.Page = page;
 					createitems(list);
 				};
-				// Only failure closes the loading overlay here; on success createitems runs with
-				// no matching close in this method.
-				qj.OnFailure = (rc) => {SceneMng.Instance.CloseLoading(this);};
+				// The loading overlay closes after every outcome.
+				qj.Finished = (rc) => {SceneMng.Instance.CloseLoading(this);};
 				JobMng.StartWithCatcher(qj);		
 			}
 		}
@@ -80,10 +79,10 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 					LsvView.AddItem(item);
 					
 					ContestScriptItem gCntItem = item.GetComponent<ContestScriptItem>();
-					gCntItem.SetSize(LsvView.txtWidth, LsvView.txtLow);
+					gCntItem.SetSize(LsvView.ItemWidth, LsvView.ItemHeight);
 					gCntItem.SetData(cntlist[i]);				
 					gCntItem.Clicked = Control.Script_Clicked;
-					gCntItem.SaveClicked = Control.Save_Clicked;
+					gCntItem.PebbleClicked = Control.Save_Clicked;
 				}
 			}		
 			// Repositioning runs even when the list is empty, so the layout is refreshed after a
@@ -93,9 +92,9 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 		
 		private IEnumerator disableSearch()
 		{
-			BtnSearch.Enable = false;
+			BtnSearch.btnEnabled = false;
 			yield return new WaitForSeconds(3f);
-			BtnSearch.Enable = true;	
+			BtnSearch.btnEnabled = true;	
 		}
 		
 		private bool searchwordValid()
@@ -137,16 +136,16 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 		
 		void LsvView_PageFinished (int page)
 		{
-			// A changed input restarts paging: page is reset to 1 here and then pre-incremented,
-			// so the next load asks for page 2, not page 1.
-			if (!InpSearch.value.Equals(bkg))
-			{
-				bkg = InpSearch.value;
-				page = 1;
-			}
-			
 			if(searchwordValid())
 			{
+				// A changed (cleaned) input restarts paging: page is reset to 0 here and then
+				// pre-incremented, so the next load asks for page 1 and starts a fresh list.
+				if (!InpSearch.value.Equals(bkg))
+				{
+					bkg = InpSearch.value;
+					page = 0;
+				}
+
 				// Started by name so the button stays disabled for three seconds, blocking repeat
 				// queries while a page loads.
 				StartCoroutine("disableSearch");
@@ -185,8 +184,8 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 		
 		private void Awake()
 		{
-			TBtnBack.Text = StringGetter.Get("word/back");
-			TBtnExit.Text = StringGetter.Get("word/leave");
+			TBtnBack.text = StringGetter.Get("word/back");
+			TBtnExit.text = StringGetter.Get("word/leave");
 
 			TBtnBack.Clicked = Back_Clicked;
 			TBtnExit.Clicked = Exit_Clicked;
@@ -241,7 +240,7 @@ namespace Veltafen.Client.HandTalk.Controllers.StudyMode
 			var popup = AbstractPopup.Get<Popups.Confirm>();
 			// The lobby loads only when the first button of the confirm popup is pressed.
 			popup.Ok1Clicked += () => {SceneMng.Instance.LoadScene(SceneKind.Lobby);};
-			popup.Show(Popups.Confirm.BackgroundKind.DEFAULT, 
+			popup.Show(Popups.Confirm.BackgroundKind.Normal, 
 				true, StringGetter.Get("message/leave"), StringGetter.Get("word/confirm"));		
 		}
 	}

@@ -1,0 +1,63 @@
+// The engine's part that a Unity project keeps in its scenes and prefabs: which root classes each scene
+// name holds, which components sit beside each other, and what a scene links. Nothing here is game logic.
+using UnityEngine;
+using Veltafen.Client.HandTalk.Boards;
+using Veltafen.Client.HandTalk.Controllers.Misc;
+using Veltafen.Client.HandTalk.Managers;
+using Veltafen.Client.HandTalk.Popups;
+using Veltafen.Client.HandTalk.UIs;
+using Challenge = Veltafen.Client.HandTalk.Controllers.ChallengeMode;
+using Charge = Veltafen.Client.HandTalk.Controllers.ChargePage;
+using GameView = Veltafen.Client.HandTalk.Controllers.GameView;
+using Local = Veltafen.Client.HandTalk.Controllers.LocalMode;
+using My = Veltafen.Client.HandTalk.Controllers.MyPage;
+using Setting = Veltafen.Client.HandTalk.Controllers.SettingPage;
+using Study = Veltafen.Client.HandTalk.Controllers.StudyMode;
+
+namespace HandTalk.Host
+{
+    public static class Registry
+    {
+        public static void Register()
+        {
+            // The first scene.
+            Engine.RegisterScene("Main", typeof(GameMng), typeof(SceneMng), typeof(JobMng), typeof(DeviceMng), typeof(Bootstrap));
+
+            // SceneMng's scenes (FightMode has no code and is never loaded).
+            Engine.RegisterScene("Join2", typeof(Join2));
+            Engine.RegisterScene("Lobby", typeof(Lobby));
+            Engine.RegisterScene("ChallengeMode", typeof(Challenge.Controller), typeof(Challenge.Shortcut));
+            Engine.RegisterScene("StudyMode", typeof(Study.Controller), typeof(Study.Shortcut));
+            Engine.RegisterScene("LocalMode", typeof(Local.Controller), typeof(Local.Shortcut));
+            Engine.RegisterScene("GameView", typeof(GameView.Controller), typeof(GameView.Shortcut), typeof(Mother),
+                typeof(UserInfoControl), typeof(CameraController), typeof(SignBoard), typeof(GameInfoControl));
+
+            // AbstractPage's pages.
+            Engine.RegisterScene("Intro", typeof(Intro));
+            Engine.RegisterScene("SettingPage", typeof(Setting.Controller), typeof(Setting.Shortcut));
+            Engine.RegisterScene("ChargePage", typeof(Charge.Controller), typeof(Charge.Shortcut));
+            Engine.RegisterScene("MyPage", typeof(My.Controller));
+            Engine.RegisterScene("RefGame", typeof(RefGame));
+
+            // AbstractPopup's popups.
+            foreach (var popup in new[] { typeof(Confirm), typeof(ScrollText), typeof(FullText), typeof(ScrollList), typeof(LevelUp),
+                typeof(GameFinish), typeof(ChallengeTimeDetail), typeof(ChallengeLiveDetail), typeof(HelpSlide), typeof(Account),
+                typeof(UsePebble), typeof(ScriptDownloader), typeof(StudyScriptDetail), typeof(StudySavedDetail), typeof(ImageNotice),
+                typeof(TextCover), typeof(ServiceAgreement) })
+                Engine.RegisterScene(popup.Name, popup);
+
+            // Buttons, tabs and check boxes are widgets with a collider.
+            Engine.RegisterParts(typeof(TextButton), typeof(UISprite), typeof(BoxCollider));
+            Engine.RegisterParts(typeof(TabControl), typeof(UISprite), typeof(BoxCollider));
+            Engine.RegisterParts(typeof(CheckBox), typeof(UISprite), typeof(BoxCollider));
+            Engine.RegisterParts(typeof(AbstractListItem), typeof(UISprite));
+            Engine.RegisterParts(typeof(InputItem), "GbjContent", typeof(UIInput));
+
+            // Change handlers that the scenes wire.
+            Engine.RegisterLink<TabControl>(tab => tab.TglTab.onChange = tab.Selected);
+            Engine.RegisterLink<CheckBox>(box => box.TglBullet.onChange = box.OnChecked);
+            Engine.RegisterLink<Slider>(slider => slider.SldUISlider.onChange = slider.SetCurrentStep);
+            Engine.RegisterLink<GradeSelector>(grade => grade.PulBox1.onChange = grade.SelectedPrefix);
+        }
+    }
+}
