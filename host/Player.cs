@@ -102,9 +102,14 @@ namespace HandTalk.Host
             return text.ToString().TrimEnd();
         }
 
+        /// <summary>Object names from the root; a child whose name repeats among its siblings is shown by its index.</summary>
         static string PathOf(Transform t)
         {
-            return t.parent == null ? t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;
+            if (t.parent == null)
+                return t.gameObject.name;
+            var siblings = t.parent.Cast<Transform>().ToList();
+            bool repeats = siblings.Count(s => s.gameObject.name == t.gameObject.name) > 1;
+            return PathOf(t.parent) + "/" + (repeats ? siblings.IndexOf(t).ToString() : t.gameObject.name);
         }
 
         /// <summary>The live object that a dotted path names: a component type or object name, then members.</summary>
@@ -132,6 +137,8 @@ namespace HandTalk.Host
         static object Member(object target, string name)
         {
             var type = target.GetType();
+            if (int.TryParse(name, out int index))
+                return (target as GameObject ?? ((Component)target).gameObject).transform.GetChild(index).gameObject;
             var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public);
             if (field != null)
                 return field.GetValue(target);

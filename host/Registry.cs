@@ -25,9 +25,9 @@ namespace HandTalk.Host
 
             // SceneMng's scenes (FightMode has no code and is never loaded).
             Engine.RegisterScene("Join2", typeof(Join2));
-            Engine.RegisterScene("Lobby", typeof(Lobby));
-            Engine.RegisterScene("ChallengeMode", typeof(Challenge.Controller), typeof(Challenge.Shortcut));
-            Engine.RegisterScene("StudyMode", typeof(Study.Controller), typeof(Study.Shortcut));
+            Engine.RegisterScene("Lobby", typeof(Lobby), typeof(UserInfoControl));
+            Engine.RegisterScene("ChallengeMode", typeof(Challenge.Controller), typeof(Challenge.Shortcut), typeof(UserInfoControl));
+            Engine.RegisterScene("StudyMode", typeof(Study.Controller), typeof(Study.Shortcut), typeof(UserInfoControl));
             Engine.RegisterScene("LocalMode", typeof(Local.Controller), typeof(Local.Shortcut));
             Engine.RegisterScene("GameView", typeof(GameView.Controller), typeof(GameView.Shortcut), typeof(Mother),
                 typeof(UserInfoControl), typeof(CameraController), typeof(SignBoard), typeof(GameInfoControl));
@@ -53,7 +53,16 @@ namespace HandTalk.Host
             Engine.RegisterParts(typeof(AbstractListItem), typeof(UISprite));
             Engine.RegisterParts(typeof(InputItem), "GbjContent", typeof(UIInput));
 
-            // Change handlers that the scenes wire.
+            // The fight label sits on a button sprite with a collider.
+            Engine.RegisterParts(typeof(Lobby), typeof(UISprite), typeof(BoxCollider));
+
+            // Prefabs.
+            Engine.RegisterPrefab("Prefabs/UI/HelpImageItem", typeof(UI2DSprite));
+            Engine.RegisterPrefab("Prefabs/UI/PagerItem", typeof(UISprite));
+            Engine.RegisterPrefab("Prefabs/UI/PostItem", typeof(PostItem));
+
+            // Change handlers and tags that the scenes set.
+            Engine.RegisterLink<UserInfoControl>(info => info.gameObject.tag = "UserInfo");
             Engine.RegisterLink<TabControl>(tab => tab.TglTab.onChange = tab.Selected);
             Engine.RegisterLink<CheckBox>(box => box.TglBullet.onChange = box.OnChecked);
             Engine.RegisterLink<Slider>(slider => slider.SldUISlider.onChange = slider.SetCurrentStep);

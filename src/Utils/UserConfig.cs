@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -140,18 +141,21 @@ namespace Veltafen.Client.HandTalk.Utils
 
         #region Notice, Help
         /// <summary>
-        /// 그만보기로 선택한 공지사항 번호들
+        /// 오늘 그만보기로 선택한 공지사항 번호들 (날짜가 지나면 다시 보임)
         /// </summary>
         public static List<int> LoadCheckNotice()
         {
-            return PlayerPrefs.GetString(CHECK_NOTICE).Split(',').Where(s => s.Length > 0).Select(int.Parse).ToList();
+            var today = DateTime.Today.ToString("yyyyMMdd");
+            return PlayerPrefs.GetString(CHECK_NOTICE).Split(',').Where(s => s.EndsWith(":" + today))
+                .Select(s => int.Parse(s.Substring(0, s.IndexOf(':')))).ToList();
         }
 
         public static void SaveCheckNotice(int noticeNo)
         {
+            var today = DateTime.Today.ToString("yyyyMMdd");
             var list = LoadCheckNotice();
             list.Add(noticeNo);
-            PlayerPrefs.SetString(CHECK_NOTICE, string.Join(",", list));
+            PlayerPrefs.SetString(CHECK_NOTICE, string.Join(",", list.Select(no => no + ":" + today)));
         }
 
         /// <summary>
