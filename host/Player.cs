@@ -40,7 +40,7 @@ namespace HandTalk.Host
                     idle = 0;
                     System.Threading.Thread.Sleep(1);
                 }
-                else if (++idle >= 3 && frame >= 5)
+                else if (++idle >= 10)
                     break;
             }
         }

@@ -79,7 +79,7 @@ namespace UnityEngine
             links[typeof(T)] = c => link((T)c);
         }
 
-        /// <summary>Drops every object, coroutine and pending load, and resets time.</summary>
+        /// <summary>Drops every object, coroutine, pending load and read setting, and resets time, as a new process would.</summary>
         public static void Reset()
         {
             foreach (var go in Objects.ToList())
@@ -88,6 +88,7 @@ namespace UnityEngine
             loads.Clear();
             Errors.Clear();
             Input.Clear();
+            PlayerPrefs.Forget();
             HasQuit = false;
             Time.time = 0;
             Application.loadedLevelName = null;

@@ -149,6 +149,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Drops the values read, as a new process would.</summary>
+        internal static void Forget()
+        {
+            values = null;
+        }
+
         static string FilePath
         {
             get { return Path.Combine(Application.persistentDataPath, "playerprefs.txt"); }

@@ -1,27 +1,38 @@
 using System;
 using System.IO;
+using System.Reflection;
 using HandTalk.Host;
 using UnityEngine;
+using Veltafen.Client.HandTalk.DataAccess;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace HandTalk.Tests
 {
-    /// <summary>Starts the program as the host does, on a fresh data folder.</summary>
+    /// <summary>Starts the program as the host does. One data folder serves the test run, as one device's would.</summary>
     public static class Game
     {
-        public static Player Start(string dataPath = null)
+        static readonly string dataPath = Path.Combine(Path.GetTempPath(), "handtalk-tests", Environment.ProcessId.ToString());
+
+        /// <summary>Starts the program again on the data it has stored, like a new process would.</summary>
+        public static Player Start()
         {
-            Application.persistentDataPath = dataPath ?? NewDataPath();
+            Application.persistentDataPath = dataPath;
+            typeof(LocalRepository).GetField("matchList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(LocalRepository.Instance, null);
             var player = new Player();
             player.Boot();
             return player;
         }
 
-        public static string NewDataPath()
+        /// <summary>A device with nothing stored yet.</summary>
+        public static void Install()
         {
-            return Path.Combine(Path.GetTempPath(), "handtalk-tests", Guid.NewGuid().ToString("N"));
+            if (Directory.Exists(dataPath))
+                Directory.Delete(dataPath, true);
+            Directory.CreateDirectory(dataPath);
+            Application.persistentDataPath = dataPath;
+            Engine.Reset();
         }
     }
 }

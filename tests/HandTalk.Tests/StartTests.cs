@@ -10,6 +10,7 @@ namespace HandTalk.Tests
         [Fact]
         public void StartWithNoServerShowsTheNetworkPromptAndRetryTriesAgain()
         {
+            Game.Install();
             var player = Game.Start();
 
             var screen = player.Show();
