@@ -52,14 +52,31 @@ namespace HandTalk.Host
             Engine.RegisterParts(typeof(CheckBox), typeof(UISprite), typeof(BoxCollider));
             Engine.RegisterParts(typeof(AbstractListItem), typeof(UISprite));
             Engine.RegisterParts(typeof(InputItem), "GbjContent", typeof(UIInput));
+            Engine.RegisterParts(typeof(SignBoard), "LblTitle", typeof(TweenPosition), typeof(TweenPosition));
+            foreach (var box in new[] { "GbjOrdinalBox", "GbjATextBox", "GbjBTextBox" })
+                Engine.RegisterChildren(typeof(BarGraph), box, 4, typeof(UILabel));
+            foreach (var box in new[] { "GbjABox", "GbjBBox" })
+                Engine.RegisterChildren(typeof(BarGraph), box, 4, typeof(UISprite));
 
             // The fight label sits on a button sprite with a collider.
             Engine.RegisterParts(typeof(Lobby), typeof(UISprite), typeof(BoxCollider));
 
-            // Prefabs.
+            // Prefabs: list items, chart points, stones and sticks (hint markers are bare objects).
+            foreach (var item in new[] { typeof(PostItem), typeof(LocalItem), typeof(RankItem), typeof(ChallengeTimeItem), typeof(ChallengeLiveItem),
+                typeof(ContestCategoryItem), typeof(ContestScriptItem), typeof(ContestSavedItem), typeof(ChargeItem), typeof(CharacterItem) })
+                Engine.RegisterPrefab("Prefabs/UI/" + item.Name, item);
+            Engine.RegisterPrefab("Prefabs/UI/RankItemMine", typeof(RankItem));
+            Engine.RegisterPrefab("Prefabs/UI/FavoriteItem", typeof(CheckBox));
             Engine.RegisterPrefab("Prefabs/UI/HelpImageItem", typeof(UI2DSprite));
             Engine.RegisterPrefab("Prefabs/UI/PagerItem", typeof(UISprite));
-            Engine.RegisterPrefab("Prefabs/UI/PostItem", typeof(PostItem));
+            Engine.RegisterPrefab("Prefabs/UI/PointLabel", typeof(UILabel));
+            foreach (var point in new[] { "PointA", "PointB", "PointC" })
+                Engine.RegisterPrefab("Prefabs/UI/" + point, typeof(UISprite));
+            Engine.RegisterPrefab<Pebble_3D>("Prefabs/Game/pebble_b", p => p.IsBlack = true);
+            Engine.RegisterPrefab<Pebble_3D>("Prefabs/Game/pebble_w", p => p.IsBlack = false);
+            Engine.RegisterPrefab<Pebble_2D>("Prefabs/Game/pebble_b_2d", p => p.IsBlack = true);
+            Engine.RegisterPrefab<Pebble_2D>("Prefabs/Game/pebble_w_2d", p => p.IsBlack = false);
+            Engine.RegisterPrefab("Prefabs/Game/stick", typeof(Stick));
 
             // Change handlers and tags that the scenes set.
             Engine.RegisterLink<UserInfoControl>(info => info.gameObject.tag = "UserInfo");

@@ -19,8 +19,9 @@ namespace Veltafen.Server
 	/// Listens on http://127.0.0.1:PORT/. POST /service and /secure take {"id","proc","params"} and answer
 	/// a JSON array of rows (string columns); an error is one row {"ERROR_CODE":"n"}. All data lives in
 	/// <see cref="Tables"/> (users, posts, characters, notices, players, orders, ...), guarded by <see cref="Sync"/>.
+	/// pkgUser is here; pkgChallenge, pkgNotation and pkgStatistics are in the other GameServer.*.cs files.
 	/// </summary>
-	public class GameServer
+	public partial class GameServer
 	{
 		public const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 		const int VERSIONX = 1, USERCODEX = 2, SESSIONX = 3, NICKOVERLAP = 4, ALREADYMATCH = 5, EMAILOVERLAP = 6,
@@ -50,6 +51,7 @@ namespace Veltafen.Server
 				seedPath = Path.Combine(Path.GetDirectoryName(typeof(GameServer).Assembly.Location) ?? AppContext.BaseDirectory, "seed.json");
 			LoadSeed(File.ReadAllText(seedPath));
 			procs = UserProcedures();
+			foreach (var kv in ChallengeProcedures().Concat(NotationProcedures()).Concat(StatisticsProcedures())) procs[kv.Key] = kv.Value;
 			listener.Prefixes.Add(BaseUrl);
 		}
 
@@ -86,8 +88,10 @@ namespace Veltafen.Server
 					foreach (JsonProperty t in e.EnumerateObject())
 						Tables[t.Name] = t.Value.EnumerateArray().Select(r => r.EnumerateObject().ToDictionary(c => c.Name, c => Str(c.Value))).ToList();
 			}
-			foreach (string name in new[] { "users", "posts", "characters", "notices", "players", "orders" })
+			foreach (string name in new[] { "users", "posts", "characters", "notices", "players", "orders", "categories", "championships",
+				"saved", "nextChallenges", "timeMatches", "liveMatches", "challengeGames", "studyGames", "notations", "predictions" })
 				if (!Tables.ContainsKey(name)) Tables[name] = new List<Row>();
+			PrepareGames();
 		}
 
 		static string Str(JsonElement v)

@@ -14,9 +14,11 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
         static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
+        static readonly Dictionary<string, Action<GameObject>> prefabValues = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<Type, Type[]> parts = new Dictionary<Type, Type[]>();
         static readonly Dictionary<(Type, string), Type[]> fieldParts = new Dictionary<(Type, string), Type[]>();
         static readonly HashSet<(Type, string)> inactive = new HashSet<(Type, string)>();
+        static readonly Dictionary<(Type, string), (int, Type[])> fieldChildren = new Dictionary<(Type, string), (int, Type[])>();
         static readonly Dictionary<Type, Action<Component>> links = new Dictionary<Type, Action<Component>>();
         static readonly List<(string name, bool additive, AsyncOperation op)> loads = new List<(string, bool, AsyncOperation)>();
         static int building;
@@ -54,6 +56,13 @@ namespace UnityEngine
             prefabs[path] = types;
         }
 
+        /// <summary>Registers a prefab path whose root carries a component with the given serialized values.</summary>
+        public static void RegisterPrefab<T>(string path, Action<T> values) where T : Component
+        {
+            prefabs[path] = new[] { typeof(T) };
+            prefabValues[path] = go => values(go.GetComponent<T>());
+        }
+
         /// <summary>Registers the components that a scene puts beside a component of the type.</summary>
         public static void RegisterParts(Type component, params Type[] companions)
         {
@@ -64,6 +73,12 @@ namespace UnityEngine
         public static void RegisterParts(Type owner, string field, params Type[] companions)
         {
             fieldParts[(owner, field)] = companions;
+        }
+
+        /// <summary>Registers the children that a scene puts under the object of a component's field, each with the given components.</summary>
+        public static void RegisterChildren(Type owner, string field, int count, params Type[] types)
+        {
+            fieldChildren[(owner, field)] = (count, types);
         }
 
         /// <summary>Registers fields whose objects a scene keeps inactive until the code shows them.</summary>
@@ -110,6 +125,8 @@ namespace UnityEngine
             Objects.Remove(go);
             foreach (var t in types)
                 go.AddComponent(t);
+            if (prefabValues.TryGetValue(path, out var values))
+                values(go);
             return go;
         }
 
@@ -237,6 +254,9 @@ namespace UnityEngine
                     if (fieldParts.TryGetValue((type, f.Name), out var companions))
                         foreach (var t in companions)
                             go.AddComponent(t);
+                    if (fieldChildren.TryGetValue((type, f.Name), out var children))
+                        for (int i = 0; i < children.Item1; i++)
+                            new GameObject(i.ToString(), children.Item2).transform.parent = go.transform;
                     f.SetValue(c, ft == typeof(GameObject) ? go : ft == typeof(Transform) ? go.transform : (object)go.AddComponent(ft));
                 }
             foreach (var pair in links)

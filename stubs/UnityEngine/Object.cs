@@ -315,8 +315,17 @@ namespace UnityEngine
                     child.gameObject.Clone(copy.transform);
             foreach (var c in components)
                 if (!(c is Transform))
-                    copy.AddComponent(c.GetType());
+                    CopyValues(c, copy.AddComponent(c.GetType()));
             return copy;
+        }
+
+        /// <summary>Copies the serialized plain values (numbers, flags, texts) as the engine copies a prefab's.</summary>
+        static void CopyValues(Component from, Component to)
+        {
+            for (var type = from.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string)))
+                        f.SetValue(to, f.GetValue(from));
         }
 
         internal void DestroyNow()
