@@ -78,12 +78,45 @@ namespace HandTalk.Host
             Engine.RegisterPrefab<Pebble_2D>("Prefabs/Game/pebble_w_2d", p => p.IsBlack = false);
             Engine.RegisterPrefab("Prefabs/Game/stick", typeof(Stick));
 
+            // The game view shows only the view of the game's kind.
+            Engine.RegisterInactive(typeof(GameView.Controller), "CtrlNext", "CtrlTime", "CtrlLive", "CtrlWatchLive", "CtrlContest", "CtrlLocal");
+
+            // Tabs show their own view, one tab of a row at a time; the challenge scene's main and
+            // rank rows sit under their own objects.
+            Engine.RegisterLink<Challenge.Controller>(c =>
+            {
+                Tabs(1, c.GbjMain, (c.TabNext, c.NextView), (c.TabTime, c.TimeView), (c.TabLive, c.LiveView));
+                Tabs(2, c.GbjRank, (c.TabTotal, c.RankTotalView), (c.TabWeek, c.RankWeekView), (c.TabDay, c.RankDayView));
+            });
+            Engine.RegisterLink<Study.Controller>(c => Tabs(3, null, (c.TabCategory, c.CategoryView), (c.TabSearch, c.SearchView), (c.TabSave, c.SaveView)));
+            Engine.RegisterLink<Local.Controller>(c => Tabs(4, null, (c.TabSave, c.SaveView)));
+            Engine.RegisterLink<Setting.Controller>(c => Tabs(5, null, (c.TabOption, c.OptionView), (c.TabPersonal, c.PersonalView)));
+            Engine.RegisterLink<Charge.Controller>(c => Tabs(6, null, (c.TabPebble, c.PebbleView), (c.TabCharacter, c.CharacterView)));
+            Engine.RegisterLink<My.Controller>(c => Tabs(7, null, (c.TabMyInfo, c.InfoView)));
+
+            // The reference page's board is the 2D one.
+            Engine.RegisterLink<RefGame>(page => page.Board.IsReferenceMode = true);
+
             // Change handlers and tags that the scenes set.
             Engine.RegisterLink<UserInfoControl>(info => info.gameObject.tag = "UserInfo");
             Engine.RegisterLink<TabControl>(tab => tab.TglTab.onChange = tab.Selected);
             Engine.RegisterLink<CheckBox>(box => box.TglBullet.onChange = box.OnChecked);
             Engine.RegisterLink<Slider>(slider => slider.SldUISlider.onChange = slider.SetCurrentStep);
             Engine.RegisterLink<GradeSelector>(grade => grade.PulBox1.onChange = grade.SelectedPrefix);
+        }
+
+        static void Tabs(int group, GameObject row, params (TabControl tab, Component view)[] tabs)
+        {
+            foreach (var (tab, view) in tabs)
+            {
+                tab.TglTab.group = group;
+                tab.GbjContentView = view.gameObject;
+                if (row != null)
+                {
+                    tab.transform.parent = row.transform;
+                    view.transform.parent = row.transform;
+                }
+            }
         }
     }
 }
