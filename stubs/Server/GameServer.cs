@@ -216,7 +216,14 @@ namespace Veltafen.Server
 				return One("VIEW_STATISTICS_COUNT", u["VIEW_STATISTICS_COUNT"]);
 			});
 			p["pkgUser.ChangeSavedGameHint"] = WithUser((u, a) => { u["HINT"] = P(a, 1) == "1" ? "1" : "0"; return One("HINT", u["HINT"]); });
-			p["pkgUser.ChangeGCMFlag"] = WithUser((u, a) => { u["GCM_FLAG"] = P(a, 1) == "1" ? "1" : "0"; return Result(true); });
+			p["pkgUser.ChangeGCMFlag"] = WithUser((u, a) =>
+			{
+				// Notifications can only be switched on for a device that registered for them (a GCM id at login).
+				bool on = P(a, 1) == "1";
+				if (on && string.IsNullOrEmpty(u.GetValueOrDefault("GCM_ID"))) return Result(false);
+				u["GCM_FLAG"] = on ? "1" : "0";
+				return Result(true);
+			});
 			p["pkgUser.GetUserInformation"] = WithUser((u, a) => One("PEBBLE", u["PEBBLE"], "POINT", u["POINT"], "USER_LEVEL", u["USER_LEVEL"], "EXPERIENCE", u["EXPERIENCE"]));
 			p["pkgUser.GetPostCount"] = WithUser((u, a) => One("POST_COUNT", Posts(u).Count().ToString(CultureInfo.InvariantCulture)));
 			p["pkgUser.GetPostList"] = WithUser((u, a) => Posts(u).Select(x => R("POST_NO", x["POST_NO"],
@@ -311,8 +318,6 @@ namespace Veltafen.Server
 					Reply(ctx, 200, "image/png", BlankPng);
 				else if (method == "POST" && path == "/emailconfirm")
 					Reply(ctx, 200, "text/plain", EmailConfirm(ReadBody(req)));
-				else if (method == "GET" && path == "/emailconfirm/verify")
-					Reply(ctx, 200, "text/plain", EmailVerify(req.QueryString["usercode"], req.QueryString["email"]));
 				else if (method == "GET" && path == "/getip")
 					Reply(ctx, 200, "text/plain", req.RemoteEndPoint.Address.ToString());
 				else if (method == "POST" && (path == "/purchase" || path == "/purchaseios"))
@@ -354,7 +359,7 @@ namespace Veltafen.Server
 		}
 
 		/// <summary>Body like {'email':'..','username':'..','usercode':'..'} (quotes of either kind) or form fields.
-		/// Marks the address as waiting for confirmation; SUCCESS|left-today, or FULL when today's requests are used up.</summary>
+		/// Marks the address as waiting for confirmation; SUCCESS|requests-made-today, or FULL when today's requests are used up.</summary>
 		string EmailConfirm(string body)
 		{
 			var f = new Row();
@@ -382,20 +387,7 @@ namespace Veltafen.Server
 					u["EMAIL"] = email;
 					u["EMAIL_CONFIRM"] = "1";
 				}
-				return "SUCCESS|" + (limit - used).ToString(CultureInfo.InvariantCulture);
-			}
-		}
-
-		/// <summary>Stands in for the link in the confirmation mail: the waiting address becomes confirmed.</summary>
-		string EmailVerify(string code, string email)
-		{
-			lock (Sync)
-			{
-				Row u = UserByCode(code ?? "");
-				if (u == null || string.IsNullOrEmpty(u.GetValueOrDefault("EMAIL"))) return "FAILED";
-				if (!string.IsNullOrEmpty(email) && !string.Equals(u["EMAIL"], email, StringComparison.OrdinalIgnoreCase)) return "FAILED";
-				u["EMAIL_CONFIRM"] = "2";
-				return "SUCCESS";
+				return "SUCCESS|" + used.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
