@@ -52,11 +52,13 @@ namespace HandTalk.Host
             Engine.RegisterParts(typeof(CheckBox), typeof(UISprite), typeof(BoxCollider));
             Engine.RegisterParts(typeof(AbstractListItem), typeof(UISprite));
             Engine.RegisterParts(typeof(InputItem), "GbjContent", typeof(UIInput));
+            Engine.RegisterChildren(typeof(InputItem), "GbjContent", 1, typeof(UILabel));
             Engine.RegisterParts(typeof(SignBoard), "LblTitle", typeof(TweenPosition), typeof(TweenPosition));
             foreach (var box in new[] { "GbjOrdinalBox", "GbjATextBox", "GbjBTextBox" })
                 Engine.RegisterChildren(typeof(BarGraph), box, 4, typeof(UILabel));
             foreach (var box in new[] { "GbjABox", "GbjBBox" })
                 Engine.RegisterChildren(typeof(BarGraph), box, 4, typeof(UISprite));
+            Engine.RegisterParts(typeof(DrawStatisticsLine), "GbjLineA", typeof(UIWidget));
 
             // The fight label sits on a button sprite with a collider.
             Engine.RegisterParts(typeof(Lobby), typeof(UISprite), typeof(BoxCollider));
@@ -93,6 +95,9 @@ namespace HandTalk.Host
             Engine.RegisterLink<Setting.Controller>(c => Tabs(5, null, (c.TabOption, c.OptionView), (c.TabPersonal, c.PersonalView)));
             Engine.RegisterLink<Charge.Controller>(c => Tabs(6, null, (c.TabPebble, c.PebbleView), (c.TabCharacter, c.CharacterView)));
             Engine.RegisterLink<My.Controller>(c => Tabs(7, null, (c.TabMyInfo, c.InfoView)));
+
+            // The setting page's back and save bar sits inside the page, so it hides with the page.
+            Engine.RegisterLink<Setting.Shortcut>(bar => bar.transform.parent = bar.Control.transform);
 
             // The reference page's board is the 2D one.
             Engine.RegisterLink<RefGame>(page => page.Board.IsReferenceMode = true);
