@@ -22,20 +22,19 @@ namespace HandTalk.Host
             Settle();
         }
 
-        static bool Busy()
-        {
-            return Engine.Pending > 0 || !JobMng.IsDone() || (SceneMng.Instance != null && SceneMng.Instance.IsLoading);
-        }
-
-        /// <summary>Runs frames until the queued jobs, loads and the loading overlay are done.</summary>
+        /// <summary>Runs frames until the queued jobs, loads and the loading overlay are done; an overlay
+        /// that stays up with nothing under way (left up by an error) is waited for 20 game seconds.</summary>
         public void Settle()
         {
             var clock = Stopwatch.StartNew();
-            int idle = 0;
-            for (int frame = 0; !Engine.HasQuit && clock.Elapsed < TimeSpan.FromSeconds(60); frame++)
+            int idle = 0, overlayOnly = 0;
+            while (!Engine.HasQuit && clock.Elapsed < TimeSpan.FromSeconds(60))
             {
                 Engine.Frame();
-                if (Busy())
+                bool working = Engine.Pending > 0 || !JobMng.IsDone();
+                bool overlay = SceneMng.Instance != null && SceneMng.Instance.IsLoading;
+                overlayOnly = working || !overlay ? 0 : overlayOnly + 1;
+                if (working || (overlay && overlayOnly * Engine.Step < 20))
                 {
                     idle = 0;
                     System.Threading.Thread.Sleep(1);
