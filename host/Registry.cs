@@ -94,9 +94,10 @@ namespace HandTalk.Host
             Engine.RegisterLink<Charge.Controller>(c => Tabs(6, null, (c.TabPebble, c.PebbleView), (c.TabCharacter, c.CharacterView)));
             Engine.RegisterLink<My.Controller>(c => Tabs(7, null, (c.TabMyInfo, c.InfoView)));
 
-            // The charge page's shortcut bar sits under the page and shows and hides with it; a character row's
+            // A page's shortcut bar sits under the page and shows and hides with it; a character row's
             // price sits on its price back, its select label on the mark of an owned character.
             Engine.RegisterLink<Charge.Shortcut>(bar => bar.transform.parent = bar.Control.transform);
+            Engine.RegisterLink<Setting.Shortcut>(bar => bar.transform.parent = bar.Control.transform);
             Engine.RegisterLink<CharacterItem>(item =>
             {
                 item.LblPrice.transform.parent = item.GbjPriceBack.transform;

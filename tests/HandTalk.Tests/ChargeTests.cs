@@ -18,11 +18,12 @@ namespace HandTalk.Tests
     {
         const string Rows = "Controller.{0}.LsvView.GrdBox.{1}.";
 
-        /// <summary>A stored user who has seen the lobby's help and today's notices.</summary>
+        /// <summary>A stored user who has seen the help slides and today's notices.</summary>
         void Returning(string userCode)
         {
             Stored(userCode);
-            UserConfig.SaveHelpOpen(1, true);
+            for (int help = 1; help <= 3; help++)
+                UserConfig.SaveHelpOpen(help, true);
             foreach (var notice in Server.Tables["notices"])
                 UserConfig.SaveCheckNotice(int.Parse(notice["NOTICE_NO"]));
         }
@@ -154,6 +155,30 @@ namespace HandTalk.Tests
             Assert.False(Page.CharacterView.gameObject.activeInHierarchy);
             Assert.Equal("50", User("100002")["PEBBLE"]);
             Assert.Equal("1", User("100002")["UC_CHNO"]);
+        }
+
+        [Fact]
+        public void TheBackKeyClosesThePageLeavesTheScreenWaitsForPopupsAndQuitsInTheLobby()
+        {
+            Returning("100001");
+            var player = Start();
+            player.Do("Intro.DoorClicked");
+            player.Do("Lobby.ChallengeClicked");
+            player.Do("UserInfoControl.Fundage_Clicked");
+
+            // The page closes, and the challenge screen under it, which asks for the key too, asks to leave.
+            player.Do("key Escape");
+            Assert.False(Page.gameObject.activeSelf);
+            Assert.Equal(StringGetter.Get("message/leave"), Object.FindObjectOfType<Confirm>().LblDesc.text);
+
+            // While a popup is open the key does nothing.
+            player.Do("key Escape");
+            Assert.Single(Engine.AllObjects, o => o.activeInHierarchy && o.GetComponent<Confirm>() != null);
+            player.Do("Confirm.TBtn1.OnClicked");
+            Assert.Equal("Lobby", Application.loadedLevelName);
+
+            player.Do("key Escape");
+            Assert.True(Engine.HasQuit);
         }
     }
 }
