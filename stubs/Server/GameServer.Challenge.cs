@@ -27,7 +27,7 @@ namespace Veltafen.Server
 		Row CurrentNext(Row u)
 		{
 			Row last = null;
-			foreach (Row c in T("nextChallenges").Where(c => ParseDate(c["DATE"]) <= DateTime.Now).OrderBy(c => Num(c["GAME_ORDINAL"])))
+			foreach (Row c in T("nextChallenges").Where(c => ParseDate(c["DATE"]) <= Clock).OrderBy(c => Num(c["GAME_ORDINAL"])))
 			{
 				Row g = UserGame(u, "next", c["GAME_ORDINAL"]);
 				if (g == null) return NewGame(u, "next", c["GAME_ORDINAL"], "1");
@@ -126,7 +126,7 @@ namespace Veltafen.Server
 				if (!paid) return Error(CHARGEX);
 				if (g == null) g = NewGame(u, "live", P(a, 1), watch ? "3" : "1");
 				else if (!watch) g["GAME_INFORMATION"] = "1";
-				g["SYNCED_AT"] = S(DateTime.Now.Ticks);
+				g["SYNCED_AT"] = S(Clock.Ticks);
 				return MatchStart(g);
 			});
 			p["pkgChallenge.GetHint"] = WithGame((u, g, a) => Hints(NotationOf(Source(g)), I(a, 2)));
@@ -140,7 +140,8 @@ namespace Veltafen.Server
 					rows.Add(R("STATISTICS_ORDINAL", "0", "STATISTICS_X", "0", "STATISTICS_Y", "0", "STATISTICS_COUNT", "0", "STATISTICS_BEGINNER", "0",
 						"STATISTICS_AMATEUR", "0", "STATISTICS_PRO", "0", "PERCENTAGE_TOTAL", "0.0", "PERCENTAGE_BEGINNER", "0.0",
 						"PERCENTAGE_AMATEUR", "0.0", "PERCENTAGE_PRO", "0.0"));
-				rows[0]["NEXT_COUNT"] = S(NextCount(g, I(a, 2)));
+				// The next challenge asks after fetching the turn's move (GetPebble moved its progress on): the moves left after it.
+				rows[0]["NEXT_COUNT"] = S(NextCount(g, g["KIND"] == "next" ? (int)Num(g["PROGRESSED_TURN"]) : I(a, 2)));
 				rows[0]["MODIFIED_COUNT"] = S(Modified(g));
 				return rows;
 			});
@@ -200,7 +201,7 @@ namespace Veltafen.Server
 				var rows = new List<Row>();
 				if (g["KIND"] == "live" && Num(src["FIX_TURN"]) > 0 && Known(src) >= Num(src["FIX_AT"]))
 					rows = Script(Turns((int)Num(src["FIX_TURN"]), Known(src)), t => MoveOf(g, t));
-				g["SYNCED_AT"] = S(DateTime.Now.Ticks);
+				g["SYNCED_AT"] = S(Clock.Ticks);
 				return rows;
 			});
 			p["pkgChallenge.TakeoutPebble"] = WithUser((u, a) =>

@@ -18,6 +18,10 @@ namespace Veltafen.Server
 	public partial class GameServer
 	{
 		readonly DateTime started = DateTime.Now;
+		/// <summary>How far the server's clock runs ahead of real time: a test moves timed and live matches on by adding to it.</summary>
+		public TimeSpan Ahead;
+		/// <summary>The clock that timed and live matches and their corrections run on.</summary>
+		DateTime Clock { get { return DateTime.Now + Ahead; } }
 		readonly Dictionary<string, List<int[]>> moveCache = new Dictionary<string, List<int[]>>();
 
 		static string S(long v) { return v.ToString(CultureInfo.InvariantCulture); }
@@ -131,7 +135,7 @@ namespace Veltafen.Server
 		/// <summary>Moves of a timed or live match known now: move t becomes known at start + t * interval.</summary>
 		int Known(Row m)
 		{
-			double moves = Math.Floor((DateTime.Now - StartOf(m)).TotalSeconds / Interval(m));
+			double moves = Math.Floor((Clock - StartOf(m)).TotalSeconds / Interval(m));
 			return (int)Math.Max(0, Math.Min(LastTurn(NotationOf(m)), moves));
 		}
 
@@ -155,7 +159,7 @@ namespace Veltafen.Server
 			Row src = Source(g);
 			if (g["KIND"] != "live" || Num(src["FIX_TURN"]) <= 0) return 0;
 			DateTime fix = StartOf(src).AddSeconds(Interval(src) * (double)Num(src["FIX_AT"]));
-			return fix.Ticks > Num(g["SYNCED_AT"]) && fix <= DateTime.Now ? 1 : 0;
+			return fix.Ticks > Num(g["SYNCED_AT"]) && fix <= Clock ? 1 : 0;
 		}
 
 		/// <summary>Moves ready to fetch from the turn on; 0 = not known yet (wait); -1 = the game is over.</summary>
@@ -179,7 +183,7 @@ namespace Veltafen.Server
 		Row NewGame(Row u, string kind, string reference, string information)
 		{
 			Row g = R("GAME_NO", NewGameNo(), "USER_CODE", u["USER_CODE"], "KIND", kind, "REF", reference, "PROGRESSED_TURN", "0",
-				"PEBBLE_COLOR", "", "GAME_INFORMATION", information, "ENDED", "0", "DATE", Now(), "SYNCED_AT", S(DateTime.Now.Ticks));
+				"PEBBLE_COLOR", "", "GAME_INFORMATION", information, "ENDED", "0", "DATE", Now(), "SYNCED_AT", S(Clock.Ticks));
 			T("challengeGames").Add(g);
 			return g;
 		}
