@@ -65,7 +65,7 @@ namespace HandTalk.Host
             foreach (var item in new[] { typeof(PostItem), typeof(LocalItem), typeof(RankItem), typeof(ChallengeTimeItem), typeof(ChallengeLiveItem),
                 typeof(ContestCategoryItem), typeof(ContestScriptItem), typeof(ContestSavedItem), typeof(ChargeItem), typeof(CharacterItem) })
                 Engine.RegisterPrefab("Prefabs/UI/" + item.Name, item);
-            Engine.RegisterPrefab("Prefabs/UI/RankItemMine", typeof(RankItem));
+            Engine.RegisterPrefab<RankItem>("Prefabs/UI/RankItemMine", item => item.gameObject.tag = "Mine");   // the player's own, marked row
             Engine.RegisterPrefab("Prefabs/UI/FavoriteItem", typeof(CheckBox));
             Engine.RegisterPrefab("Prefabs/UI/HelpImageItem", typeof(UI2DSprite));
             Engine.RegisterPrefab("Prefabs/UI/PagerItem", typeof(UISprite));
@@ -94,6 +94,26 @@ namespace HandTalk.Host
             Engine.RegisterLink<Charge.Controller>(c => Tabs(6, null, (c.TabPebble, c.PebbleView), (c.TabCharacter, c.CharacterView)));
             Engine.RegisterLink<My.Controller>(c => Tabs(7, null, (c.TabMyInfo, c.InfoView)));
 
+            // The challenge scene: the next challenge's start controls sit under its ready-set group and the set-up game's
+            // turn and colour under its onset group; its colour choices and each ranking's modes are one toggle group each,
+            // all colours on at first; list rows keep their state icons as named children.
+            Engine.RegisterLink<Challenge.NextView>(view =>
+            {
+                foreach (var part in new Component[] { view.LblTurnMessage, view.LblColorMessage, view.SldTurn, view.RdoAll, view.RdoBlack, view.RdoWhite })
+                    part.transform.parent = view.GbjReadySet.transform;
+                foreach (var part in new GameObject[] { view.LblCurrentTurn.gameObject, view.IconBlackOn, view.IconWhiteOn, view.IconBothOn })
+                    part.transform.parent = view.GbjOnset.transform;
+                Group(8, view.RdoAll, view.RdoBlack, view.RdoWhite);
+                view.RdoAll.Selected = true;
+            });
+            Engine.RegisterLink<Challenge.RankDayView>(view => Group(9, view.TgbPoint, view.TgbPredict, view.TgbCombo));
+            Engine.RegisterLink<Challenge.RankWeekView>(view => Group(10, view.TgbPoint, view.TgbPredict, view.TgbCombo));
+            Engine.RegisterLink<Challenge.RankTotalView>(view => Group(11, view.TgbPoint, view.TgbPredict, view.TgbCombo));
+            Engine.RegisterInactive(typeof(ChallengeTimeItem), "LblEnterable", "LblConfirm");
+            Engine.RegisterInactive(typeof(ChallengeLiveItem), "LblEnterable", "LblConfirm");
+            Engine.RegisterLink<ChallengeTimeItem>(item => Children(item.GbjIcons, "game", "finish", "ready"));
+            Engine.RegisterLink<ChallengeLiveItem>(item => Children(item.GbjIcons, "game", "finish", "ready"));
+
             // The reference page's board is the 2D one.
             Engine.RegisterLink<RefGame>(page => page.Board.IsReferenceMode = true);
 
@@ -103,6 +123,18 @@ namespace HandTalk.Host
             Engine.RegisterLink<CheckBox>(box => box.TglBullet.onChange = box.OnChecked);
             Engine.RegisterLink<Slider>(slider => slider.SldUISlider.onChange = slider.SetCurrentStep);
             Engine.RegisterLink<GradeSelector>(grade => grade.PulBox1.onChange = grade.SelectedPrefix);
+        }
+
+        static void Group(int group, params CheckBox[] boxes)
+        {
+            foreach (var box in boxes)
+                box.TglBullet.group = group;
+        }
+
+        static void Children(GameObject parent, params string[] names)
+        {
+            foreach (var name in names)
+                new GameObject(name).transform.parent = parent.transform;
         }
 
         static void Tabs(int group, GameObject row, params (TabControl tab, Component view)[] tabs)
