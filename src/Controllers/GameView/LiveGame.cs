@@ -847,13 +847,18 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             LogMng.Log("back! " + key);
             if (Board.PebbleObjects.ContainsKey(key))
             {
-                // Stones whose DeadOrder points at the removed move are put back on the board and
-                // their DeadOrder is cleared. This undoes the captures that move made.
+                // Stones whose DeadOrder points at the removed move are put back on the board, their
+                // DeadOrder is cleared and their colour's capture count goes down by one. This undoes
+                // the captures that move made.
                 var revers = Board.PebbleObjects.Where(w => w.Value.DeadOrder == key);
                 foreach (var kv in revers)
                 {
                     Board.AttachPebbleObject(kv.Key);
                     kv.Value.DeadOrder = 0;
+                    if (kv.Value.CurrentSequence.Color == PebbleColor.White)
+                        Board.WCountOfTaken--;
+                    else
+                        Board.BCountOfTaken--;
                 }
 
                 Board.DetachPebbleObject(key);

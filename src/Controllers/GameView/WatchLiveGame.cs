@@ -883,7 +883,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             var turn = order;
             LogMng.Log("back! " + turn);
             // The stone of this order is taken off, and the stones it captured (DeadOrder equal to
-            // the order) are put back.
+            // the order) are put back, each lowering its colour's capture count.
             if (Board.PebbleObjects.ContainsKey(turn))
             {
                 var items = Board.PebbleObjects.Where(a => a.Value.DeadOrder == turn);
@@ -893,6 +893,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
                     Board.AttachPebbleObject(item.Key);
                     // Resetting DeadOrder to 0 marks these stones as not captured.
                     item.Value.DeadOrder = 0;
+                    if (item.Value.CurrentSequence.Color == PebbleColor.White)
+                        Board.WCountOfTaken--;
+                    else
+                        Board.BCountOfTaken--;
                 }
                 Board.DetachPebbleObject(turn);
                 Board.ResetPebbleObject(turn);
