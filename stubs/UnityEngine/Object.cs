@@ -202,15 +202,17 @@ namespace UnityEngine
 
         void Activated()
         {
+            // An Awake that hides its own object (a popup starts hidden) leaves the rest of the
+            // hierarchy asleep until it is shown, as in the engine.
             foreach (var c in components.ToList())
-                if (c is MonoBehaviour mb)
+                if (c is MonoBehaviour mb && activeInHierarchy)
                 {
                     mb.Awaken();
-                    if (mb.enabled)
+                    if (mb.enabled && activeInHierarchy)
                         mb.Call("OnEnable");
                 }
             foreach (var child in transform.children.ToList())
-                if (child.gameObject.activeSelf)
+                if (child.gameObject.activeSelf && activeInHierarchy)
                     child.gameObject.Activated();
         }
 
