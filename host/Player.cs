@@ -194,6 +194,11 @@ namespace HandTalk.Host
                 return value;
             if (type.IsEnum)
                 return Enum.Parse(type, value);
+            if (type == typeof(Vector3))
+            {
+                var xyz = value.Trim('(', ')', ' ').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                return new Vector3(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0);
+            }
             var inner = Nullable.GetUnderlyingType(type);
             if (inner != null)
                 return value == "null" ? null : Convert(value, inner);

@@ -80,6 +80,8 @@ namespace HandTalk.Host
 
             // The game view shows only the view of the game's kind.
             Engine.RegisterInactive(typeof(GameView.Controller), "CtrlNext", "CtrlTime", "CtrlLive", "CtrlWatchLive", "CtrlContest", "CtrlLocal");
+            // The study scene's tab views start hidden; the controller's Start shows the first tab's view.
+            Engine.RegisterInactive(typeof(Study.Controller), "CategoryView", "SearchView", "SaveView");
 
             // Tabs show their own view, one tab of a row at a time; the challenge scene's main and
             // rank rows sit under their own objects.
@@ -96,6 +98,9 @@ namespace HandTalk.Host
 
             // The reference page's board is the 2D one.
             Engine.RegisterLink<RefGame>(page => page.Board.IsReferenceMode = true);
+
+            // A list's grid of rows sits inside its scroll view, which measures the rows against its panel.
+            Engine.RegisterLink<ListView>(list => list.GrdBox.transform.parent = list.ScvView.transform);
 
             // Change handlers and tags that the scenes set.
             Engine.RegisterLink<UserInfoControl>(info => info.gameObject.tag = "UserInfo");
