@@ -264,23 +264,23 @@ namespace HandTalk.Tests
             player.Do("Shortcut.TBtnStatistics.OnClicked");
             var screen = player.Show();
             Assert.Contains("RankDayView/LblPopulation: 2", screen);
-            Assert.Contains("RankDayView/LsvView/GrdBox/1/LblPlayer: 10k Lee", screen);
-            Assert.Contains("RankDayView/LsvView/GrdBox/2/LblPlayer: 2d Kim", screen);
-            Assert.Contains("RankDayView/LsvView/GrdBox/2/LblPoint: 10" + StringGetter.Get("word/point"), screen);
+            Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/1/LblPlayer: 10k Lee", screen);
+            Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/2/LblPlayer: 2d Kim", screen);
+            Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/2/LblPoint: 10" + StringGetter.Get("word/point"), screen);
             Assert.Equal(new[] { "2" }, Object.FindObjectOfType<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankDayView>()
                 .LsvView.GrdBox.gameObject.GetComponentsInChildren<RankItem>().Where(r => r.gameObject.tag == "Mine").Select(r => r.gameObject.name));
 
             player.Do("RankDayView.TgbPredict.Selected = true");
-            Assert.Contains("RankDayView/LsvView/GrdBox/2/LblPoint: 33.3%", player.Show());
+            Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/2/LblPoint: 33.3%", player.Show());
             Assert.Equal(2, Object.FindObjectOfType<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankDayView>().LsvView.GrdBox.transform.childCount);
 
             player.Do("Controller.TabWeek.TglTab.value = true");
-            Assert.Contains("RankWeekView/LsvView/GrdBox/1/LblPlayer: 2d Kim", player.Show());
+            Assert.Contains("RankWeekView/LsvView/ScvView/GrdBox/1/LblPlayer: 2d Kim", player.Show());
             player.Do("Controller.TabTotal.TglTab.value = true");
             player.Do("RankTotalView.TgbCombo.Selected = true");
             screen = player.Show();
             Assert.Contains("RankTotalView/LblPopulation: 3", screen);
-            Assert.Contains("RankTotalView/LsvView/GrdBox/3/LblPoint: 4" + StringGetter.Get("word/count2"), screen);
+            Assert.Contains("RankTotalView/LsvView/ScvView/GrdBox/3/LblPoint: 4" + StringGetter.Get("word/count2"), screen);
             Assert.Equal(3, Object.FindObjectOfType<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankTotalView>().LsvView.GrdBox.transform.childCount);
 
             player.Do("Shortcut.TBtnBack.OnClicked");
