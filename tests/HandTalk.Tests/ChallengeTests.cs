@@ -21,13 +21,7 @@ namespace HandTalk.Tests
         /// <summary>The user's challenge scene, with the help slides and notices seen already (unless help is left out).</summary>
         HandTalk.Host.Player Challenge(string user, params int[] helps)
         {
-            Stored(user);
-            foreach (var help in helps.Length > 0 ? helps : new[] { 1, 2, 3 })
-                UserConfig.SaveHelpOpen(help, true);
-            var player = Start();
-            player.Do("Intro.DoorClicked");
-            while (Object.FindObjectOfType<ImageNotice>() != null)
-                player.Do("ImageNotice.Close");
+            var player = Lobby(user, helps);
             player.Do("Lobby.ChallengeClicked");
             return player;
         }

@@ -32,6 +32,19 @@ namespace HandTalk.Tests
                 Veltafen.Client.HandTalk.Utils.UserConfig.SaveUserCode(userCode);
         }
 
+        /// <summary>The stored user logs in with the help slides seen (all three unless some are given) and the lobby's notices closed.</summary>
+        protected HandTalk.Host.Player Lobby(string code, params int[] helpsSeen)
+        {
+            Stored(code);
+            foreach (var help in helpsSeen.Length > 0 ? helpsSeen : new[] { 1, 2, 3 })
+                Veltafen.Client.HandTalk.Utils.UserConfig.SaveHelpOpen(help, true);
+            var player = Start();
+            player.Do("Intro.DoorClicked");
+            while (UnityEngine.Object.FindObjectOfType<Veltafen.Client.HandTalk.Popups.ImageNotice>() != null)
+                player.Do("ImageNotice.Close");
+            return player;
+        }
+
         protected System.Collections.Generic.Dictionary<string, string> User(string code)
         {
             return Server.Tables["users"].Find(u => u["USER_CODE"] == code);

@@ -16,19 +16,6 @@ namespace HandTalk.Tests
     /// <summary>The settings page (options, personal, e-mail, logout and dropout) and my page.</summary>
     public class SettingTests : ServerTest
     {
-        /// <summary>The stored user logs in and the lobby's notices are closed (help already seen).</summary>
-        HandTalk.Host.Player Lobby(string code)
-        {
-            Stored(code);
-            for (int help = 1; help <= 3; help++)
-                UserConfig.SaveHelpOpen(help, true);
-            var player = Start();
-            player.Do("Intro.DoorClicked");
-            while (Object.FindObjectOfType<ImageNotice>() != null)
-                player.Do("ImageNotice.Close");
-            return player;
-        }
-
         HandTalk.Host.Player Personal(string code)
         {
             var player = Lobby(code);

@@ -23,13 +23,7 @@ namespace HandTalk.Tests
         /// <summary>The user logs in (help slides seen, notices closed) and opens study mode.</summary>
         HandTalk.Host.Player OpenStudy(string user)
         {
-            Stored(user);
-            for (int help = 1; help <= 3; help++)
-                UserConfig.SaveHelpOpen(help, true);
-            var player = Start();
-            player.Do("Intro.DoorClicked");
-            while (Object.FindObjectOfType<ImageNotice>() != null)
-                player.Do("ImageNotice.Close");
+            var player = Lobby(user);
             player.Do("Lobby.StudyClicked");
             return player;
         }
