@@ -52,7 +52,7 @@ namespace HandTalk.Host
             Settle();
         }
 
-        /// <summary>One typed line: `show`, `wait N`, `key Escape`, `path = value`, or a method path with optional (args).</summary>
+        /// <summary>One typed line: `show`, `wait N`, `key Escape`, `tap PATH x,y`, `path = value`, or a method path with optional (args).</summary>
         public string Do(string line)
         {
             string result = string.Empty;
@@ -66,8 +66,11 @@ namespace HandTalk.Host
                     Wait(float.Parse(wait.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture));
                     return result;
                 }
+                var tap = Regex.Match(line, @"^tap\s+([\w.]+)\s+(\S+)$");
                 if (line.StartsWith("key "))
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), line.Substring(4).Trim()));
+                else if (tap.Success)
+                    Tap(tap.Groups[1].Value, (Vector3)Convert(tap.Groups[2].Value, typeof(Vector3)));
                 else
                 {
                     var set = Regex.Match(line, @"^([\w.]+)\s*=\s*(.*)$");
@@ -148,6 +151,20 @@ namespace HandTalk.Host
                 return go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == name)
                     ?? (object)go.transform.Find(name)?.gameObject;
             throw new MissingMemberException(type.Name, name);
+        }
+
+        /// <summary>A tap at a point in an object's local space, over its collider: an object on the UI layer is what
+        /// the UI camera hovers, any other is hit by the main camera's ray. The button goes down on one frame, up on the next.</summary>
+        void Tap(string path, Vector3 local)
+        {
+            var parts = path.Split('.');
+            var target = Resolve(parts, parts.Length);
+            var go = target as GameObject ?? ((Component)target).gameObject;
+            UICamera.hoveredObject = go.layer == Registry.UILayer ? go : null;
+            Input.Tap(go.GetComponent<Collider>(), go.transform.position + local);
+            Engine.Frame();
+            Engine.Frame();
+            UICamera.hoveredObject = null;
         }
 
         void Assign(string path, string value)

@@ -18,6 +18,9 @@ namespace HandTalk.Host
 {
     public static class Registry
     {
+        /// <summary>The layer of the objects that the UI camera sees.</summary>
+        public const int UILayer = 5;
+
         public static void Register()
         {
             // The first scene.
@@ -108,6 +111,14 @@ namespace HandTalk.Host
                 item.LblSelectable.transform.parent = item.GbjCurrent.transform;
             });
 
+            // A record's two price labels sit under their price group, which the detail dims for a free record.
+            Engine.RegisterLink<StudyScriptDetail>(detail =>
+            {
+                var group = new GameObject("GbjPrice", typeof(UIWidget));
+                group.transform.parent = detail.transform;
+                detail.LblPrice.transform.parent = detail.LblPriceSub.transform.parent = group.transform;
+            });
+
             // The challenge scene: the next challenge's start controls sit under its ready-set group and the set-up game's
             // turn and colour under its onset group; its colour choices and each ranking's modes are one toggle group each,
             // all colours on at first; list rows keep their state icons as named children.
@@ -128,14 +139,37 @@ namespace HandTalk.Host
             Engine.RegisterLink<ChallengeTimeItem>(item => Children(item.GbjIcons, "game", "finish", "ready"));
             Engine.RegisterLink<ChallengeLiveItem>(item => Children(item.GbjIcons, "game", "finish", "ready"));
 
-            // The reference page's board is the 2D one.
-            Engine.RegisterLink<RefGame>(page => page.Board.IsReferenceMode = true);
+            // A board takes taps on its receiver's collider; the reference page's board is the 2D one, under the UI camera.
+            // The reference board has no user bar of its own (the game view's stays above it): a board's user bar that the
+            // scene does not share with it stays hidden.
+            Engine.RegisterParts(typeof(Mother), "BrdReceiver", typeof(BoxCollider));
+            Engine.RegisterInactive(typeof(Mother), "CtlUser");
+            Engine.RegisterLink<RefGame>(page =>
+            {
+                page.Board.IsReferenceMode = true;
+                page.Board.BrdReceiver.gameObject.layer = UILayer;
+            });
+
+            // The help pages' grid sits inside the scroll view and centres it on a page; the view's panel is a page's size.
+            Engine.RegisterParts(typeof(HelpSlide), "GrdView", typeof(UICenterOnChild));
+            Engine.RegisterLink<HelpSlide>(help =>
+            {
+                help.GrdView.transform.parent = help.ScrView.transform;
+                help.ScrView.panel.width = 720;
+                help.ScrView.panel.height = 1280;
+            });
 
             // A list's grid of rows sits inside its scroll view, which measures the rows against its panel.
             Engine.RegisterLink<ListView>(list => list.GrdBox.transform.parent = list.ScvView.transform);
 
             // Change handlers and tags that the scenes set.
-            Engine.RegisterLink<UserInfoControl>(info => info.gameObject.tag = "UserInfo");
+            Engine.RegisterLink<UserInfoControl>(info =>
+            {
+                info.gameObject.tag = "UserInfo";
+                // The user bar's pebbles and experience sit under the groups that an offline screen hides.
+                info.LblFundage.transform.parent = info.GbjFundage.transform;
+                info.LblExp.transform.parent = info.GbjExp.transform;
+            });
             Engine.RegisterLink<TabControl>(tab => tab.TglTab.onChange = tab.Selected);
             Engine.RegisterLink<CheckBox>(box => box.TglBullet.onChange = box.OnChecked);
             Engine.RegisterLink<Slider>(slider => slider.SldUISlider.onChange = slider.SetCurrentStep);

@@ -1,6 +1,6 @@
 // Stand-in for NGUI 3's controls (UITextList, UIGrid, UIToggle, UIProgressBar, UISlider, UIScrollBar,
 // UIPopupList, UIInput, UICenterOnChild, UIScrollView, UICamera): they hold their values; nothing draws,
-// and no touch or drag reaches them.
+// and no touch reaches them; a scroll view whose drag the host ends centres on a child where one serves it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -187,7 +187,28 @@ public class UIInput : MonoBehaviour
 
 public class UICenterOnChild : MonoBehaviour
 {
+    UIScrollView scrollView;
+
     public GameObject centeredObject { get; private set; }
+
+    /// <summary>Serves the scroll view above it: when a drag on the view ends, it centres on a child.</summary>
+    void Awake()
+    {
+        scrollView = gameObject.GetComponentInParent<UIScrollView>();
+        if (scrollView)
+        {
+            scrollView.centerOnChild = this;
+            scrollView.onDragFinished += dragFinished;
+        }
+    }
+
+    /// <summary>Centres on the nearest child; the content coasts there, which the view reports as it moves.</summary>
+    void dragFinished()
+    {
+        Recenter();
+        if (scrollView.onMomentumMove != null)
+            scrollView.onMomentumMove();
+    }
 
     /// <summary>Picks the active child nearest the centre of the panel above (or of this object).</summary>
     public void Recenter()
@@ -222,9 +243,11 @@ public class UIScrollView : MonoBehaviour
     public bool disableDragIfFits;
     public UIProgressBar horizontalScrollBar;
     public UIProgressBar verticalScrollBar;
-    public UICenterOnChild centerOnChild;
 
-    /// <summary>Raised when a drag ends and while the content coasts; no drag reaches the stand-in.</summary>
+    /// <summary>The UICenterOnChild below that serves the view, if any: it sets itself.</summary>
+    public UICenterOnChild centerOnChild { get; internal set; }
+
+    /// <summary>Raised when a drag ends and while the content coasts; the host ends a typed drag.</summary>
     public OnDragNotification onDragFinished;
     public OnDragNotification onMomentumMove;
 

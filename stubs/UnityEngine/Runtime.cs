@@ -58,21 +58,36 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
     }
 
-    /// <summary>Returns nothing unless the host or a test feeds it; fed keys last one frame.</summary>
+    /// <summary>Returns nothing unless the host or a test feeds it; fed keys last one frame, a tap two.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        static int tapFrames;
 
         public static Vector3 mousePosition { get; set; }
+
+        /// <summary>The collider under a tap while the tap lasts.</summary>
+        internal static Collider Touched { get; private set; }
 
         public static void PressKey(KeyCode key)
         {
             keys.Add(key);
         }
 
+        /// <summary>A touch on a collider at a world point (the screen's point here): the button goes down on the next
+        /// frame and up on the one after, then the touch ends.</summary>
+        public static void Tap(Collider collider, Vector3 point)
+        {
+            Touched = collider;
+            mousePosition = point;
+            tapFrames = 2;
+        }
+
         internal static void Clear()
         {
             keys.Clear();
+            if (tapFrames > 0 && --tapFrames == 0)
+                Touched = null;
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -82,12 +97,12 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return button == 0 && tapFrames == 2;
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return button == 0 && tapFrames == 1;
         }
     }
 
@@ -325,15 +340,12 @@ namespace UnityEngine
 
     public class BoxCollider : Collider { }
 
-    /// <summary>Nothing is hit unless a test feeds a hit.</summary>
+    /// <summary>A ray from the pointer hits the collider under a tap, at the pointer's point; nothing else is hit.</summary>
     public static class Physics
     {
-        public static RaycastHit? NextHit { get; set; }
-
         public static bool Raycast(Ray ray, out RaycastHit hit)
         {
-            hit = NextHit ?? default(RaycastHit);
-            NextHit = null;
+            hit = Input.Touched ? new RaycastHit { collider = Input.Touched, point = ray.origin } : default(RaycastHit);
             return hit.collider != null;
         }
 

@@ -152,12 +152,19 @@ namespace HandTalk.Tests
             Assert.Equal(8, placed());
 
             // Black's try at 2,1 takes the white stone at 1,1, as move 9 does on the main board.
-            reference.ForceMoveCursor(2, 1);
+            player.Do(Game.Tap("RefGame.Board.BrdReceiver", reference.Coordinates[2, 1]));
             player.Do("RefGame.TBtnOk.OnClicked");
             Assert.Equal(PebbleColor.Black, reference.PebbleObjects[9].CurrentSequence.Color);
             Assert.Equal(9, reference.PebbleObjects[8].DeadOrder);
             Assert.Equal(8, placed());
             Assert.Equal(3, Point(reference, 1, 1));   // taken, and white may not retake at once
+
+            // A tap on the ko retake leaves the cursor on the nearest allowed point (0,0 would be suicide).
+            player.Do(Game.Tap("RefGame.Board.BrdReceiver", reference.Coordinates[1, 1]));
+            player.Do("RefGame.TBtnOk.OnClicked");
+            var retake = reference.PebbleObjects[10].CurrentSequence;
+            Assert.Equal((PebbleColor.White, 0, 2), (retake.Color, retake.CoorX, retake.CoorY));
+            Assert.Equal(0, Point(reference, 1, 1));
 
             player.Do("RefGame.TBtnRest.OnClicked");
             Assert.Equal(8, placed());

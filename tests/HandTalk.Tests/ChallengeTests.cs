@@ -41,10 +41,10 @@ namespace HandTalk.Tests
             return Engine.AllObjects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Stick>()).ToList();
         }
 
-        /// <summary>Places the cursor and presses Predict, as a tap on the board and the button would.</summary>
+        /// <summary>Taps the board's point and presses Predict.</summary>
         static void Predict(HandTalk.Host.Player player, int x, int y)
         {
-            Board.ForceMoveCursor(x, y);
+            player.Do(Game.Tap("Mother.BrdReceiver", Board.Coordinates[x, y]));
             player.Do("Shortcut.TBtnOk.OnClicked");
         }
 

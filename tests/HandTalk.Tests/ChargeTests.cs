@@ -131,7 +131,7 @@ namespace HandTalk.Tests
             Assert.Equal("3", User("100001")["UC_CHNO"]);
             Assert.Equal("300", User("100001")["PEBBLE"]);
             screen = player.Show();
-            Assert.Contains("UserInfoControl/LblFundage: 300", screen);
+            Assert.Contains("UserInfoControl/GbjFundage/LblFundage: 300", screen);
             Assert.DoesNotContain("GrdBox/2/GbjPriceBack", screen);
             Assert.Empty(Engine.Errors);
         }

@@ -25,6 +25,12 @@ namespace HandTalk.Tests
             return player;
         }
 
+        /// <summary>The typed line that taps a board's point, given in its receiver's space.</summary>
+        public static string Tap(string receiver, Vector2 point)
+        {
+            return FormattableString.Invariant($"tap {receiver} {point.x},{point.y}");
+        }
+
         /// <summary>A device with nothing stored yet.</summary>
         public static void Install()
         {

@@ -175,19 +175,36 @@ namespace HandTalk.Tests
         }
 
         [Fact]
+        public void AFreeNotationOpensDimmedAndIsSavedForNoPebbles()
+        {
+            var player = OpenStudy("100001");
+            Tap(player, Category, "Recent games");
+            Tap(player, Category, "Korean League round 1");
+            Assert.Equal(0.5f, Object.FindObjectOfType<StudyScriptDetail>().LblPrice.parent.alpha);
+            player.Do("StudyScriptDetail.BtnSave.OnClicked");
+            player.Do("UsePebble.TBtnOk.OnClicked");
+            player.Do("Confirm.TBtn1.OnClicked");
+
+            Assert.Equal("500", User("100001")["PEBBLE"]);
+            player.Do("Controller.TabSave.TglTab.value = true");
+            Assert.Equal("Korean League round 1", Rows(player, Save)[0]);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void BuyingANotationPaysItsPriceSavesItForReplayAndShowsItSaved()
         {
             var player = OpenStudy("100001");
             Tap(player, Category, "Title matches");
             Tap(player, Category, "12th Spring Cup final, game 2");
-            Assert.Contains("StudyScriptDetail/LblPrice: 20", player.Show());
+            Assert.Contains("StudyScriptDetail/GbjPrice/LblPrice: 20", player.Show());
             player.Do("StudyScriptDetail.BtnSave.OnClicked");
             player.Do("UsePebble.TBtnOk.OnClicked");
             Assert.Contains(StringGetter.Get("message/savesuccess"), player.Show());
             player.Do("Confirm.TBtn1.OnClicked");
 
             Assert.Equal("480", User("100001")["PEBBLE"]);
-            Assert.Contains("UserInfoControl/LblFundage: 480", player.Show());
+            Assert.Contains("UserInfoControl/GbjFundage/LblFundage: 480", player.Show());
             Assert.Contains(Server.Tables["saved"], s => s["USER_CODE"] == "100001" && s["MATCH_NO"] == "1002");
             var stored = LocalRepository.Instance.LoadMatch(1002);
             Assert.Equal(56, stored.LastTurn);
