@@ -204,13 +204,6 @@ namespace Veltafen.Server
 				g["SYNCED_AT"] = S(Clock.Ticks);
 				return rows;
 			});
-			p["pkgChallenge.TakeoutPebble"] = WithUser((u, a) =>
-			{
-				// matchNo, gameNo, x, y: SUCCESS when a stone the player was shown stands there.
-				Row g = T("challengeGames").FirstOrDefault(x => x["GAME_NO"] == P(a, 2) && x["USER_CODE"] == u["USER_CODE"]);
-				return Result(g != null && Turns(1, Math.Min(KnownOf(g), (int)Num(g["PROGRESSED_TURN"]) - 1))
-					.Any(t => MoveOf(g, t)[0] == Num(P(a, 3)) && MoveOf(g, t)[1] == Num(P(a, 4))));
-			});
 			return p;
 		}
 

@@ -153,13 +153,6 @@ namespace Veltafen.Server
 					.OrderBy(x => x["END_DATE"]).Select(x => R("GAME_DATE", x["END_DATE"], "MY_PREDICT_PERCENTAGE", F1(RoundRate(x)),
 						"TOTAL_PREDICT_PERCENTAGE", TotalPercent(n))).ToList();
 			});
-			p["pkgNotation.TakeoutPebble"] = WithUser((u, a) =>
-			{
-				// matchNo, gameNo, x, y: SUCCESS when a stone of the round's fetched moves stands there.
-				Row r = T("studyGames").FirstOrDefault(x => x["GAME_NO"] == P(a, 2) && x["USER_CODE"] == u["USER_CODE"]);
-				return Result(r != null && Moves(Notation(r["MATCH_NO"])).Take((int)Num(r["PROGRESSED_TURN"]))
-					.Any(m => m[0] == Num(P(a, 3)) && m[1] == Num(P(a, 4))));
-			});
 			return p;
 		}
 
@@ -229,7 +222,7 @@ namespace Veltafen.Server
 				SettleAll();
 				var rows = new List<Row> { R("VALUE1", u["USER_LEVEL"], "VALUE2", u["POINT"],
 					"VALUE3", S(T("saved").Count(s => s["USER_CODE"] == u["USER_CODE"])),
-					"VALUE4", S(T("challengeGames").Count(g => g["USER_CODE"] == u["USER_CODE"] && g["GAME_INFORMATION"] != "3"))) };
+					"VALUE4", S(T("challengeGames").Count(g => g["USER_CODE"] == u["USER_CODE"] && g["GAME_INFORMATION"] != "3" && Num(g["PROGRESSED_TURN"]) > 0))) };
 				long page = Math.Max(1, Num(P(a, 1)));
 				for (long k = 4; k >= 1; k--)
 				{

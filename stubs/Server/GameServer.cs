@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -35,6 +34,7 @@ namespace Veltafen.Server
 		public readonly Row Settings = new Row();
 		public readonly Row Texts = new Row();
 		readonly Dictionary<int, string> sessions = new Dictionary<int, string>();   // session -> user code
+		long nextUserCode;   // the next new user's code: above every code handed out so far, dropped users' too
 		readonly Dictionary<string, int> emailRequests = new Dictionary<string, int>(); // "code|date" -> count
 		readonly Dictionary<string, Func<string[], List<Row>>> procs;
 		readonly Random random = new Random();
@@ -44,11 +44,10 @@ namespace Veltafen.Server
 		public int Port { get; private set; }
 		public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
 
-		public GameServer(int port, string seedPath = null)
+		public GameServer(int port)
 		{
 			Port = port;
-			if (seedPath == null)
-				seedPath = Path.Combine(Path.GetDirectoryName(typeof(GameServer).Assembly.Location) ?? AppContext.BaseDirectory, "seed.json");
+			string seedPath = Path.Combine(Path.GetDirectoryName(typeof(GameServer).Assembly.Location) ?? AppContext.BaseDirectory, "seed.json");
 			LoadSeed(File.ReadAllText(seedPath));
 			procs = UserProcedures();
 			foreach (var kv in ChallengeProcedures().Concat(NotationProcedures()).Concat(StatisticsProcedures())) procs[kv.Key] = kv.Value;
@@ -91,6 +90,7 @@ namespace Veltafen.Server
 			foreach (string name in new[] { "users", "posts", "characters", "notices", "players", "orders", "categories", "championships",
 				"saved", "nextChallenges", "timeMatches", "liveMatches", "challengeGames", "studyGames", "notations", "predictions" })
 				if (!Tables.ContainsKey(name)) Tables[name] = new List<Row>();
+			nextUserCode = T("users").Select(u => Num(u["USER_CODE"])).DefaultIfEmpty(100000).Max() + 1;
 			PrepareGames();
 		}
 
@@ -166,7 +166,7 @@ namespace Veltafen.Server
 				// userCode, ip, serverVersion, clientVersion, gcmId
 				Row u = UserByCode(P(a, 0));
 				if (u == null) return Error(USERCODEX);
-				u["LAST_IP"] = P(a, 1); u["GCM_ID"] = P(a, 4);
+				u["GCM_ID"] = P(a, 4);
 				return UserReply(u);
 			};
 			p["pkgUser.LogOut"] = WithUser((u, a) => { sessions.Remove(int.Parse(P(a, 0))); return Result(true); });
@@ -184,7 +184,7 @@ namespace Veltafen.Server
 				Row u = UserByEmail(P(a, 0));
 				if (u == null) return Error(EMAILX);
 				if (string.IsNullOrEmpty(u.GetValueOrDefault("PASSWORD")) || u["PASSWORD"] != P(a, 1)) return Error(PWDX);
-				u["LAST_IP"] = P(a, 2); u["GCM_ID"] = P(a, 5);
+				u["GCM_ID"] = P(a, 5);
 				return UserReply(u);
 			};
 			p["pkgUser.GetEMail"] = WithUser((u, a) => One("USER_EMAIL", u.GetValueOrDefault("EMAIL") ?? "",
@@ -200,8 +200,6 @@ namespace Veltafen.Server
 				return Result(true);
 			});
 			p["pkgUser.GetFavoritePlayerList"] = WithUser((u, a) => SplitList(u.GetValueOrDefault("FAVORITES")).Select(x => R("PLAYER_LIST", x)).ToList());
-			p["pkgUser.GetNotice"] = WithUser((u, a) => One("NOTICE", Setting("notice", "")));
-			p["pkgUser.GetAboutText"] = WithUser((u, a) => One("TEXT", Setting("aboutText", "")));
 			p["pkgUser.ChangeGrade"] = WithUser((u, a) => { u["USER_GRADE"] = P(a, 1); return One("USER_GRADE", u["USER_GRADE"]); });
 			p["pkgUser.ChangeFavoritePlayerList"] = WithUser((u, a) =>
 			{
@@ -215,12 +213,9 @@ namespace Veltafen.Server
 				if (n >= 0) u["VIEW_STATISTICS_COUNT"] = n.ToString(CultureInfo.InvariantCulture);
 				return One("VIEW_STATISTICS_COUNT", u["VIEW_STATISTICS_COUNT"]);
 			});
-			p["pkgUser.ChangeSavedGameHint"] = WithUser((u, a) => { u["HINT"] = P(a, 1) == "1" ? "1" : "0"; return One("HINT", u["HINT"]); });
 			p["pkgUser.ChangeGCMFlag"] = WithUser((u, a) =>
 			{
-				// Notifications can only be switched on for a device that registered for them (a GCM id at login).
 				bool on = P(a, 1) == "1";
-				if (on && string.IsNullOrEmpty(u.GetValueOrDefault("GCM_ID"))) return Result(false);
 				u["GCM_FLAG"] = on ? "1" : "0";
 				return Result(true);
 			});
@@ -244,7 +239,7 @@ namespace Veltafen.Server
 				// Records the order; the purchase itself is then refused by /purchase.
 				string order = P(a, 1).Trim();
 				if (order.Length == 0 || T("orders").Any(o => o["ORDER_ID"] == order)) return Result(false);
-				T("orders").Add(R("ORDER_ID", order, "USER_CODE", u["USER_CODE"], "ORDER_DATE_TIME", Now(), "STATUS", "UNPAID"));
+				T("orders").Add(R("ORDER_ID", order, "USER_CODE", u["USER_CODE"]));
 				return Result(true);
 			});
 			p["pkgUser.GetCharacterList"] = WithUser((u, a) => T("characters").Select(c => R("CHARACTER_NO", c["CHARACTER_NO"],
@@ -270,7 +265,7 @@ namespace Veltafen.Server
 			string email = full ? P(a, 0).Trim() : "", name = (full ? P(a, 2) : P(a, 0)).Trim();
 			if (name.Length == 0 || T("users").Any(u => u["USER_NAME"] == name)) return Error(NICKOVERLAP);
 			if (email.Length > 0 && UserByEmail(email) != null) return Error(EMAILOVERLAP);
-			long code = T("users").Select(u => Num(u["USER_CODE"])).DefaultIfEmpty(100000).Max() + 1;
+			long code = nextUserCode++;
 			Row user = R("USER_CODE", code.ToString(CultureInfo.InvariantCulture), "USER_NAME", name,
 				"PEBBLE", Setting("newUserPebble", "100"), "POINT", "0",
 				"USER_LEVEL", Setting("defaultLevel", ""), "EXPERIENCE", "0",
@@ -278,9 +273,8 @@ namespace Veltafen.Server
 				"UC_CHNO", Setting("defaultCharacter", "1"), "VIEW_STATISTICS_COUNT", Setting("viewStatisticsCount", "10"),
 				"GCM_FLAG", "1", "QUERY_INTERVAL", Setting("queryInterval", "5"),
 				"EMAIL", email, "EMAIL_CONFIRM", email.Length > 0 ? "1" : "0", "PASSWORD", full ? P(a, 1) : "",
-				"FAVORITES", full ? string.Join(";", SplitList(P(a, 4))) : "", "INVITER", full ? P(a, 5) : "",
-				"OWNED_CHARACTERS", Setting("defaultCharacter", "1"), "HINT", "1",
-				"LAST_IP", full ? P(a, 6) : P(a, 1), "GCM_ID", full ? P(a, 8) : P(a, 4), "JOIN_DATE_TIME", Now());
+				"FAVORITES", full ? string.Join(";", SplitList(P(a, 4))) : "",
+				"OWNED_CHARACTERS", Setting("defaultCharacter", "1"), "GCM_ID", full ? P(a, 8) : P(a, 4));
 			T("users").Add(user);
 			return UserReply(user);
 		}
@@ -315,7 +309,7 @@ namespace Veltafen.Server
 				else if (method == "GET" && path.Length > 1 && Texts.TryGetValue(path.Substring(1), out text))
 					Reply(ctx, 200, "text/plain; charset=utf-8", text);
 				else if (method == "GET" && path.StartsWith("/notice/") && path.Length > "/notice/".Length)
-					Reply(ctx, 200, "image/png", BlankPng);
+					Reply(ctx, 200, "image/png", new byte[0]);
 				else if (method == "POST" && path == "/emailconfirm")
 					Reply(ctx, 200, "text/plain", EmailConfirm(ReadBody(req)));
 				else if (method == "GET" && path == "/getip")
@@ -408,42 +402,6 @@ namespace Veltafen.Server
 			ctx.Response.ContentLength64 = data.Length;
 			ctx.Response.OutputStream.Write(data, 0, data.Length);
 			ctx.Response.Close();
-		}
-
-		/// <summary>A 1x1 transparent PNG, built here.</summary>
-		static readonly byte[] BlankPng = MakePng();
-
-		static byte[] MakePng()
-		{
-			var png = new MemoryStream();
-			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
-			Chunk(png, "IHDR", new byte[] { 0, 0, 0, 1, 0, 0, 0, 1, 8, 6, 0, 0, 0 }); // 1x1, 8 bit RGBA
-			var idat = new MemoryStream();
-			using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true)) z.Write(new byte[] { 0, 0, 0, 0, 0 }, 0, 5); // filter 0 + one pixel
-			Chunk(png, "IDAT", idat.ToArray());
-			Chunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-
-		static void Chunk(Stream s, string type, byte[] data)
-		{
-			byte[] head = Encoding.ASCII.GetBytes(type);
-			byte[] crcInput = head.Concat(data).ToArray();
-			WriteBigEndian(s, (uint)data.Length);
-			s.Write(head, 0, 4);
-			s.Write(data, 0, data.Length);
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in crcInput)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-			}
-			WriteBigEndian(s, ~crc);
-		}
-
-		static void WriteBigEndian(Stream s, uint v)
-		{
-			s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }, 0, 4);
 		}
 		#endregion
 	}

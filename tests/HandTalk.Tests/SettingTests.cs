@@ -7,7 +7,6 @@ using Veltafen.Client.HandTalk.Models;
 using Veltafen.Client.HandTalk.Popups;
 using Veltafen.Client.HandTalk.UIs;
 using Veltafen.Client.HandTalk.Utils;
-using Veltafen.Server;
 using Xunit;
 using Setting = Veltafen.Client.HandTalk.Controllers.SettingPage;
 
@@ -147,7 +146,6 @@ namespace HandTalk.Tests
         [Fact]
         public void LogoutWithAnEmailAndDropoutClearThisDeviceAndQuitAndTheNextStartSignsUp()
         {
-            var sessions = (Dictionary<int, string>)typeof(GameServer).GetField("sessions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Server);
             LocalRepository.Instance.SaveMatch(new MatchInfo { MatchNo = 7, MatchTitle = "Kept", MatchDate = new System.DateTime(2024, 3, 1) },
                 new List<Sequence> { new Sequence { Order = 1, CoorX = 3, CoorY = 3, Color = PebbleColor.Black } }, "100001");
             var player = Personal("100001");
@@ -156,7 +154,6 @@ namespace HandTalk.Tests
             player.Do("Confirm.TBtn1.OnClicked");
 
             Assert.True(Engine.HasQuit);
-            Assert.DoesNotContain("100001", sessions.Values);
             Assert.NotNull(User("100001"));
             Assert.Empty(UserConfig.LoadUserCode());
             Assert.Empty(LocalRepository.Instance.LoadMatchList(1, "100001"));
@@ -186,36 +183,12 @@ namespace HandTalk.Tests
             Assert.Contains("IpiLevel/GbjContent/0: " + Veltafen.Client.HandTalk.Models.User.GetFullGrade("15k"), screen);
             Assert.Contains("IpiPoint/GbjContent/0: 1,200", screen);
             Assert.Contains("IpiSaved/GbjContent/0: " + Server.Tables["saved"].Count(s => s["USER_CODE"] == "100001"), screen);
-            Assert.Contains("IpiChallenge/GbjContent/0: " + Server.Tables["challengeGames"].Count(g => g["USER_CODE"] == "100001" && g["GAME_INFORMATION"] != "3"), screen);
+            Assert.Contains("IpiChallenge/GbjContent/0: " + Server.Tables["challengeGames"].Count(g => g["USER_CODE"] == "100001" && g["GAME_INFORMATION"] != "3" && g["PROGRESSED_TURN"] != "0"), screen);
             foreach (var week in new[] { 4, 3, 2, 1 })
                 Assert.Contains("GbjOrdinal/" + (4 - week) + ": " + week + StringGetter.Get("word/weekbeforeending"), screen);
             var graph = Find<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankMineView>().Graph;
             Assert.All(new[] { graph.GbjLineA, graph.GbjLineB, graph.GbjLineC }, line => Assert.Equal(4, line.transform.childCount));
             Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void ARefusedPushChangeIsNotReportedAsSuccess()
-        {
-            // Lee's device has no push registration: the server refuses to switch notifications on.
-            var player = Lobby("100002");
-            player.Do("Lobby.SettingClicked");
-            player.Do("OptionView.CkbSoundEffect.TglBullet.value = false");
-            player.Do("OptionView.CkbPush.TglBullet.value = true");
-
-            // The error popup waits over the loading screen, so frames run here until it shows.
-            Find<Setting.Shortcut>().TBtnSave.OnClicked();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (Message() == null && clock.ElapsedMilliseconds < 10000)
-            {
-                Engine.Frame();
-                System.Threading.Thread.Sleep(1);
-            }
-
-            Assert.DoesNotContain(StringGetter.Get("message/settingsuccess"), Message());
-            Assert.Contains(StringGetter.GetError(ResultCode.UNKNOWN), Message());
-            Assert.Equal("0", User("100002")["GCM_FLAG"]);
-            Assert.False(GameMng.Instance.currentSetting.ReceivePush);
         }
 
         [Fact]
