@@ -32,15 +32,7 @@ namespace Veltafen.Client.HandTalk.Managers
 
         void run()
         {
-            try
-            {
-                this.OnWork();
-            }
-            catch (Exception e)
-            {
-                LogMng.Log(e.ToString());
-            }
-
+            this.OnWork();
             this._isDone = true;
         }
 

@@ -48,8 +48,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChargePage {
 			job.OnSucceeded = result => {
 				createItems(dicCharacter);
 			};
-			// Loading is closed only in Finished; OnSucceeded does not close it
-			// itself.
+			// Loading is closed only in Finished; OnSucceeded does not close it itself.
 			job.Finished = result => {
 				SceneMng.Instance.CloseLoading(this);
 			};

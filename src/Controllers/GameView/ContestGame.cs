@@ -396,10 +396,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				// 돌 놓기
 				for (int i = 0; i < sequences.Count; i++)
 				{
-					this.Board.SetPebble(sequences[i], false, false, false);
+					this.Board.SetPebble(sequences[i], false);
 				}
 				this.nextTurn();
-				this.Board.VisiblePebbleNumber(null);
+				this.Board.VisiblePebbleNumber();
 				this.Board.VisibleEdge(true);
 				this.bindGameInfo();
 			}

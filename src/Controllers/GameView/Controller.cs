@@ -30,7 +30,7 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 				switch(kind) {
 					case GameKind.Next:
 						// SetActive runs before the data is assigned, so the view's Awake and
-						// OnEnable see no data yet; it is only set by the time its Start runs.
+						// OnEnable see no GameInfo yet; it is only set by the time its Start runs.
 						NGUITools.SetActive(CtrlNext.gameObject,	true);
 						CtrlNext.Info         = (GameInfo)  SceneMng.Instance.Result;
 						break;

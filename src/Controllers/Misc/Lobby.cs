@@ -291,8 +291,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
          // the server's amount.
          job.OnSucceeded = (_) =>
          {
-            // This dereferences user, so the OnSucceeded path requires GetUserInformation to fill
-            // it.
+            // This dereferences user, so the OnSucceeded path requires GetUserInformation to fill it.
             GameMng.Instance.currentUser.Fundage = user.Fundage;
             if (afterLoaded != null)
                afterLoaded();
