@@ -287,25 +287,20 @@ public class UIScrollView : MonoBehaviour
 
 public class UICamera : MonoBehaviour
 {
-    static Camera _mainCamera;
-
     /// <summary>The object under the pointer; null unless the host or a test sets it.</summary>
     public static GameObject hoveredObject;
 
     /// <summary>Where the last touch hit, in world space; set by the host or a test.</summary>
     public static Vector3 lastWorldPosition;
 
-    /// <summary>The camera of the first live UICamera, else the main camera, unless one is set.</summary>
+    /// <summary>The camera of the first live UICamera, else the main camera.</summary>
     public static Camera mainCamera
     {
         get
         {
-            if (_mainCamera)
-                return _mainCamera;
             var ui = FindObjectOfType<UICamera>();
             var cam = ui ? ui.GetComponent<Camera>() : null;
             return cam ? cam : Camera.main;
         }
-        set { _mainCamera = value; }
     }
 }

@@ -145,10 +145,6 @@ namespace UnityEngine
         /// <summary>The push registration id this device holds, once registered.</summary>
         public static string RegistrationId;
 
-        /// <summary>The text last copied to the clipboard, and the vibrations asked for (milliseconds).</summary>
-        public static string Clipboard;
-        public static readonly List<int> Vibrations = new List<int>();
-
         static int orders;
 
         internal static AndroidActivity Current { get; } = new AndroidActivity();
@@ -198,15 +194,9 @@ namespace UnityEngine
             UnitySendMessage("GCMRegister_Result", RegistrationId);
         }
 
-        public void Vibrate(int time)
-        {
-            Vibrations.Add(time);
-        }
+        public void Vibrate(int time) { }
 
-        public void CopyToClipboard(string text)
-        {
-            Clipboard = text;
-        }
+        public void CopyToClipboard(string text) { }
 
         public bool IsDeviceRooted()
         {

@@ -109,14 +109,6 @@ namespace UnityEngine
             Application.loadedLevelName = null;
         }
 
-        /// <summary>Creates a root object with components, as a scene's object would be.</summary>
-        public static GameObject Create(string name, params Type[] types)
-        {
-            building++;
-            try { return new GameObject(name, types); }
-            finally { building--; }
-        }
-
         internal static Object LoadPrefab(string path)
         {
             if (!prefabs.TryGetValue(path, out var types))

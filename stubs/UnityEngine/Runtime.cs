@@ -27,18 +27,12 @@ namespace UnityEngine
 
         public static string loadedLevelName { get; internal set; }
 
-        /// <summary>The addresses the program asked to open.</summary>
-        public static readonly List<string> OpenedUrls = new List<string>();
-
         public static void Quit()
         {
             Engine.Quit();
         }
 
-        public static void OpenURL(string url)
-        {
-            OpenedUrls.Add(url);
-        }
+        public static void OpenURL(string url) { }
 
         public static AsyncOperation LoadLevelAsync(string name)
         {
@@ -228,16 +222,6 @@ namespace UnityEngine
         {
             Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
-
-        public static float GetFloat(string key, float defaultValue = 0)
-        {
-            return float.TryParse(Get(key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : defaultValue;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
     }
 
     public class TextAsset : Object
@@ -360,14 +344,9 @@ namespace UnityEngine
         public string text { get; set; }
     }
 
-    /// <summary>Plays nothing; counts the plays so that a test can see a sound was asked for.</summary>
+    /// <summary>Plays nothing.</summary>
     public class AudioSource : Behaviour
     {
-        public int PlayCount { get; private set; }
-
-        public void PlayDelayed(float delay)
-        {
-            PlayCount++;
-        }
+        public void PlayDelayed(float delay) { }
     }
 }

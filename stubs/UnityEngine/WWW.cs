@@ -52,11 +52,6 @@ namespace UnityEngine
 
         public string error { get; private set; }
 
-        public byte[] bytes
-        {
-            get { return _bytes; }
-        }
-
         public string text
         {
             get { return _bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(_bytes); }

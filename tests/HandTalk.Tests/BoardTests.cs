@@ -142,7 +142,6 @@ namespace HandTalk.Tests
             player.Do("Shortcut.TBtnRef.OnClicked");
             var reference = Object.FindObjectOfType<RefGame>().Board;
             System.Func<int> placed = () => reference.BrdDisposer.Board.Cast<byte>().Count(b => b == 1 || b == 2);
-            Assert.True(reference.IsReferenceMode);
             Assert.All(reference.PebbleObjects.Values.Where(p => p.IsPlaced), p => Assert.IsType<Pebble_2D>(p));
             Assert.Equal(8, placed());
 

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using Veltafen.Client.HandTalk.Controllers.Misc;
 using Veltafen.Client.HandTalk.Managers;
-using Veltafen.Client.HandTalk.Models;
 using Veltafen.Client.HandTalk.Popups;
 using Xunit;
 
@@ -10,11 +9,11 @@ namespace HandTalk.Tests
 {
     public class LobbyTests : ServerTest
     {
-        static string NoticeShown()
+        /// <summary>The notice on screen: the first has no link to follow, the second has one.</summary>
+        static string NoticeShown(HandTalk.Host.Player player)
         {
-            var notice = Object.FindObjectOfType<ImageNotice>();
-            var field = typeof(ImageNotice).GetField("m_nif", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            return notice == null ? null : ((NoticeInfo)field.GetValue(notice)).no;
+            var screen = player.Show();
+            return !screen.Contains("ImageNotice/TBtnEnough") ? null : screen.Contains("ImageNotice/TBtnDetail") ? "2" : "1";
         }
 
         [Fact]
@@ -30,9 +29,9 @@ namespace HandTalk.Tests
             player.Do("HelpSlide.Close");
 
             Assert.True(Object.FindObjectOfType<Lobby>().GbjPostN.activeSelf);
-            Assert.Equal("1", NoticeShown());
+            Assert.Equal("1", NoticeShown(player));
             player.Do("ImageNotice.TBtnEnough.OnClicked");
-            Assert.Equal("2", NoticeShown());
+            Assert.Equal("2", NoticeShown(player));
             player.Do("ImageNotice.Close");
             Assert.Null(Object.FindObjectOfType<ImageNotice>());
 
@@ -46,7 +45,7 @@ namespace HandTalk.Tests
             player = Start();
             player.Do("Intro.DoorClicked");
             Assert.Null(Object.FindObjectOfType<HelpSlide>());
-            Assert.Equal("2", NoticeShown());
+            Assert.Equal("2", NoticeShown(player));
             player.Do("ImageNotice.Close");
 
             player.Do("Lobby.ChallengeClicked");

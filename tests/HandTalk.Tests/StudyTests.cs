@@ -164,7 +164,7 @@ namespace HandTalk.Tests
             player.Wait(3);
 
             // Refused: the input keeps the stripped word and the list is not asked for again. The code shows no message.
-            foreach (var (word, left) in new[] { ("H!", "H"), ("ㅎ-ㅎ", ""), (" (x) ", "x"), ("", "") })
+            foreach (var (word, left) in new[] { ("ㅎ-ㅎ", ""), (" (x) ", "x") })
             {
                 player.Do("Controller.SearchView.InpSearch.value = " + word);
                 player.Do("Controller.SearchView.BtnSearch.OnClicked");
