@@ -268,8 +268,9 @@ namespace HandTalk.Tests
             Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/2/LblPoint: 33.3%", player.Show());
             Assert.Equal(2, Object.FindObjectOfType<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankDayView>().LsvView.GrdBox.transform.childCount);
 
+            // The week runs from Monday: on a Monday it holds today alone, and Lee leads it as he leads the day.
             player.Do("Controller.TabWeek.TglTab.value = true");
-            Assert.Contains("RankWeekView/LsvView/ScvView/GrdBox/1/LblPlayer: 2d Kim", player.Show());
+            Assert.Contains("RankWeekView/LsvView/ScvView/GrdBox/1/LblPlayer: " + (System.DateTime.Today.DayOfWeek == System.DayOfWeek.Monday ? "10k Lee" : "2d Kim"), player.Show());
             player.Do("Controller.TabTotal.TglTab.value = true");
             player.Do("RankTotalView.TgbCombo.Selected = true");
             screen = player.Show();
