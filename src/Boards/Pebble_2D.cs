@@ -49,11 +49,13 @@ namespace Veltafen.Client.HandTalk.Boards
 		}
 
 		/// <summary>
-		/// No animation in this variant; the callback is never invoked.
+		/// No animation in this variant: the stone is set at once, then the callback runs.
 		/// </summary>
 		public override void SettingDynamic(Vector3 location, Action callback)
 		{
 			Setting(location);
+			if (callback != null)
+				callback();
 		}
 
 		public override void Dying()

@@ -104,11 +104,14 @@ namespace Veltafen.Client.HandTalk.Boards
 				return;
 			}
 
-			// Input only counts while the pointer is over this object; a button-up elsewhere
-			// leaves m_is_mouseDown set until the next release over the board.
+			// Input only counts while the pointer is over this object; a button-up elsewhere only
+			// ends the press, so a later hover over the board is not taken for a drag.
 			GameObject obj = getClickedObject();
 
 			if (obj == null || !obj.Equals(gameObject)) {
+				if (Input.GetMouseButtonUp(0)) {
+					m_is_mouseDown = false;
+				}
 				return;
 			}
 

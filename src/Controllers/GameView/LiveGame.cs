@@ -902,11 +902,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
 
             if (_isCounting)
             {
-                // The elapsed time shows only the Hours part of the TimeSpan, so after 24 hours
-                // the display wraps back to 00 and the days are dropped.
+                // The elapsed time counts whole hours, days included, so 25 hours shows as 25.
                 _interval = DateTime.Now - Model.MatchStartTime;
                 GameInfoCtrl.SetInfo(string.Format("{0:D2}:{1:D2}:{2:D2}",
-                    _interval.Hours,
+                    (int)_interval.TotalHours,
                     _interval.Minutes,
                     _interval.Seconds));
             }

@@ -947,10 +947,10 @@ namespace Veltafen.Client.HandTalk.Controllers.GameView
             }
             if (proceedTiming_) // Display time since start
             {
-                // The elapsed time uses local clock time against MatchStartTime, and Hours drops
-                // whole days, so 25 hours shows as 01.
+                // The elapsed time uses local clock time against MatchStartTime and counts whole
+                // hours, days included, so 25 hours shows as 25.
                 var duration = DateTime.Now - GameInfo.MatchStartTime;
-                GameInfoCtrl.SetInfo(string.Format("{0:D2}:{1:D2}:{2:D2}", duration.Hours, duration.Minutes, duration.Seconds));
+                GameInfoCtrl.SetInfo(string.Format("{0:D2}:{1:D2}:{2:D2}", (int)duration.TotalHours, duration.Minutes, duration.Seconds));
             }
         }
         #endregion
