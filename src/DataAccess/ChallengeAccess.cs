@@ -426,11 +426,12 @@ namespace Veltafen.Client.HandTalk.DataAccess
             ResultCode code;
             List<Dictionary<string, string>> dicList;
             if (Execute (out code, out dicList)) {
-                // The counts are read from the first row before the loop, so a successful reply
-                // with no rows throws ArgumentOutOfRangeException here rather than returning an
-                // empty list.
-                NextCount = MyConvert.ToInt (dicList [0] ["NEXT_COUNT"]);
-                ModifiedCount = MyConvert.ToInt (dicList [0] ["MODIFIED_COUNT"]);
+                // The counts come on the first row; a successful reply with no rows leaves them 0
+                // and the list empty.
+                if (dicList.Count > 0) {
+                    NextCount = MyConvert.ToInt (dicList [0] ["NEXT_COUNT"]);
+                    ModifiedCount = MyConvert.ToInt (dicList [0] ["MODIFIED_COUNT"]);
+                }
 
                 list = new List<StatisticsOfTurn> ();
                 for (int i = 0; i < dicList.Count; i++) {

@@ -299,14 +299,11 @@ namespace Veltafen.Client.HandTalk.Managers
         /// </summary>
         internal int RequestEmail(string email, string verifyUrl, out int count)
         {
-            StringBuilder json = new StringBuilder();
-            json.Append("{");
-            // The values are pasted in without escaping, so a quote inside them changes the JSON
-            // text.
-            json.Append("'email':'" + email + "',");
-            json.Append("'username':'" + GameMng.Instance.currentUser.UserName + "',");
-            json.Append("'usercode':'" + GameMng.Instance.currentUser.UserCode + "'");
-            json.Append("}");
+            // The values are escaped by JSONClass, so a quote inside them stays part of its value.
+            JSONClass json = new JSONClass();
+            json.Add("email", new JSONData(email));
+            json.Add("username", new JSONData(GameMng.Instance.currentUser.UserName));
+            json.Add("usercode", new JSONData(GameMng.Instance.currentUser.UserCode));
 
             count = 0;
 

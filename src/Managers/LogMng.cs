@@ -57,9 +57,7 @@ namespace Veltafen.Client.HandTalk.Managers
                     // 로그 파일에 로그 표시
                     using (var sw = File.AppendText(_logpath))
                     {
-                        // The hh format gives 12-hour time, so morning and evening entries with
-                        // the same digits look alike.
-                        sw.WriteLine(string.Format("{0:yyMMddhhmmssffff};{1}", DateTime.Now, log));
+                        sw.WriteLine(string.Format("{0:yyMMddHHmmssffff};{1}", DateTime.Now, log));
                         sw.Flush();
                     }
                     break;

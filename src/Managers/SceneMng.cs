@@ -37,6 +37,11 @@ namespace Veltafen.Client.HandTalk.Managers
         private int _reqActivateLoading;
 
         /// <summary>
+        /// 씬 전환 진행 중
+        /// </summary>
+        private bool _isLoadingScene;
+
+        /// <summary>
         /// Cached after the first lookup so later calls skip the scene search.
         /// </summary>
         static SceneMng _instance;
@@ -93,6 +98,12 @@ namespace Veltafen.Client.HandTalk.Managers
 
         IEnumerator loadScene(SceneKind kind)
         {
+            // A load asked for while another runs (a double tap) waits for it to end, so two loads
+            // never wait on each other's request.
+            while (_isLoadingScene)
+                yield return true;
+            _isLoadingScene = true;
+
             // ShowLoading raises the request count by one, so this load counts as one request.
             yield return StartCoroutine(Instance.ShowLoading(this));
 
@@ -111,6 +122,7 @@ namespace Veltafen.Client.HandTalk.Managers
 
             LogMng.Log("scene load done");
             CloseLoading(this);
+            _isLoadingScene = false;
         }
 
         /// <summary>

@@ -150,8 +150,7 @@ namespace Veltafen.Client.HandTalk.Models
         /// </summary>
         public GameInfo(MatchInfo _)
         {
-            // Copies only the base fields. DownloadDate is hidden by the new property, and the
-            // base field's value is not carried over.
+            // Copies the base fields; the download date goes to the hiding DownloadDate property.
             MatchNo = _.MatchNo;
             MatchTitle = _.MatchTitle;
             MatchDate = _.MatchDate;
@@ -162,6 +161,7 @@ namespace Veltafen.Client.HandTalk.Models
             LastTurn = _.LastTurn;
             Price = _.Price;
             PriceViewOnly = _.PriceViewOnly;
+            DownloadDate = _.DownloadDate;
         }
 
         /// <summary>

@@ -250,7 +250,7 @@ namespace Veltafen.Client.HandTalk.Popups
             bool result = false;
             if (!string.IsNullOrEmpty(input))
             {
-                const string emailPatternString = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+                const string emailPatternString = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
                 var emailPattern = new Regex(emailPatternString);
                 result = emailPattern.Match(input).Success;
             }

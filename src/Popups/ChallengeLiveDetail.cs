@@ -102,10 +102,8 @@ namespace Veltafen.Client.HandTalk.Popups
             LblPriceChallenge.text = info.Price.ToString();
             // A zero or negative price dims its label but leaves it showing; the click handlers
             // skip payment for such prices.
-            if (info.PriceViewOnly <= 0)
-                LblPriceWatch.alpha = .5f;
-            if (info.Price <= 0)
-                LblPriceChallenge.alpha = .5f;
+            LblPriceWatch.alpha = info.PriceViewOnly <= 0 ? .5f : 1f;
+            LblPriceChallenge.alpha = info.Price <= 0 ? .5f : 1f;
             // GameInfomation 0 shows both buttons, 3 shows only Watch, and any other value shows
             // only Challenge.
             switch (info.GameInfomation)

@@ -9,10 +9,11 @@ namespace Veltafen.Client.HandTalk.Popups
 
         /// <summary>
         /// Each carriage-return-separated segment becomes a line followed by a blank spacer line;
-        /// lines are appended, never cleared.
+        /// earlier lines are cleared first.
         /// </summary>
         public void Show(string text)
         {
+			TxlText.Clear();
 			if (!string.IsNullOrEmpty(text))
 			{
 				// Only '\r' splits, so "\r\n" leaves a leading '\n' on every segment after the

@@ -57,6 +57,10 @@ namespace Veltafen.Client.HandTalk.Popups
 			{
 				yield return www;
 
+				// A failed download leaves the image box invisible.
+				if (!string.IsNullOrEmpty(www.error))
+					yield break;
+
 				Texture2D tex = www.texture;
 				tex.wrapMode = TextureWrapMode.Clamp;
 				tex.filterMode = FilterMode.Bilinear;

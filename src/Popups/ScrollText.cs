@@ -11,6 +11,8 @@ namespace Veltafen.Client.HandTalk.Popups
 
 		public void Show(string strDesc) 
 		{
+			// Earlier paragraphs are cleared, so showing the popup again does not append.
+			Lbl.Clear();
 			if (!string.IsNullOrEmpty(strDesc))
 			{
 				// Text that does not already start with a markup tag is wrapped in the default

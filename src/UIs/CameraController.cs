@@ -49,9 +49,9 @@ namespace Veltafen.Client.HandTalk.UIs
             }
 
             IsLand = isLand;
-            // Setting IsLand to true aims at the push pose, and false at the land pose.
-            _ToRotation = IsLand ? _PushRotation : _LandRotation;
-            _ToPosition = IsLand ? _PushPosition: _LandPosition;
+            // Setting IsLand to true aims at the land pose, and false at the push pose.
+            _ToRotation = IsLand ? _LandRotation : _PushRotation;
+            _ToPosition = IsLand ? _LandPosition : _PushPosition;
 
             _IsContentsMoving = true;
 

@@ -108,9 +108,10 @@ namespace Veltafen.Client.HandTalk.UIs
             UIUtil.DestroyChildren(GbjOrdinal);
             UIUtil.DestroyChildren(GbjLineA);
             UIUtil.DestroyChildren(GbjLineB);
-            // Series C is only emptied here, not activated; OnGUI draws it only if GbjLineC is
-            // already active.
+            // Series C is emptied and shown again, as the per-game overload hides it.
             UIUtil.DestroyChildren(GbjLineC);
+            NGUITools.SetActive(GbjLineC, true);
+            NGUITools.SetActive(GbjPointC, true);
 
             LblA.text = StringGetter.Get("word/me");
             LblB.text = StringGetter.Get("word/all");

@@ -57,11 +57,10 @@ namespace Veltafen.Client.HandTalk.UIs
             {
                 this.LblMessage.text = this.LblMessage.text;
                 this.LblNo.text = post.pebble.ToString();
+                NGUITools.SetActive(this.LblNo.cachedGameObject, true);
             }
             else
             {
-                // The number label is hidden here but never shown again, so a reused item keeps it
-                // hidden.
                 NGUITools.SetActive(this.LblNo.cachedGameObject, false);
             }
         }

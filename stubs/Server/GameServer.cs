@@ -8,7 +8,6 @@ using System.Net;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Row = System.Collections.Generic.Dictionary<string, string>;
 
@@ -40,6 +39,9 @@ namespace Veltafen.Server
 		readonly Random random = new Random();
 		readonly HttpListener listener = new HttpListener();
 		Thread loop;
+
+		/// <summary>While set, every request is answered 503, as by a server that is out of reach: a test takes the network away and back.</summary>
+		public volatile bool Down;
 
 		public int Port { get; private set; }
 		public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -301,6 +303,7 @@ namespace Veltafen.Server
 		{
 			try
 			{
+				if (Down) { Reply(ctx, 503, "text/plain", "down"); return; }
 				HttpListenerRequest req = ctx.Request;
 				string path = req.Url.AbsolutePath, method = req.HttpMethod;
 				string text;
@@ -352,13 +355,15 @@ namespace Veltafen.Server
 			Reply(ctx, 200, "application/json; charset=utf-8", JsonSerializer.Serialize(rows, JsonOut));
 		}
 
-		/// <summary>Body like {'email':'..','username':'..','usercode':'..'} (quotes of either kind) or form fields.
+		/// <summary>Body a JSON object {"email":..,"username":..,"usercode":..} or form fields; a body that is neither names no user.
 		/// Marks the address as waiting for confirmation; SUCCESS|requests-made-today, or FULL when today's requests are used up.</summary>
 		string EmailConfirm(string body)
 		{
 			var f = new Row();
-			foreach (Match m in Regex.Matches(body, "[\"'](\\w+)[\"']\\s*:\\s*[\"']([^\"']*)[\"']")) f[m.Groups[1].Value.ToLowerInvariant()] = m.Groups[2].Value;
-			if (f.Count == 0)
+			if (body.TrimStart().StartsWith("{"))
+				try { foreach (JsonProperty p in JsonDocument.Parse(body).RootElement.EnumerateObject()) f[p.Name.ToLowerInvariant()] = Str(p.Value); }
+				catch (JsonException) { }
+			else
 				foreach (string kv in body.Split('&'))
 				{
 					int i = kv.IndexOf('=');

@@ -174,6 +174,8 @@ namespace HandTalk.Tests
             // Move 11 is out 30 s after the server started: the next poll places it and the clock starts again.
             Predict(player, 13, 3);
             Assert.Equal(PredictStatus.Pause, Board.PredictState);
+            player.Wait(3);   // the camera tilts to the push pose while the move is awaited
+            Assert.Equal(new Vector3(0, -32, -62), Object.FindObjectOfType<CameraController>().TargetCamera.transform.localPosition);
             Later(player, 30, () => Board.PredictState == PredictStatus.Predict);
             Assert.Equal((byte)PebbleColor.Black, Point(13, 3));
             Assert.Equal(12, game.GameInfo.ProgressedTurn);

@@ -37,8 +37,10 @@ namespace HandTalk.Tests
 
             player.Do("Lobby.PostClicked");
             Assert.Contains("Welcome gift", player.Show());
+            Assert.False(SceneMng.Instance.IsLoading);
             player.Do("ScrollList.LsvOptions.GrdBox.0.PostItem.Confirm.OnClicked");
             Assert.DoesNotContain("Welcome gift", player.Show());
+            Assert.False(SceneMng.Instance.IsLoading);
             Assert.Equal("530", User("100001")["PEBBLE"]);
 
             // Next visit: no help, and the notice hidden for today stays hidden.
@@ -48,8 +50,13 @@ namespace HandTalk.Tests
             Assert.Equal("2", NoticeShown(player));
             player.Do("ImageNotice.Close");
 
-            player.Do("Lobby.ChallengeClicked");
+            // A double tap: both taps are taken in one frame.
+            var lobby = Object.FindObjectOfType<Lobby>();
+            lobby.ChallengeClicked();
+            lobby.ChallengeClicked();
+            player.Settle();
             Assert.Equal("ChallengeMode", Application.loadedLevelName);
+            Assert.False(SceneMng.Instance.IsLoading);
             Assert.Equal(530UL, GameMng.Instance.currentUser.Fundage);
         }
     }

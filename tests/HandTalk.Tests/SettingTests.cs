@@ -72,6 +72,23 @@ namespace HandTalk.Tests
         }
 
         [Fact]
+        public void ASaveCutOffFromTheServerIsRetriedAndThenEnds()
+        {
+            var player = Lobby("100001");
+            player.Do("Lobby.SettingClicked");
+            player.Do("OptionView.CkbPush.TglBullet.value = false");
+            Server.Down = true;
+            player.Do("Shortcut.TBtnSave.OnClicked");
+            Assert.Equal(StringGetter.NetworkXStrRetry(), Message());
+
+            Server.Down = false;
+            player.Do("Confirm.TBtn1.OnClicked");
+            Assert.Equal(StringGetter.Get("message/settingsuccess"), Message());
+            Assert.Equal("0", User("100001")["GCM_FLAG"]);
+            Assert.False(SceneMng.Instance.IsLoading);
+        }
+
+        [Fact]
         public void AGuestOfflineSeesTheServerOptionsCoveredAndSavesTheRestHere()
         {
             Stored("100001");
@@ -114,13 +131,15 @@ namespace HandTalk.Tests
         [Fact]
         public void EmailConfirmationRequestIsSentThenFullThenRefused()
         {
+            // A name with a quote in it, an address whose domain ends in four letters.
+            User("100002")["USER_NAME"] = "O'Neil";
             var player = Personal("100002");
             player.Do("PersonalView.TBtnAccountSet.OnClicked");
-            player.Do("Account.IpiEmail.value = lee@example.com");
+            player.Do("Account.IpiEmail.value = lee@example.info");
             player.Do("Account.TBtnSubmit.OnClicked");
 
             Assert.StartsWith(StringGetter.Get("message/emailconfirmrequestok") + " [231f20](1" + StringGetter.Get("word/count2"), Message());
-            Assert.Equal("lee@example.com", User("100002")["EMAIL"]);
+            Assert.Equal("lee@example.info", User("100002")["EMAIL"]);
             Assert.Equal("1", User("100002")["EMAIL_CONFIRM"]);
             player.Do("Confirm.TBtn1.OnClicked");
             Assert.Null(Find<Setting.Controller>());
@@ -137,7 +156,7 @@ namespace HandTalk.Tests
 
             // Another account took the address meanwhile.
             lock (Server.Sync)
-                User("100001")["EMAIL"] = "lee@example.com";
+                User("100001")["EMAIL"] = "lee@example.info";
             player.Do("PersonalView.TBtnAccountSet.OnClicked");
             player.Do("Account.TBtnSubmit.OnClicked");
             Assert.Equal(StringGetter.Get("message/emailconfirmrequestno"), Message());

@@ -73,6 +73,7 @@ namespace Veltafen.Client.HandTalk.Controllers.ChallengeMode
 			setInputValue(IpiLevel, string.Empty);
 			setInputValue(IpiPoint, string.Empty);
 			setInputValue(IpiSaved, string.Empty);
+			setInputValue(IpiChallenge, string.Empty);
 
 			List<string[]> list = null;
 			QueryJob job = new QueryJob();

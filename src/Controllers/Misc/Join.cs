@@ -235,7 +235,7 @@ namespace Veltafen.Client.HandTalk.Controllers.Misc
 			if (!string.IsNullOrEmpty(this.User.Email))
 			{
 				System.Text.RegularExpressions.Regex regexEmail = new System.Text.RegularExpressions.Regex(
-					@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+					@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
 				isMatch = regexEmail.Match(this.User.Email).Success;
 			}
 

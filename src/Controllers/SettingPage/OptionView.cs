@@ -64,8 +64,8 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
             };
             job.Finished = delegate (ResultCode result) {
                 // A refusal recorded by OnSucceeded (UNKNOWN) is kept, so it is not reported as
-                // success.
-                if (result != ResultCode.NONE)
+                // success; an accepted change stores NONE, so a retried step moves on.
+                if (result != ResultCode.NONE || accepted)
                 {
                     this.resultCode = result;
                 }
@@ -299,7 +299,7 @@ namespace Veltafen.Client.HandTalk.Controllers.SettingPage
         }
 
         /// <summary>
-        /// Continues a step machine after a step ends. On OK it starts step+1, up to lastStep. On
+        /// Continues a step machine after a step ends. On NONE it starts step+1, up to lastStep. On
         /// NETWORKX it offers a retry that reruns the same step. On any other code it hands the
         /// result to Confirm.OnCriticalX.
         /// </summary>
