@@ -238,6 +238,13 @@ namespace HandTalk.Tests
             Assert.Equal(3, sticks.Count);
             Assert.Equal(new[] { "16", "20", "5" }, new[] { sticks[0].TmsBeginner.text, sticks[0].TmsAmateur.text, sticks[0].TmsPro.text });
 
+            // The network drops and comes back: a retry takes up the watching again.
+            Server.Down = true;
+            Until(player, () => Object.FindObjectOfType<Confirm>() != null);
+            Assert.Equal(StringGetter.NetworkXStrRetry(), Object.FindObjectOfType<Confirm>().LblDesc.text);
+            Server.Down = false;
+            player.Do("Confirm.TBtn1.OnClicked");
+
             Later(player, 30, () => watch.GameInfo.ProgressedTurn == 22);
             Assert.Equal((byte)PebbleColor.Black, Point(10, 14));
             Assert.Equal(1, Board.WCountOfTaken);
@@ -268,6 +275,7 @@ namespace HandTalk.Tests
 
             player.Do("RankDayView.TgbPredict.Selected = true");
             Assert.Contains("RankDayView/LsvView/ScvView/GrdBox/2/LblPoint: 33.3%", player.Show());
+            Assert.False(SceneMng.Instance.IsLoading);
             Assert.Equal(2, Object.FindObjectOfType<Veltafen.Client.HandTalk.Controllers.ChallengeMode.RankDayView>().LsvView.GrdBox.transform.childCount);
 
             // The week runs from Monday: on a Monday it holds today alone, and Lee leads it as he leads the day.

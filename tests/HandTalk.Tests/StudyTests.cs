@@ -101,6 +101,7 @@ namespace HandTalk.Tests
             Assert.Equal(new[] { "Korean League", "Myungin" }, Rows(player, Category));
             Tap(player, Category, "Myungin");
             Assert.Equal(Notations(n => n["CHAMPIONSHIP"] == "Myungin").Select(n => n["MATCH_TITLE"]), Rows(player, Category));
+            Assert.False(Veltafen.Client.HandTalk.Managers.SceneMng.Instance.IsLoading);
             Assert.Empty(Engine.Errors);
         }
 
@@ -307,7 +308,11 @@ namespace HandTalk.Tests
 
             var pro = ProMove("1001", 15);
             player.Do($"ContestGame.Board.ForceMoveCursor({pro[0]}, {pro[1]})");
+            Server.Down = true;   // the first try finds no network, the retry gets through
             player.Do("Shortcut.TBtnOk.OnClicked");
+            Assert.Equal(StringGetter.NetworkXStrRetry(), Object.FindObjectOfType<Confirm>().LblDesc.text);
+            Server.Down = false;
+            player.Do("Confirm.TBtn1.OnClicked");
             Assert.True(Board.EftMessage.GbjSuccess.activeSelf);
             Assert.False(Board.EftMessage.GbjFailed.activeSelf);
             player.Wait(3);
